@@ -1,0 +1,42 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+
+namespace BradaRa.Client.Converters;
+
+public sealed class StringSubstringConverter : IValueConverter
+{
+    public Object Convert(Object value, Type targetType, Object parameter,
+                          CultureInfo                     language)
+    {
+        String text = value as String;
+
+        if (String.IsNullOrWhiteSpace(value: text)) { return text; }
+
+        String[] parameterparts = ((String) parameter).Split(',');
+
+        if ((parameterparts == null) || (parameterparts.Length == 0)) { return text; }
+
+        if (parameterparts.Length == 1)
+        {
+            Int32 startindex = Int32.Parse(s: parameterparts[0]);
+
+            return text.Substring(startIndex: startindex);
+        }
+        else if (parameterparts.Length >= 2)
+        {
+            Int32 start  = Int32.Parse(s: parameterparts[0]);
+            Int32 length = Int32.Parse(s: parameterparts[1]);
+
+            return length >= 0 ? text.Substring(startIndex: start, length: length)
+                       : text.Substring(startIndex: start, length: text.Length + length);
+        }
+        else { return text; }
+    }
+
+    public Object ConvertBack(Object value, Type targetType, Object parameter,
+                              CultureInfo                     language)
+    {
+        return value;
+    }
+}

@@ -1,0 +1,151 @@
+using BradaRa.Client.DataModels.WorkExport;
+using BradaRa.Client.Models.DataStructures;
+using BradaRa.Client.ViewModels.Core;
+using BradaRa.Common.SourceData;
+using System.IO;
+
+namespace BradaRa.Client.DataModels
+{
+    public static class Extensions
+    {
+        public static bool ComputeMode(this SelectionModes mode, bool current)
+        {
+            if (mode == SelectionModes.None) return false;
+            else if (mode == SelectionModes.All) return true;
+            else return !current;
+        }
+
+        public static List<string> GetAstroFiles(this string path)
+        {
+            List<string> files = new();
+
+            if (!Directory.Exists(path)) return files;
+
+            var txtFiles = Directory.GetFiles(path, "*.fit");
+            var txtFiles2 = Directory.GetFiles(path, "*.fits");
+            var vidFiles = Directory.GetFiles(path, "*.mp4");
+            var vidFiles2 = Directory.GetFiles(path, "*.avi");
+            var xisfFiles = Directory.GetFiles(path, "*.xisf");
+
+            files.AddRange(txtFiles);
+            files.AddRange(txtFiles2);
+            files.AddRange(vidFiles);
+            files.AddRange(vidFiles2);
+            files.AddRange(xisfFiles);
+
+            return files;
+        }
+
+        public static MediaType GetMediaType(this string path)
+        {
+            var ext = Path.GetExtension(path).ToLower();
+
+            if (ext == ".fit" || ext == ".fits") return MediaType.FIT;
+            else if (ext == ".xisf") return MediaType.Pixinsight;
+            else if (ext == ".jpg" || ext == ".jpeg" || ext == ".bmp"
+                || ext == ".png" || ext == ".tiff" || ext == ".tif" || ext == ".gif")
+                return MediaType.Image;
+            else if (ext == ".mp4" || ext == ".avi") return MediaType.Video;
+
+            return MediaType.Unknow;
+        }
+
+        public static List<string> GetResultFiles(this string path)
+        {
+            List<string> files = new();
+
+            if (!Directory.Exists(path)) return files;
+
+            var txtFiles1 = Directory.GetFiles(path, "*.jpg");
+            var txtFiles2 = Directory.GetFiles(path, "*.jpeg");
+            var txtFiles3 = Directory.GetFiles(path, "*.bmp");
+            var txtFiles4 = Directory.GetFiles(path, "*.png");
+            var txtFiles5 = Directory.GetFiles(path, "*.tif");
+            var txtFiles6 = Directory.GetFiles(path, "*.tiff");
+            var txtFiles7 = Directory.GetFiles(path, "*.gif");
+
+            files.AddRange(txtFiles1);
+            files.AddRange(txtFiles3);
+            files.AddRange(txtFiles2);
+            files.AddRange(txtFiles4);
+            files.AddRange(txtFiles5);
+            files.AddRange(txtFiles6);
+            files.AddRange(txtFiles7);
+
+            return files;
+        }
+
+        /// <summary>
+        /// Nom possibles
+        /// M81_2019-03-22.xisf
+        /// M81_2019-03-22_001(S)_002.fit
+        /// M82_sub.2023-09-06_22-30-48.fits
+        /// M82_Green 400s.fit
+        /// M82_Green-sub.2023-09-06 22-37-34(0006).fits
+        /// </summary>
+        public static TargetResult GetTarget(this string path)
+        {
+            TargetResult result = new()
+            {
+                Name = path
+            };
+
+            result.Name = result.Name[(result.Name.LastIndexOf('\\') + 1)..];
+
+            int subIndex = result.Name.IndexOf("-sub");
+            if (subIndex != -1)
+            {
+                result.Name = result.Name[..subIndex];
+                result.IsSub = true;
+            }
+            subIndex = result.Name.IndexOf("_sub");
+            if (subIndex != -1)
+            {
+                result.Name = result.Name[..subIndex];
+                result.IsSub = true;
+            }
+
+            int mosaicIndex = result.Name.IndexOf("-mosaic");
+            if (mosaicIndex != -1)
+                result.Name = result.Name[..mosaicIndex];
+
+            mosaicIndex = result.Name.IndexOf("_mosaic");
+            if (mosaicIndex != -1)
+                result.Name = result.Name[..mosaicIndex];
+
+            int UnderscoreIndex = result.Name.IndexOf('_');
+            if (UnderscoreIndex > 0)
+            {
+                var mosaicDatas = result.Name.Split('_')[1].Split("-");
+                if (mosaicDatas.Length == 2)
+                {
+                    if (long.TryParse(mosaicDatas[0], out long mosaicX))
+                        result.MosaicX = mosaicX;
+                    if (long.TryParse(mosaicDatas[1], out long mosaicY))
+                        result.MosaicY = mosaicY;
+
+                    if (result.MosaicX > 0 || result.MosaicY > 0)
+                        result.IsMosaic = true;
+                }
+
+                result.Name = result.Name[..UnderscoreIndex];
+            }
+
+            int leftParentheseIndex = result.Name.IndexOf('(');
+            if (leftParentheseIndex != -1)
+                result.Name = result.Name[..leftParentheseIndex];
+
+            var datas = result.Name.Split(' ');
+            if (datas.Length > 2)
+                result.Name = datas[0] + datas[1];
+
+            if (result.Name.IndexOf("Lunar") == 0) result.Name = result.Name.Replace("Lunar", "Moon");
+            return result;
+        }
+
+        public static string ToDirDate(this DateTime date)
+        {
+            return date.ToString("yyyy-MM-dd");
+        }
+    }
+}

@@ -1,0 +1,172 @@
+using System.Collections.ObjectModel;
+using BradaRa.Client.ViewModels;
+using BradaRa.Client.ViewModels.Core;
+using BradaRa.Common.ReferentialData;
+using BradaRa.Common.Resources;
+
+namespace BradaRa.Client.DataModels.FileManager;
+
+/// <summary>
+///     Child : FileManagerYearDataModel, FileManagerEquipmentDataModel or FileManagerCatalogDataModel
+/// </summary>
+public sealed class FileManagerDirectorySourceDataModel : BaseDataModel<string>, IFileManagerDirectory
+{
+    #region Members
+
+    private Uri? _icon;
+    private bool _isExpanded;
+    private bool _expandLoaded;
+    private readonly FileCategories _categories;
+    private ObservableCollection<IFileManagerDirectory>? _childs;
+
+    #endregion
+
+    #region Properties
+
+    public FileCategories Category => _categories;
+
+    public ObservableCollection<IFileManagerDirectory>? Childs
+    {
+        get => _childs;
+        private set
+        {
+            if (_childs != value)
+            {
+                _childs = value;
+                OnPropertyChanged(nameof(Childs));
+            }
+        }
+    }
+
+    public Uri? Icon => _icon;
+
+    public bool IsExpanded
+    {
+        get => _isExpanded;
+        set
+        {
+            if (_isExpanded != value)
+            {
+                _isExpanded = value;
+
+                OnPropertyChanged(nameof(IsExpanded));
+                if (_isExpanded)
+                {
+                    LoadChilds();
+                }
+            }
+        }
+    }
+
+    public bool IsExpandedLoaded => _expandLoaded;
+
+    public string Name => _categories.ToString();
+
+    public IFileManagerDirectory? Parent => null;
+
+    public string Path => _data;
+
+    #endregion
+
+    #region Ctor
+
+    public FileManagerDirectorySourceDataModel(string data, FileCategories categories) : base(data)
+    {
+        _categories = categories;
+        _isExpanded = false;
+
+        _childs = new ObservableCollection<IFileManagerDirectory> { null! };
+        _icon = new Uri(@"pack://application:,,,/Assets/Icons/IconTelescopeGreen.png", UriKind.RelativeOrAbsolute);
+    }
+
+    #endregion
+
+    #region Public methods
+
+    public List<FileManagerFileDataModel> GetFiles()
+    {
+        return null!;
+    }
+
+    public void LoadChilds()
+    {
+        try
+        {
+            if (_expandLoaded)
+            {
+                return;
+            }
+
+            var girectories = Directory.GetDirectories(_data);
+            var datas = new List<IFileManagerDirectory>();
+
+            foreach (var gi in girectories)
+            {
+                var name = gi[(gi.LastIndexOf('\\') + 1)..];
+
+                if (_categories == FileCategories.Bias || _categories == FileCategories.Dark ||
+                    _categories == FileCategories.Flat)
+                {
+                    var year = long.Parse(name);
+                    datas.Add(new FileManagerYearDataModel(year, gi, this));
+                }
+                else if (_categories == FileCategories.GlobalBias || _categories == FileCategories.GlobalDark)
+                {
+                    var id = long.Parse(name);
+                    var result = MainViewModel.Instance.Source!.Commands!.EquipmentDetail(id);
+                    datas.Add(new FileManagerEquipmentDataModel(result, gi, this));
+                }
+                else
+                {
+                    var result = MainViewModel.Instance.Source!.Commands!.ReferentialCatalogByCode(name);
+                    datas.Add(new FileManagerCatalogDataModel(result, gi, this));
+                }
+            }
+
+            Childs = new ObservableCollection<IFileManagerDirectory>(datas);
+            _expandLoaded = true;
+        }
+        catch (Exception ex)
+        {
+            CoreMVVM.ShowError(ex, false);
+        }
+    }
+
+    protected override void OnDispose()
+    {
+        if (_childs != null)
+        {
+            foreach (var ch in _childs)
+            {
+                ch?.Dispose();
+            }
+
+            _childs.Clear();
+            _childs = null;
+        }
+    }
+
+    #endregion
+
+    #region Static methods
+
+    public static FileCategories? GetParentCategory(IFileManagerDirectory? parent)
+    {
+        FileCategories? result = null;
+
+        while (parent != null)
+        {
+            if (parent is FileManagerDirectorySourceDataModel source)
+            {
+                result = source.Category;
+                break;
+            }
+
+            parent = parent.Parent;
+        }
+
+        return result;
+    }
+
+    #endregion
+}

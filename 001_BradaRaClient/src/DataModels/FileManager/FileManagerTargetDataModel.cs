@@ -1,0 +1,159 @@
+using System.Collections.ObjectModel;
+using BradaRa.Client.ViewModels;
+using BradaRa.Client.ViewModels.Core;
+using BradaRa.Common.ReferentialData;
+using BradaRa.Common.Resources;
+
+namespace BradaRa.Client.DataModels.FileManager;
+
+/// <summary>
+///     Child : FileManagerYearDataModel
+/// </summary>
+public sealed class FileManagerTargetDataModel : BaseDataModel<DataRefTarget>, IFileManagerDirectory
+{
+    #region Members
+
+    private readonly Uri? _icon;
+    private bool _isExpanded;
+    private bool _expandLoaded;
+    private readonly string _path = null!;
+    private IFileManagerDirectory? _parent;
+    private ObservableCollection<IFileManagerDirectory>? _childs;
+
+    #endregion
+
+    #region Properties
+
+    public ObservableCollection<IFileManagerDirectory>? Childs
+    {
+        get => _childs;
+        private set
+        {
+            if (_childs != value)
+            {
+                _childs = value;
+                OnPropertyChanged(nameof(Childs));
+            }
+        }
+    }
+
+    public Uri? Icon => _icon;
+
+    public bool IsExpanded
+    {
+        get => _isExpanded;
+        set
+        {
+            if (_isExpanded != value)
+            {
+                _isExpanded = value;
+
+                OnPropertyChanged(nameof(IsExpanded));
+                if (_isExpanded)
+                {
+                    LoadChilds();
+                }
+            }
+        }
+    }
+
+    public bool IsExpandedLoaded => _expandLoaded;
+
+    public string Name => _data!.Name;
+
+    public IFileManagerDirectory? Parent => _parent;
+
+    public string Path => _path;
+
+    #endregion
+
+    #region Ctor
+
+    public FileManagerTargetDataModel(DataRefTarget data, string path, IFileManagerDirectory parent) : base(data)
+    {
+        _isExpanded = false;
+        _expandLoaded = false;
+
+        _path = path;
+        _parent = parent;
+        _icon = new Uri(@"pack://application:,,,/Assets/Icons/IconTargetGreen.png", UriKind.RelativeOrAbsolute);
+
+        if (FileManagerDirectorySourceDataModel.GetParentCategory(this).GetValueOrDefault() is FileCategories.Result)
+        {
+            _isExpanded = true;
+            _expandLoaded = true;
+        }
+        else
+        {
+            _childs = new ObservableCollection<IFileManagerDirectory> { null! };
+        }
+    }
+
+    #endregion
+
+    #region Public methods
+
+    public List<FileManagerFileDataModel>? GetFiles()
+    {
+        var pp = FileManagerDirectorySourceDataModel.GetParentCategory(this);
+        if (!pp.HasValue)
+        {
+            return null;
+        }
+
+        var files = pp!.Value == FileCategories.Result ? _path!.GetResultFiles() : _path!.GetAstroFiles();
+        var result = new List<FileManagerFileDataModel>();
+
+        foreach (var file in files)
+        {
+            result.Add(new FileManagerFileDataModel(file, pp!.Value, null, null, null));
+        }
+
+        return result;
+    }
+
+    public void LoadChilds()
+    {
+        try
+        {
+            if (_expandLoaded)
+            {
+                return;
+            }
+
+            var girectories = Directory.GetDirectories(_path);
+            var datas = new List<IFileManagerDirectory>();
+
+            foreach (var gi in girectories)
+            {
+                var year = long.Parse(gi[(gi.LastIndexOf('\\') + 1)..]);
+                datas.Add(new FileManagerYearDataModel(year, gi, this));
+            }
+
+            Childs = new ObservableCollection<IFileManagerDirectory>(datas);
+            _expandLoaded = true;
+        }
+        catch (Exception ex)
+        {
+            CoreMVVM.ShowError(ex, false);
+        }
+    }
+
+    protected override void OnDispose()
+    {
+        _parent = null;
+
+        if (_childs != null)
+        {
+            foreach (var ch in _childs)
+            {
+                ch?.Dispose();
+            }
+
+            _childs.Clear();
+            _childs = null;
+        }
+    }
+
+    #endregion
+}

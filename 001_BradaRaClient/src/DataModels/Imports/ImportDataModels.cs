@@ -1,0 +1,1369 @@
+using BradaRa.Client.Models;
+using BradaRa.Client.ViewModels;
+using BradaRa.Client.ViewModels.Core;
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+
+namespace BradaRa.Client.DataModels.Imports
+{
+    /// <summary>
+    /// Data model pour radio liste des catÃ©gories
+    /// </summary>
+    public sealed class ImportCategoryDataModel : BaseDataModel, IImport
+    {
+        #region Fields
+
+        private bool _showCounter;
+        private bool _isContentPose;
+        private FileCategories _category;
+        private ObservableCollection<IImport> _items;
+        private ObservableCollection<ImportFileDataModel> _files;
+
+        #endregion // Fields
+
+        #region Accessors
+
+        /// <summary>
+        /// Retourne ou dÃ©fini la catÃ©gorie
+        /// </summary>
+        public FileCategories Category
+        {
+            get { return _category; }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini la liste des Ã©lÃ©ments
+        /// </summary>
+        public ObservableCollection<ImportFileDataModel> Files
+        {
+            get { return _files; }
+            private set
+            {
+                if (_files != value)
+                {
+                    _files = value;
+                    OnPropertyChanged("Files");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne un boolÃ©en indiquant si l'on doit utiliser le tri par pose
+        /// </summary>
+        public bool IsContentPose
+        {
+            get { return _isContentPose; }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini la liste des Ã©lÃ©ments
+        /// </summary>
+        public ObservableCollection<IImport> Items
+        {
+            get { return _items; }
+        }
+
+        /// <summary>
+        /// Retourne vrai s'il faut afficher le nombre de fichiers
+        /// </summary>
+        public bool ShowCounter
+        {
+            get { return _showCounter && _files.Count > 0; }
+        }
+
+        /// <summary>
+        /// Retourne le type de source
+        /// </summary>
+        public SourceTypes SourceType
+        {
+            get
+            {
+                if (_category == FileCategories.Bias || _category == FileCategories.GlobalBias)
+                    return SourceTypes.Bias;
+                if (_category == FileCategories.Dark || _category == FileCategories.GlobalDark)
+                    return SourceTypes.Dark;
+                if (_category == FileCategories.Flat)
+                    return SourceTypes.Flat;
+                if (_category == FileCategories.Light || _category == FileCategories.Mosaic)
+                    return SourceTypes.Light;
+                if (_category == FileCategories.Video)
+                    return SourceTypes.Video;
+                return SourceTypes.Unknow;
+            }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini le nombre de fichiers total
+        /// </summary>
+        public int TotalFiles
+        {
+            get { return GetTotalFiles(); }
+        }
+
+        #endregion // Accessors
+
+        #region Constructor\Destructor
+
+        /// <summary>
+        /// Constructeur
+        /// </summary>
+        public ImportCategoryDataModel(FileCategories category, bool isContentPose)
+        {
+            _category = category;
+            _isContentPose = isContentPose;
+            _files = new ObservableCollection<ImportFileDataModel>();
+            _items = new ObservableCollection<IImport>();
+            _showCounter = category == FileCategories.Bias || category == FileCategories.Flat || category == FileCategories.GlobalBias;
+        }
+
+        #endregion // Constructor\Destructor
+
+        #region Methods
+
+        /// <summary>
+        /// Test l'existance d'un fichier
+        /// </summary>
+        /// <param name="filename">Fichier Ã  tester</param>
+        /// <returns>Retourne un boolÃ©en</returns>
+        public bool ExistFile(string filename)
+        {
+            bool exist = false;
+            foreach(IImport item in _items)
+            {
+                exist |= item.ExistFile(filename);
+            }
+            foreach(ImportFileDataModel file in _files)
+            {
+                exist |= file.ExistFile(filename);
+            }
+            return exist;
+        }
+
+        /// <summary>
+        /// Retourne le nombre de fichiers total
+        /// </summary>
+        /// <returns>Nombre de fichiers</returns>
+        public int GetTotalFiles()
+        {
+            int total = 0;
+            for(int i = 0; i < _items.Count; i++)
+                total += _items[i].GetTotalFiles();
+            for (int i = 0; i < _files.Count; i++)
+                total += _files[i].GetTotalFiles();
+            return total;
+        }
+
+        /// <summary>
+        /// Rafraichit la liste des enfants
+        /// </summary>
+        public void Refresh()
+        {
+            // Filtrage des poses
+            if (_isContentPose)
+            {
+                for (int sourceIndex = 0; sourceIndex < _items.Count; sourceIndex++)
+                {
+                    ImportPoseDataModel source = (ImportPoseDataModel)_items[sourceIndex];
+                    for (int fileIndex = 0; fileIndex < source.Files.Count; fileIndex++)
+                    {
+                        if (source.Files[fileIndex].Pose != source.Pose)
+                        {
+                            ImportPoseDataModel dest = _items.Where(p => ((ImportPoseDataModel)p).Pose == source.Files[fileIndex].Pose).Select(p => (ImportPoseDataModel)p).FirstOrDefault();
+                            if (dest == null)
+                            {
+                                dest = new ImportPoseDataModel(source.Files[fileIndex].Pose, source.IsDark, false);
+                                _items.Add(dest);
+                            }
+                            dest.Files.Add(source.Files[fileIndex]);
+                            source.Files.RemoveAt(fileIndex--);
+                        }
+                    }
+                }
+            }
+
+            // Mise Ã  jour des poses
+            for (int childIndex = 0; childIndex < _items.Count; childIndex++)
+            {
+                _items[childIndex].Refresh();
+                if (_items[childIndex].TotalFiles < 1)
+                {
+                    _items.RemoveAt(childIndex--);
+                }
+            }
+            OnPropertyChanged("ShowCounter");
+            OnPropertyChanged("TotalFiles");
+        }
+
+        /// <summary>
+        /// LibÃ©ration des ressources
+        /// </summary>
+        protected override void OnDispose()
+        {
+            if (_items != null)
+            {
+                foreach (var item in _items)
+                {
+                    item.Dispose();
+                }
+                _items.Clear();
+                _items = null;
+            }
+            if(_files != null)
+            {
+                foreach (var item in _files)
+                {
+                    item.Dispose();
+                }
+                _files.Clear();
+                _files = null;
+            }
+        }
+
+        #endregion // Methods
+    }
+
+    /// <summary>
+    /// DataModel pour un fichier source
+    /// </summary>
+    public sealed class ImportFileDataModel : BaseDataModel<AstroFile>, IImport
+    {
+        #region Fields
+
+        private bool _isSelected;
+        private MediaType _mediaType;
+
+        #endregion // Fields
+
+        #region Accessors
+
+        /// <summary>
+        /// Retourne ou dÃ©fini le binning
+        /// </summary>
+        public string Binning
+        {
+            get { return _data.Binning; }
+            set
+            {
+                if (_data.Binning != value)
+                {
+                    _data.Binning = value;
+                    OnPropertyChanged("Binning");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini la date
+        /// </summary>
+        public DateTime? Date
+        {
+            get { return _data.Date; }
+            set
+            {
+                if (_data.Date != value)
+                {
+                    _data.Date = value;
+                    OnPropertyChanged("Date");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini la durÃ©e
+        /// </summary>
+        public TimeSpan? Duration
+        {
+            get
+            {
+                if (_data.Pose == null)
+                    return null;
+                return TimeSpan.FromMilliseconds((double)_data.Pose.Value);
+            }
+        }
+
+        /// <summary>
+        /// Retourne le fichier
+        /// </summary>
+        public string FileDirectory
+        {
+            get { return _data.FileDirectory; }
+        }
+
+        /// <summary>
+        /// Retourne le nom du fichier
+        /// </summary>
+        public string Filename
+        {
+            get { return _data.Filename; }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini le filter
+        /// </summary>
+        public string Filter
+        {
+            get { return _data.Filter; }
+            set
+            {
+                if (_data.Filter != value)
+                {
+                    _data.Filter = value;
+                    OnPropertyChanged("Filter");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini le gain
+        /// </summary>
+        public long? Gain
+        {
+            get { return _data.Gain; }
+            set
+            {
+                if (_data.Gain != value)
+                {
+                    _data.Gain = value;
+                    OnPropertyChanged("Gain");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini la sensibilitÃ©
+        /// </summary>
+        public long? ISO
+        {
+            get { return _data.ISO; }
+            set
+            {
+                if (_data.ISO != value)
+                {
+                    _data.ISO = value;
+                    OnPropertyChanged("ISO");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne vrai si format vidÃ©o
+        /// </summary>
+        public bool IsDuration
+        {
+            get { return _mediaType == MediaType.Video; }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini si l'élément est sélectionné
+        /// </summary>
+        public bool IsSelected
+        {
+            get { return _isSelected; }
+            set
+            {
+                if (_isSelected != value)
+                {
+                    _isSelected = value;
+                    OnPropertyChanged("IsSelected");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne vrai si l'image est stackÃ©
+        /// </summary>
+        public bool IsStacked
+        {
+            get { return _data.IsStacked; }
+        }
+
+        /// <summary>
+        /// Retourne vrai si valide
+        /// </summary>
+        public bool IsValid
+        {
+            get { return SourceType != SourceTypes.Unknow; }
+        }
+
+        /// <summary>
+        /// Retourne le type du fichier
+        /// </summary>
+        public MediaType MediaType
+        {
+            get { return _mediaType; }
+        }
+
+        /// <summary>
+        /// Retourne le nom du fichier
+        /// </summary>
+        public string Name
+        {
+            get { return _data.Name; }
+        }
+
+        /// <summary>
+        /// Retourne le nom du fichier sans extension
+        /// </summary>
+        public string NameWithoutExtension
+        {
+            get { return _data.NameWithoutExtension; }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini le pose
+        /// </summary>
+        public long? Pose
+        {
+            get { return _data.Pose; }
+            set
+            {
+                if (_data.Pose != value)
+                {
+                    _data.Pose = value;
+                    OnPropertyChanged("Pose");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini le type source de l'image
+        /// </summary>
+        public SourceTypes SourceType
+        {
+            get { return _data.SourceType; }
+            set
+            {
+                if (_data.SourceType != value)
+                {
+                    _data.SourceType = value;
+                    OnPropertyChanged("SourceType");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini l'Ã©tirage'
+        /// </summary>
+        public long? Stack
+        {
+            get { return _data.Stack; }
+            set
+            {
+                if (_data.Stack != value)
+                {
+                    _data.Stack = value;
+                    OnPropertyChanged("Stack");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini La cible
+        /// </summary>
+        public string Target
+        {
+            get { return _data.Target; }
+            set
+            {
+                if (_data.Target != value)
+                {
+                    _data.Target = value;
+                    OnPropertyChanged("Target");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini la tempÃ©rature
+        /// </summary>
+        public long? Temperature
+        {
+            get { return _data.Temperature; }
+            set
+            {
+                if (_data.Temperature != value)
+                {
+                    _data.Temperature = value;
+                    OnPropertyChanged("Temperature");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini le nombre de fichiers total
+        /// </summary>
+        public int TotalFiles
+        {
+            get { return 1; }
+        }
+
+        #endregion // Accessors
+
+        #region Constructor\Destructor
+
+        /// <summary>
+        /// Constructeur
+        /// </summary>
+        /// <param name="data">DonnÃ©es</param>
+        public ImportFileDataModel(AstroFile data) : base(data)
+        {
+            _isSelected = false;
+            _mediaType = data.Filename.GetMediaType();
+        }
+
+        #endregion // Constructor\Destructor
+
+        #region Methods
+
+        /// <summary>
+        /// Test l'existance d'un fichier
+        /// </summary>
+        /// <param name="filename">Fichier Ã  tester</param>
+        /// <returns>Retourne un boolÃ©en</returns>
+        public bool ExistFile(string filename)
+        {
+            return _data.Filename.ToLower() == filename.ToLower();
+        }
+
+        /// <summary>
+        /// Retourne le nombre de fichiers total
+        /// </summary>
+        /// <returns>Nombre de fichiers</returns>
+        public int GetTotalFiles()
+        {
+            return 1;
+        }
+
+        /// <summary>
+        /// Rafraichit la liste des enfants
+        /// </summary>
+        public void Refresh()
+        {
+        }
+
+        #endregion // Methods
+    }
+
+    /// <summary>
+    /// Data model pour radio liste des mosaik
+    /// </summary>
+    public sealed class ImportMosaicDataModel : BaseDataModel, IImport
+    {
+        #region Fields
+
+        private long _mosaicX;
+        private long _mosaicY;
+        private ObservableCollection<ImportPoseDataModel> _poses;
+
+        #endregion // Fields
+
+        #region Accessors
+
+        /// <summary>
+        /// Retourne ou dÃ©fini la liste des Ã©lÃ©ments
+        /// </summary>
+        public ObservableCollection<ImportPoseDataModel> Poses
+        {
+            get { return _poses; }
+            set
+            {
+                if (_poses != value)
+                {
+                    _poses = value;
+                    OnPropertyChanged("Poses");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini la position X
+        /// </summary>
+        public long MosaicX
+        {
+            get { return _mosaicX; }
+            set
+            {
+                if (_mosaicX != value)
+                {
+                    _mosaicX = value;
+                    OnPropertyChanged("MosaicX");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini la position Y
+        /// </summary>
+        public long MosaicY
+        {
+            get { return _mosaicY; }
+            set
+            {
+                if (_mosaicY != value)
+                {
+                    _mosaicY = value;
+                    OnPropertyChanged("MosaicY");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini le nombre de fichiers total
+        /// </summary>
+        public int TotalFiles
+        {
+            get { return GetTotalFiles(); }
+        }
+
+        #endregion // Accessors
+
+        #region Constructor\Destructor
+
+        /// <summary>
+        /// Constructeur
+        /// </summary>
+        public ImportMosaicDataModel(long mosaicX, long mosaicY)
+        {
+            _mosaicX = mosaicX;
+            _mosaicY = mosaicY;
+            _poses = new ObservableCollection<ImportPoseDataModel>();
+        }
+
+        #endregion // Constructor\Destructor
+
+        #region Methods
+
+        /// <summary>
+        /// Test l'existance d'un fichier
+        /// </summary>
+        /// <param name="filename">Fichier Ã  tester</param>
+        /// <returns>Retourne un boolÃ©en</returns>
+        public bool ExistFile(string filename)
+        {
+            bool exist = false;
+            foreach (ImportPoseDataModel pose in _poses)
+            {
+                exist |= pose.ExistFile(filename);
+            }
+            return exist;
+        }
+
+        /// <summary>
+        /// Retourne le nombre de fichiers total
+        /// </summary>
+        /// <returns>Nombre de fichiers</returns>
+        public int GetTotalFiles()
+        {
+            int total = 0;
+            for (int i = 0; i < _poses.Count; i++)
+                total += _poses[i].GetTotalFiles();
+            return total;
+        }
+
+        /// <summary>
+        /// Rafraichit la liste des enfants
+        /// </summary>
+        public void Refresh()
+        {
+            for(int i = 0; i < _poses.Count; i++)
+            {
+                // Filtrage des poses
+                for (int j = 0; j < _poses[i].Files.Count; j++)
+                {
+                    if (_poses[i].Files[j].Pose != _poses[i].Pose)
+                    {
+                        ImportPoseDataModel dest = _poses.Where(p => p.Pose == _poses[i].Files[j].Pose).FirstOrDefault();
+                        if (dest == null)
+                        {
+                            dest = new ImportPoseDataModel(_poses[i].Files[j].Pose, _poses[i].IsDark, false);
+                            _poses.Add(dest);
+                        }
+                        dest.Files.Add(_poses[i].Files[j]);
+                        _poses[i].Files.RemoveAt(j--);
+                    }
+                }
+            }
+
+            // Mise Ã  jour des poses
+            for (int i = 0; i < _poses.Count; i++)
+            {
+                if (_poses[i].Files.Count < 1)
+                {
+                    _poses.RemoveAt(i--);
+                }
+            }
+            OnPropertyChanged("TotalFiles");
+        }
+
+        /// <summary>
+        /// LibÃ©ration des ressources
+        /// </summary>
+        protected override void OnDispose()
+        {
+            if (_poses != null)
+            {
+                foreach (ImportPoseDataModel pose in _poses)
+                {
+                    pose.Dispose();
+                }
+                _poses.Clear();
+                _poses = null;
+            }
+        }
+
+        #endregion // Methods
+    }
+
+    /// <summary>
+    /// Data model pour une radio liste des poses
+    /// </summary>
+    public sealed class ImportPoseDataModel : BaseDataModel, IImport
+    {
+        #region Fields
+
+        private bool _isDark;
+        private bool _isGlobal;
+        private long? _pose;
+        private ObservableCollection<ImportFileDataModel> _files;
+
+        #endregion // Fields
+
+        #region Accessors
+
+        /// <summary>
+        /// Retourne ou dÃ©fini la liste des Ã©lÃ©ments
+        /// </summary>
+        public ObservableCollection<ImportFileDataModel> Files
+        {
+            get { return _files; }
+            set
+            {
+                if (_files != value)
+                {
+                    _files = value;
+                    OnPropertyChanged("Files");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne un boolÃ©en indiquant s'il s'agit d'une pose dark
+        /// </summary>
+        public bool IsDark
+        {
+            get { return _isDark; }
+        }
+
+        /// <summary>
+        /// Retourne un boolÃ©en indiquant s'il s'agit d'une pose globale
+        /// </summary>
+        public bool IsGlobal
+        {
+            get { return _isGlobal; }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini la pose
+        /// </summary>
+        public long? Pose
+        {
+            get { return _pose; }
+            set
+            {
+                if (_pose != value)
+                {
+                    _pose = value;
+                    OnPropertyChanged("Pose");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini le nombre de fichiers total
+        /// </summary>
+        public int TotalFiles
+        {
+            get { return GetTotalFiles(); }
+        }
+
+        #endregion // Accessors
+
+        #region Constructor\Destructor
+
+        /// <summary>
+        /// Constructeur
+        /// </summary>
+        public ImportPoseDataModel(long? pose, bool isDark, bool isGlobal)
+        {
+            _isDark = isDark;
+            _isGlobal = isGlobal;
+            _pose = pose;
+            _files = new ObservableCollection<ImportFileDataModel>();
+        }
+
+        #endregion // Constructor\Destructor
+
+        #region Methods
+
+        /// <summary>
+        /// Test l'existance d'un fichier
+        /// </summary>
+        /// <param name="filename">Fichier Ã  tester</param>
+        /// <returns>Retourne un boolÃ©en</returns>
+        public bool ExistFile(string filename)
+        {
+            bool exist = false;
+            foreach (ImportFileDataModel file in _files)
+            {
+                exist |= file.ExistFile(filename);
+            }
+            return exist;
+        }
+
+        /// <summary>
+        /// Retourne le nombre de fichiers total
+        /// </summary>
+        /// <returns>Nombre de fichiers</returns>
+        public int GetTotalFiles()
+        {
+            int total = 0;
+            for (int i = 0; i < _files.Count; i++)
+                total += _files[i].GetTotalFiles();
+            return total;
+        }
+
+        /// <summary>
+        /// Rafraichit la liste des enfants
+        /// </summary>
+        public void Refresh()
+        {
+            OnPropertyChanged("TotalFiles");
+        }
+
+        /// <summary>
+        /// LibÃ©ration des ressources
+        /// </summary>
+        protected override void OnDispose()
+        {
+            if(_files != null)
+            {
+                foreach(var file in _files)
+                {
+                    file.Dispose();
+                }
+                _files.Clear();
+                _files = null;
+            }
+        }
+
+        #endregion // Methods
+    }
+
+    /// <summary>
+    /// Data model pour radio liste des sources d'import
+    /// </summary>
+    public sealed class ImportSourceDataModel : BaseDataModel, IImport, IComparable<ImportSourceDataModel>
+    {
+        #region Fields
+
+        private bool _isSelected;
+        private ImportSourceTypes _type;
+        private Sources.SourceNightDataModel _night;
+        private SourceEquipmentDataModel _equipment;
+        private ObservableCollection<ImportCategoryDataModel> _categories;
+
+        #endregion // Fields
+
+        #region Accessors
+
+        /// <summary>
+        /// Retourne ou dÃ©fini la liste des catÃ©gories
+        /// </summary>
+        public ObservableCollection<ImportCategoryDataModel> Categories
+        {
+            get { return _categories; }
+            set
+            {
+                if(_categories != value)
+                {
+                    _categories = value;
+                    OnPropertyChanged("Categories");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini l'Ã©quipement associÃ©
+        /// </summary>
+        public SourceEquipmentDataModel Equipment
+        {
+            get { return _equipment; }
+            set
+            {
+                if (_equipment != value)
+                {
+                    _equipment = value;
+                    OnPropertyChanged("Equipment");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne l'icone d'affichage
+        /// </summary>
+        public Uri Image
+        {
+            get
+            {
+                if (_type == ImportSourceTypes.ASIAir || _type == ImportSourceTypes.Seestar)
+                    return new Uri("pack://application:,,,/Assets/ASIAirLogo.png", UriKind.RelativeOrAbsolute);
+                if (_type == ImportSourceTypes.Custom)
+                    return new Uri("pack://application:,,,/Assets/Icons/IconSettingGreen.png", UriKind.RelativeOrAbsolute);
+                return new Uri("pack://application:,,,/Assets/Icons/IconGlobalGreen.png", UriKind.RelativeOrAbsolute);
+            }
+        }
+
+        /// <summary>
+        /// Retourne vrai s'il s'agit d'une source globale
+        /// </summary>
+        public bool IsGlobal
+        {
+            get { return _type == ImportSourceTypes.Global; }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini si l'Ã©lÃ©ment est sÃ©lectionnÃ©
+        /// </summary>
+        public bool IsSelected
+        {
+            get { return _isSelected; }
+            set
+            {
+                if (_isSelected != value)
+                {
+                    _isSelected = value;
+                    OnPropertyChanged("IsSelected");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne le nom de l'élement
+        /// </summary>
+        public string Label
+        {
+            get
+            {
+                if (_type == ImportSourceTypes.ASIAir)
+                    return "ASIAir";
+                if (_type == ImportSourceTypes.Seestar)
+                    return "Seestar";
+                if (_type == ImportSourceTypes.Custom)
+                    return "Personnalisé";
+                return "Global";
+            }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini la nuit
+        /// </summary>
+        public Sources.SourceNightDataModel Night
+        {
+            get { return _night; }
+            set
+            {
+                if (_night != value)
+                {
+                    _night = value;
+                    _night.TransitiveMode = true;
+                    OnPropertyChanged("Night");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini le nombre de fichiers total
+        /// </summary>
+        public int TotalFiles
+        {
+            get { return GetTotalFiles(); }
+        }
+
+        /// <summary>
+        /// Retourne ou dÃ©fini le type de source
+        /// </summary>
+        public ImportSourceTypes Type
+        {
+            get { return _type; }
+            set
+            {
+                if (_type != value)
+                {
+                    _type = value;
+                    OnPropertyChanged("Type");
+                }
+            }
+        }
+
+        #endregion // Accessors
+
+        #region Constructor\Destructor
+
+        /// <summary>
+        /// Constructeur
+        /// </summary>
+        public ImportSourceDataModel(ImportSourceTypes type)
+        {
+            _type = type;
+            _equipment = null;
+            _isSelected = false;
+            _categories = new ObservableCollection<ImportCategoryDataModel>();
+            if (_type == ImportSourceTypes.Global)
+            {
+                _categories.Add(new ImportCategoryDataModel(FileCategories.GlobalBias, false));
+                _categories.Add(new ImportCategoryDataModel(FileCategories.GlobalDark, true));
+            }
+            else if (_type == ImportSourceTypes.Seestar)
+            {
+                _categories.Add(new ImportCategoryDataModel(FileCategories.Light, false));
+                _categories.Add(new ImportCategoryDataModel(FileCategories.Stacked, false));
+                _categories.Add(new ImportCategoryDataModel(FileCategories.Video, false));
+                _categories.Add(new ImportCategoryDataModel(FileCategories.Result, false));
+            }
+            else
+            {
+                _categories.Add(new ImportCategoryDataModel(FileCategories.Bias, false));
+                _categories.Add(new ImportCategoryDataModel(FileCategories.Dark, true));
+                _categories.Add(new ImportCategoryDataModel(FileCategories.Flat, false));
+                _categories.Add(new ImportCategoryDataModel(FileCategories.Light, false));
+                _categories.Add(new ImportCategoryDataModel(FileCategories.Mosaic, false));
+                _categories.Add(new ImportCategoryDataModel(FileCategories.Video, false));
+            }
+        }
+
+        #endregion // Constructor\Destructor
+
+        #region Methods
+
+        /// <summary>
+        /// Comparaison
+        /// </summary>
+        /// <param name="obj">Etat Ã  comparer</param>
+        /// <returns>Résultat de la comparaison</returns>
+        public int CompareTo(ImportSourceDataModel obj)
+        {
+            if (_night == null)
+                return -1;
+            if (obj.Night == null)
+                return 1;
+            return Night.Date.CompareTo(obj.Night.Date);
+        }
+
+        /// <summary>
+        /// Test l'existance d'un fichier
+        /// </summary>
+        /// <param name="filename">Fichier Ã  tester</param>
+        /// <returns>Retourne un boolÃ©en</returns>
+        public bool ExistFile(string filename)
+        {
+            bool exist = false;
+            foreach (ImportCategoryDataModel category in _categories)
+            {
+                exist |= category.ExistFile(filename);
+            }
+            return exist;
+        }
+
+        /// <summary>
+        /// Retourne la catÃ©gorie associÃ©e
+        /// </summary>
+        /// <param name="category">CatÃ©gorie</param>
+        /// <returns>Retourne la catÃ©gorie associÃ©e</returns>
+        public ImportCategoryDataModel GetCategory(FileCategories category)
+        {
+            return _categories.Where(p => p.Category == category).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Retourne le nombre de fichiers total
+        /// </summary>
+        /// <returns>Nombre de fichiers</returns>
+        public int GetTotalFiles()
+        {
+            int total = 0;
+            for (int i = 0; i < _categories.Count; i++)
+                total += _categories[i].GetTotalFiles();
+            return total;
+        }
+
+        /// <summary>
+        /// Rafraichit la liste des enfants
+        /// </summary>
+        public void Refresh()
+        {
+            foreach (ImportCategoryDataModel category in _categories)
+            {
+                category.Refresh();
+            }
+            OnPropertyChanged("TotalFiles");
+        }
+
+        /// <summary>
+        /// LibÃ©ration des ressources
+        /// </summary>
+        protected override void OnDispose()
+        {
+            if (_night != null)
+            {
+                _night.Dispose();
+                _night = null;
+            }
+            if (_equipment != null)
+            {
+                _equipment.Dispose();
+                _equipment = null;
+            }
+            if (_categories != null)
+            {
+                foreach (var category in _categories)
+                {
+                    category.Dispose();
+                }
+                _categories.Clear();
+                _categories = null;
+            }
+        }
+
+        #endregion // Methods
+    }
+
+    /// <summary>
+    /// Source manual target
+    /// </summary>
+    public sealed class ImportTargetDataModel : BaseDataModel, IImport
+    {
+        #region Fields
+
+        private bool _isContentPose;
+        private bool _showCounter;
+        private string _target;
+        private string _name;
+        private ObservableCollection<IImport> _items;
+        private ObservableCollection<ImportFileDataModel> _files;
+
+        #endregion // Fields
+
+        #region Accessors
+
+        /// <summary>
+        /// Liste des fichiers
+        /// </summary>
+        public ObservableCollection<ImportFileDataModel> Files
+        {
+            get { return _files; }
+            set
+            {
+                if(_files != value)
+                {
+                    _files = value;
+                    OnPropertyChanged("Files");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne un boolÃ©en indiquant s'il s'agit d'une pose dark
+        /// </summary>
+        public bool IsContentPose
+        {
+            get { return _isContentPose; }
+        }
+
+        /// <summary>
+        /// Liste des enfants
+        /// </summary>
+        public ObservableCollection<IImport> Items
+        {
+            get { return _items; }
+            set
+            {
+                if (_items != value)
+                {
+                    _items = value;
+                    OnPropertyChanged("Items");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne la cible
+        /// </summary>
+        public string Name
+        {
+            get { return _name; }
+            set
+            {
+                if (_name != value)
+                {
+                    _name = value;
+                    OnPropertyChanged("Name");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne vrai s'il faut afficher le nombre de fichiers
+        /// </summary>
+        public bool ShowCounter
+        {
+            get { return _showCounter && _files.Count > 0; }
+        }
+
+        /// <summary>
+        /// Retourne la cible
+        /// </summary>
+        public string Target
+        {
+            get { return _target; }
+            set
+            {
+                if (_target != value)
+                {
+                    _target = value;
+                    OnPropertyChanged("Target");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Retourne le nombre de fichiers total
+        /// </summary>
+        public int TotalFiles
+        {
+            get { return GetTotalFiles(); }
+        }
+
+        #endregion // Accessors
+
+        #region Constructor\Destructor
+
+        /// <summary>
+        /// Constructeur
+        /// </summary>
+        public ImportTargetDataModel(string target, string name, bool isContentPose, FileCategories category)
+        {
+            _target = target;
+            _name = name;
+            _items = new ObservableCollection<IImport>();
+            _isContentPose = isContentPose;
+            _files = new ObservableCollection<ImportFileDataModel>();
+            _showCounter = category == FileCategories.Result || category == FileCategories.Video;
+        }
+
+        #endregion // Constructor\Destructor
+
+        #region Methods
+
+        /// <summary>
+        /// Test l'existance d'un fichier
+        /// </summary>
+        /// <param name="filename">Fichier Ã  tester</param>
+        /// <returns>Retourne un boolÃ©en</returns>
+        public bool ExistFile(string filename)
+        {
+            bool exist = false;
+            foreach(ImportFileDataModel file in _files)
+            {
+                exist |= file.ExistFile(filename);
+            }
+            foreach (IImport item in _items)
+            {
+                exist |= item.ExistFile(filename);
+            }
+            return exist;
+        }
+
+        /// <summary>
+        /// Retourne le nombre de fichiers total
+        /// </summary>
+        /// <returns>Nombre de fichiers</returns>
+        public int GetTotalFiles()
+        {
+            int total = 0;
+            for (int i = 0; i < _files.Count; i++)
+                total += _files[i].GetTotalFiles();
+            for (int i = 0; i < _items.Count; i++)
+                total += _items[i].GetTotalFiles();
+            return total;
+        }
+
+        /// <summary>
+        /// Rafraichit la liste des enfants
+        /// </summary>
+        public void Refresh()
+        {
+            // Filtrage des poses
+            if (_isContentPose)
+            {
+                for (int sourceIndex = 0; sourceIndex < _items.Count; sourceIndex++)
+                {
+                    ImportPoseDataModel source = (ImportPoseDataModel)_items[sourceIndex];
+                    for (int fileIndex = 0; fileIndex < source.Files.Count; fileIndex++)
+                    {
+                        if (source.Files[fileIndex].Pose != source.Pose)
+                        {
+                            ImportPoseDataModel dest = _items.Where(p => ((ImportPoseDataModel)p).Pose == source.Files[fileIndex].Pose).Select(p => (ImportPoseDataModel)p).FirstOrDefault();
+                            if (dest == null)
+                            {
+                                dest = new ImportPoseDataModel(source.Files[fileIndex].Pose, source.IsDark, false);
+                                _items.Add(dest);
+                            }
+                            dest.Files.Add(source.Files[fileIndex]);
+                            source.Files.RemoveAt(fileIndex--);
+                        }
+                    }
+                }
+            }
+
+            // Mise Ã  jour des poses
+            for (int childIndex = 0; childIndex < _items.Count; childIndex++)
+            {
+                _items[childIndex].Refresh();
+                if (_items[childIndex].TotalFiles < 1)
+                {
+                    _items.RemoveAt(childIndex--);
+                }
+            }
+            OnPropertyChanged("ShowCounter");
+            OnPropertyChanged("TotalFiles");
+        }
+
+        /// <summary>
+        /// LibÃ©ration des ressources
+        /// </summary>
+        protected override void OnDispose()
+        {
+            if (_items != null)
+            {
+                foreach (var item in _items)
+                {
+                    item.Dispose();
+                }
+                _items.Clear();
+                _items = null;
+            }
+            if (_files != null)
+            {
+                foreach (var item in _files)
+                {
+                    item.Dispose();
+                }
+                _files.Clear();
+                _files = null;
+            }
+        }
+
+        #endregion // Methods
+    }
+}

@@ -1,0 +1,230 @@
+using System;
+
+using BradaRa.Common.SourceData;
+
+using BradaRa.Client.DataModels.WorkExport;
+using BradaRa.Client.ViewModels;
+using BradaRa.Client.ViewModels.Core;
+using BradaRa.Client.ViewModels.DataModels;
+using BradaRa.Client.ViewModels.DataModels.Core;
+
+namespace BradaRa.Client.DataModels.Sources;
+
+public sealed class SourceFileDarkDataModel : BaseDataModel<DataFileDark>, IWorkExportFile, IEditable
+{
+	private bool                  _creation;
+	private bool                  _isSelected;
+	private MediaType             _mediaType;
+	private SourceNightDataModel  _night;
+	private SourceFileDarkDataModel  _modify;
+
+	public bool Creation
+	{
+		get { return _creation; }
+		private set
+		{
+			if (_creation != value)
+			{
+				_creation = value;
+
+				OnPropertyChanged("Creation");
+			} // if
+		} // set
+	} // Creation
+
+	public string File
+	{
+		get { return _data.File; }
+		set
+		{
+			if (_data.File != value)
+			{
+				_data.File = value;
+
+				OnPropertyChanged("File");
+			} // if
+		} // set
+	} // File
+
+	public string FileName
+	{
+		get
+		{
+			if (_night.Date == DateTime.MinValue)
+				Night = new SourceNightDataModel(MainViewModel.Instance.Source.Commands.NightDetailAll(_data.NightID), false);
+
+			return MainViewModel.Instance.Source.GetFilename(FileCategories.Dark, _data.File, _night);
+		} // get
+	} // FileName
+
+	public long ID
+	{ get { return _data.ID; } }
+
+	public bool Ignore
+	{ get { return false; } }
+
+	public bool IsSelected
+	{
+		get { return _isSelected; }
+		set
+		{
+			if (_isSelected != value)
+			{
+				_isSelected = value;
+
+				OnPropertyChanged("IsSelected");
+				SignalManager.SendSignal("SelectionChanged", this);
+			} // if
+		} // set
+	} // IsSelected
+
+	public MediaType MediaType
+	{ get { return _mediaType; } }
+		
+	public SourceFileDarkDataModel Modify
+	{
+		get { return _modify; }
+		private set
+		{
+			if (_modify != value)
+			{
+				_modify = value;
+
+				OnPropertyChanged("Modify");
+			} // if
+		} // set
+	} // Modify
+
+	public SourceNightDataModel Night
+	{
+		get { return _night; }
+		set
+		{
+			if (_night != value)
+			{
+				_night = value;
+
+				OnPropertyChanged("Night");
+			} // if
+		} // set
+	} // Night
+
+	public long? Time
+	{
+		get { return _data.Time; }
+		set
+		{
+			if (_data.Time != value)
+			{
+				_data.Time = value;
+
+				OnPropertyChanged("Time");
+			} // if
+		} // set
+	} // Time
+	
+
+		
+	public SourceFileDarkDataModel(string file) : base(new DataFileDark() { File = file })
+	{
+		_isSelected = true;
+		_creation   = true;
+		_modify     = null;
+		_mediaType  = Extensions.GetMediaType(file);
+
+		if (_data.Night != null)
+			 _night = new SourceNightDataModel(_data.Night, false);
+		else _night = new SourceNightDataModel(new DataNight() { ID = _data.NightID }, false);
+
+		Edit();
+	} // SourceFileDarkDataModel
+
+	public SourceFileDarkDataModel(DataFileDark data) : base(data)
+	{
+		_isSelected = true;
+		_creation   = false;
+		_modify     = null;
+		_mediaType  = Extensions.GetMediaType(data.File);
+
+		if (data.Night != null)
+		     _night = new SourceNightDataModel(data.Night, false);
+		else _night = new SourceNightDataModel(new DataNight() { ID = data.NightID }, false);
+	} // SourceFileDarkDataModel
+		
+		
+	public void Apply()
+	{
+		if (_modify == null)
+			return;
+
+		if (_creation)
+		{
+			var data = MainViewModel.Instance.Source.Commands.FileDarkAdd(_modify.Night.ID, _modify.File, _modify.Time);
+
+			_data = data;
+		} // if
+		else
+		{
+			MainViewModel.Instance.Source.Commands.FileDarkUpdate(_modify.GetData());
+
+			_data = _modify.GetData();
+		} // else
+
+		Creation = false;
+		Modify?.Dispose();
+		Modify = null;
+
+		OnPropertyChanged("File");
+		OnPropertyChanged("Night");
+		OnPropertyChanged("Time");
+	} // Apply
+
+	public void Discard()
+	{
+		Modify = null;
+	} // Discard
+
+	public void Edit()
+	{
+		if (_modify != null)
+			return;
+
+		Modify = new SourceFileDarkDataModel(_data.Clone());
+	} // Edit
+
+	public override DataFileDark GetData()
+	{
+		_data.Night = null;
+
+		if (_night != null)
+		{
+			_data.NightID = _night.ID;
+			_data.Night   = _night.GetData();
+		} // if
+
+		return _data;
+	} // GetData
+
+	public void SetSelection(bool value)
+	{
+		_isSelected = value;
+
+		OnPropertyChanged("IsSelected");
+	} // SetSelection
+
+
+	protected override void OnDispose()
+	{
+		if (_modify != null)
+		{
+			_modify.Dispose();
+			_modify = null;
+		} // if
+
+		if (_night != null)
+		{
+			_night.Dispose();
+			_night = null;
+		} // if
+	} // OnDispose
+} // SourceFileDarkDataModel

@@ -1,0 +1,387 @@
+using BradaRa.Client.ViewModels;
+using BradaRa.Client.ViewModels.Core;
+using BradaRa.Client.ViewModels.DataModels;
+using BradaRa.Common.SourceData;
+using System;
+using static System.Net.Mime.MediaTypeNames;
+
+namespace BradaRa.Client.DataModels.Sources
+{
+    public sealed class SourceFileLightDataModel : BaseDataModel<DataFileLight>, DataModels.WorkExport.IWorkExportFile, IVerifyFile, IEditable
+    {
+        #region Variables
+
+        private bool _creation;
+        private bool _isSelected;
+        private MediaType _mediaType;
+
+        private SourceFilterDataModel _filter;
+        private SourceTargetDataModel _target;
+
+        private SourceFileLightDataModel _modify;
+
+        #endregion
+
+        #region Properties
+
+        public string? Binning
+        {
+            get { return _data.Binning; }
+            set
+            {
+                if (_data.Binning != value)
+                {
+                    _data.Binning = value;
+
+                    OnPropertyChanged(nameof(Binning));
+                }
+            }
+        }
+
+        public bool Creation
+        {
+            get { return _creation; }
+            private set
+            {
+                if (_creation != value)
+                {
+                    _creation = value;
+
+                    OnPropertyChanged(nameof(Creation));
+                }
+            }
+        }
+
+        public string? File
+        {
+            get { return _data.File; }
+            set
+            {
+                if (_data.File != value)
+                {
+                    _data.File = value;
+
+                    OnPropertyChanged(nameof(File));
+                }
+            }
+        }
+
+        public string FileName
+        {
+            get
+            {
+                if (_target.Night == null || _target.Night.Date == DateTime.MinValue)
+                    _target = new SourceTargetDataModel(MainViewModel.Instance.Source.Commands.TargetDetailAll(_data.TargetID));
+
+                return MainViewModel.Instance.Source.GetFilename(FileCategories.Light, _data.File, _target);
+            }
+        }
+
+        public SourceFilterDataModel Filter
+        {
+            get { return _filter; }
+            set
+            {
+                if (_filter != value)
+                {
+                    _filter = value;
+
+                    OnPropertyChanged(nameof(Filter));
+                }
+            }
+        }
+
+        public long? Gain
+        {
+            get { return _data.Gain; }
+            set
+            {
+                if (_data.Gain != value)
+                {
+                    _data.Gain = value;
+
+                    OnPropertyChanged(nameof(Gain));
+                }
+            }
+        }
+
+        public long ID
+        {
+            get { return _data.ID; }
+        }
+
+        public bool Ignore
+        {
+            get { return _data.Ignore; }
+            set
+            {
+                if (_data.Ignore != value)
+                {
+                    _data.Ignore = value;
+
+                    OnPropertyChanged(nameof(Ignore));
+                }
+            }
+        }
+
+        public long? ISO
+        {
+            get { return _data.ISO; }
+            set
+            {
+                if (_data.ISO != value)
+                {
+                    _data.ISO = value;
+
+                    OnPropertyChanged(nameof(ISO));
+                }
+            }
+        }
+
+        public bool IsSelected
+        {
+            get { return _isSelected; }
+            set
+            {
+                if (_isSelected != value)
+                {
+                    _isSelected = value;
+
+                    OnPropertyChanged(nameof(IsSelected));
+
+                    SignalManager.SendSignal("SelectionChanged", this);
+                }
+            }
+        }
+
+        public MediaType MediaType { get { return _mediaType; } }
+
+        public SourceFileLightDataModel Modify
+        {
+            get { return _modify; }
+            private set
+            {
+                if (_modify != value)
+                {
+                    _modify = value;
+
+                    OnPropertyChanged(nameof(Modify));
+                }
+            }
+        }
+
+        public long? Stack
+        {
+            get { return _data.Stack; }
+            set
+            {
+                if (_data.Stack != value)
+                {
+                    _data.Stack = value;
+
+                    OnPropertyChanged(nameof(Stack));
+                }
+            }
+        }
+
+        public bool Stacked
+        {
+            get { return _data.Stacked; }
+            set
+            {
+                if (_data.Stacked != value)
+                {
+                    _data.Stacked = value;
+
+                    OnPropertyChanged(nameof(Stacked));
+                }
+            }
+        }
+
+        public SourceTargetDataModel Target
+        {
+            get { return _target; }
+            set
+            {
+                if (_target != value)
+                {
+                    _target = value;
+
+                    OnPropertyChanged(nameof(Target));
+                }
+            }
+        }
+
+        public long? Temperature
+        {
+            get { return _data.Temperature; }
+            set
+            {
+                if (_data.Temperature != value)
+                {
+                    _data.Temperature = value;
+
+                    OnPropertyChanged(nameof(Temperature));
+                }
+            }
+        }
+
+        public long? Time
+        {
+            get { return _data.Time; }
+            set
+            {
+                if (_data.Time != value)
+                {
+                    _data.Time = value;
+
+                    OnPropertyChanged(nameof(Time));
+                }
+            }
+        }
+
+        #endregion
+        #region Constructors
+
+        public SourceFileLightDataModel(string file) : base(new DataFileLight() { File = file })
+        {
+            _isSelected = true;
+            _creation = true;
+
+            _modify = null;
+
+            _mediaType = file.GetMediaType();
+
+            if (_data.Filter != null)
+                _filter = new SourceFilterDataModel(_data.Filter);
+            else
+            if (!string.IsNullOrWhiteSpace(_data.FilterID))
+                _filter = new SourceFilterDataModel(new DataFilter() { Code = _data.FilterID });
+
+            if (_data.Target != null)
+                _target = new SourceTargetDataModel(_data.Target);
+            else
+                _target = new SourceTargetDataModel(new DataTarget() { ID = _data.TargetID });
+
+            Edit();
+        }
+
+        public SourceFileLightDataModel(DataFileLight data) : base(data)
+        {
+            _isSelected = true;
+            _creation = false;
+
+            _modify = null;
+
+            _mediaType = data.File.GetMediaType();
+
+            if (_data.Filter != null)
+                _filter = new SourceFilterDataModel(_data.Filter);
+            else
+            if (!string.IsNullOrWhiteSpace(_data.FilterID))
+                _filter = new SourceFilterDataModel(new DataFilter() { Code = _data.FilterID });
+
+            if (data.Target != null)
+                _target = new SourceTargetDataModel(data.Target);
+            else
+                _target = new SourceTargetDataModel(new DataTarget() { ID = data.TargetID });
+        }
+
+        public void Apply()
+        {
+            if (_modify == null)
+                return;
+
+            if (_creation)
+            {
+                DataFileLight getResult = MainViewModel.Instance.Source.Commands.FileLightAdd(_modify.Target.ID, _modify.Filter?.Code, _modify.File, _modify.Time, _modify.Binning, _modify.Temperature, _modify.ISO, _modify.Gain, _modify.Ignore, _modify.Stack, _modify.Stacked);
+
+                _data = getResult;
+            }
+            else
+            {
+                MainViewModel.Instance.Source.Commands.FileLightUpdate(_modify.GetData());
+
+                _data = _modify.GetData();
+            }
+
+            Creation = false;
+
+            Modify?.Dispose();
+            Modify = null;
+
+            OnPropertyChanged(nameof(Binning));
+            OnPropertyChanged(nameof(File));
+            OnPropertyChanged(nameof(Gain));
+            OnPropertyChanged(nameof(Ignore));
+            OnPropertyChanged(nameof(ISO));
+            OnPropertyChanged(nameof(Target));
+            OnPropertyChanged(nameof(Temperature));
+            OnPropertyChanged(nameof(Time));
+        }
+
+        public void Discard()
+        {
+            Modify = null;
+        }
+
+        public void Edit()
+        {
+            if (_modify != null)
+                return;
+
+            Modify = new SourceFileLightDataModel(_data.Clone());
+        }
+
+        public override DataFileLight GetData()
+        {
+            _data.Target = null;
+            _data.Filter = null;
+            _data.FilterID = null;
+
+            if (_target != null)
+            {
+                _data.TargetID = _target.ID;
+                _data.Target = _target.GetData();
+            }
+
+            if (_filter != null)
+            {
+                _data.FilterID = _filter.Code;
+                _data.Filter = _filter.GetData();
+            }
+
+            return _data;
+        }
+
+        public void SetSelection(bool value)
+        {
+            _isSelected = value;
+
+            OnPropertyChanged(nameof(IsSelected));
+        }
+
+        protected override void OnDispose()
+        {
+            if (_modify != null)
+            {
+                _modify.Dispose();
+                _modify = null;
+            }
+
+            if (_target != null)
+            {
+                _target.Dispose();
+                _target = null;
+            }
+
+            if (_filter != null)
+            {
+                _filter.Dispose();
+                _filter = null;
+            }
+        }
+
+        #endregion
+    }
+}

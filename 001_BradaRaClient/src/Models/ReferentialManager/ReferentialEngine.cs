@@ -1,0 +1,56 @@
+#region
+
+using System;
+using System.IO;
+using BradaRa.Common;
+using BradaRa.Common.ReferentialData;
+using BradaRa.Client.Models.SourceManager;
+
+#endregion
+
+namespace BradaRa.Client.Models.ReferentialManager;
+
+public sealed class ReferentialEngine : IDisposable
+{
+    private string _filename;
+    private DatabaseEngine _engine;
+    private ReferentialCommands _commands;
+
+    public ReferentialCommands Commands => _commands;
+
+    public ReferentialEngine(string filename)
+    {
+        _filename = filename;
+
+        OpenEngine();
+    }
+
+    public void Dispose()
+    {
+        if (_commands != null)
+        {
+            _commands.Dispose();
+            _commands = null;
+        }
+
+        if (_engine != null)
+        {
+            _engine.Dispose();
+            _engine = null;
+        }
+    }
+
+    private void OpenEngine()
+    {
+        string databaseFile = _filename;
+
+        if (File.Exists(databaseFile) == false)
+        {
+            return;
+        }
+
+        _engine = new DatabaseEngine();
+        _engine.Open(databaseFile, TransactionStrategies.ActiveReadSharedWrite, false);
+        _commands = new ReferentialCommands(_engine);
+    }
+}

@@ -1,0 +1,14 @@
+namespace BradaRa.Common
+{
+    public enum TransactionStates
+    {
+        Commit,
+        Rollback,
+    }
+    public enum TransactionStrategies
+    {
+        Optimist,
+
+        Pessimistic,
+    }
+}
