@@ -10,5 +10,7 @@ namespace BradaRa.Common
         Optimist,
 
         Pessimistic,
+
+        ActiveReadSharedWrite,
     }
 }

@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Runtime.Serialization;
+using System.Runtime.Serialization.Json;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace BradaRa.Common.Licencing
 {
@@ -8,6 +12,8 @@ namespace BradaRa.Common.Licencing
     public enum BradaRaRights
     {
         Admin=0x00,
+
+        AstroAll=0x01,
 
     }
 
@@ -42,5 +48,83 @@ namespace BradaRa.Common.Licencing
 
         [DataMember]
         public List<BradaRaRights> Rights { get; set; }
+    }
+
+    /// <summary>
+    /// File of licenced users (the embedded global list or the local licence)
+    /// </summary>
+    [DataContract]
+    public sealed class LicenceFile
+    {
+        private static readonly byte[] _key = SHA256.HashData(Encoding.UTF8.GetBytes("BradaRa.Common.Licencing.LicenceFile"));
+
+        public LicenceFile()
+        {
+            Licences=new List<LicenceUser>();
+        }
+
+        [DataMember]
+        public List<LicenceUser> Licences { get; set; }
+
+        /// <summary>
+        /// Decrypts a value written by <see cref="Encrypt"/>. An empty value stays empty.
+        /// </summary>
+        public static string Decrypt(string value)
+        {
+            if(string.IsNullOrEmpty(value))
+                return value;
+
+            byte[] data=Convert.FromBase64String(value);
+            using(Aes aes=Aes.Create())
+            {
+                aes.Key=_key;
+                return Encoding.UTF8.GetString(aes.DecryptCbc(data.AsSpan(16),data.AsSpan(0,16)));
+            }
+        }
+
+        /// <summary>
+        /// Encrypts a value (AES, random IV written before the data, base 64). An empty value stays empty.
+        /// </summary>
+        public static string Encrypt(string value)
+        {
+            if(string.IsNullOrEmpty(value))
+                return value;
+
+            using(Aes aes=Aes.Create())
+            {
+                aes.Key=_key;
+                aes.GenerateIV();
+                byte[] data=aes.EncryptCbc(Encoding.UTF8.GetBytes(value),aes.IV);
+                byte[] result=new byte[16+data.Length];
+                aes.IV.CopyTo(result,0);
+                data.CopyTo(result,16);
+                return Convert.ToBase64String(result);
+            }
+        }
+
+        public static LicenceFile Load(string filename)
+        {
+            using(StreamReader reader=new StreamReader(filename))
+            {
+                return Load(reader);
+            }
+        }
+
+        public static LicenceFile Load(StreamReader reader)
+        {
+            DataContractJsonSerializer serializer=new DataContractJsonSerializer(typeof(LicenceFile));
+            LicenceFile value=(LicenceFile)serializer.ReadObject(reader.BaseStream);
+            value.Licences??=new List<LicenceUser>();
+            return value;
+        }
+
+        public void Save(string filename)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filename)));
+            using(FileStream stream=File.Create(filename))
+            {
+                new DataContractJsonSerializer(typeof(LicenceFile)).WriteObject(stream,this);
+            }
+        }
     }
 }

@@ -1067,4 +1067,392 @@ namespace BradaRa.Common.SourceData
 
         #endregion
     }
+    public sealed class DataEquipment
+    {
+        public string Camera
+        {
+            get; set;
+        }
+
+        public bool Default
+        {
+            get; set;
+        }
+
+        public bool DefaultSeestar
+        {
+            get; set;
+        }
+
+        public string Guide
+        {
+            get; set;
+        }
+
+        public string GuideCamera
+        {
+            get; set;
+        }
+
+        public long ID
+        {
+            get; set;
+        }
+
+        public string Mount
+        {
+            get; set;
+        }
+
+        public string Name
+        {
+            get; set;
+        }
+
+        public string System
+        {
+            get; set;
+        }
+
+        public string Tube
+        {
+            get; set;
+        }
+
+        #region Public methods
+
+        public DataEquipment Clone()
+        {
+            return (DataEquipment)this.MemberwiseClone();
+        }
+
+        public void Initialize(SQLiteDataReader reader)
+        {
+            this.ID = reader["EQU_ID"].FromDbLong();
+            this.Name = reader["EQU_NAME"].FromDbString();
+            this.Tube = reader["EQU_TUBE"].FromDbString();
+            this.Camera = reader["EQU_CAMERA"].FromDbString();
+            this.Guide = reader["EQU_GUIDE"].FromDbString();
+            this.GuideCamera = reader["EQU_GUIDECAMERA"].FromDbString();
+            this.Mount = reader["EQU_MOUNT"].FromDbString();
+            this.System = reader["EQU_SYSTEM"].FromDbString();
+            this.Default = reader["EQU_DEFAULT"].FromDbBool();
+            this.DefaultSeestar = reader["EQU_DEFAULTSEESTAR"].FromDbBool();
+        }
+
+        #endregion
+    }
+
+    public sealed class DataFileBias
+    {
+        public string File
+        {
+            get; set;
+        }
+
+        public long ID
+        {
+            get; set;
+        }
+
+        public DataNight Night
+        {
+            get; set;
+        }
+
+        public long NightID
+        {
+            get; set;
+        }
+
+        #region Public methods
+
+        public DataFileBias Clone()
+        {
+            DataFileBias value = (DataFileBias)this.MemberwiseClone();
+
+            value.Night = null;
+            if (this.Night is not null)
+            {
+                value.Night = this.Night.Clone();
+            }
+
+            return value;
+        }
+
+        public void Initialize(SQLiteDataReader reader, bool nightInfo = false, bool siteInfo = false, bool equipmentInfo = false)
+        {
+            this.File = reader["BIA_FILE"].FromDbString();
+            this.ID = reader["BIA_ID"].FromDbLong();
+            this.NightID = reader["NIG_ID"].FromDbLong();
+
+            if (nightInfo)
+            {
+                this.Night = new DataNight();
+                this.Night.Initialize(reader, siteInfo, equipmentInfo);
+            }
+        }
+
+        #endregion
+    }
+
+    public sealed class DataFileDark
+    {
+        public string File
+        {
+            get; set;
+        }
+
+        public long ID
+        {
+            get; set;
+        }
+
+        public DataNight Night
+        {
+            get; set;
+        }
+
+        public long NightID
+        {
+            get; set;
+        }
+
+        public long? Time
+        {
+            get; set;
+        }
+
+        #region Public methods
+
+        public DataFileDark Clone()
+        {
+            DataFileDark value = (DataFileDark)this.MemberwiseClone();
+
+            value.Night = null;
+            if (this.Night is not null)
+            {
+                value.Night = this.Night.Clone();
+            }
+
+            return value;
+        }
+
+        public void Initialize(SQLiteDataReader reader, bool nightInfo = false, bool siteInfo = false, bool equipmentInfo = false)
+        {
+            this.File = reader["DAR_FILE"].FromDbString();
+            this.ID = reader["DAR_ID"].FromDbLong();
+            this.Time = reader["DAR_TIME"].FromDbLongNullable();
+            this.NightID = reader["NIG_ID"].FromDbLong();
+
+            if (nightInfo)
+            {
+                this.Night = new DataNight();
+                this.Night.Initialize(reader, siteInfo, equipmentInfo);
+            }
+        }
+
+        #endregion
+    }
+
+    public sealed class DataFileFlat
+    {
+        public string Binning
+        {
+            get; set;
+        }
+
+        public string File
+        {
+            get; set;
+        }
+
+        public DataFilter Filter
+        {
+            get; set;
+        }
+
+        public string FilterID
+        {
+            get; set;
+        }
+
+        public long ID
+        {
+            get; set;
+        }
+
+        public DataNight Night
+        {
+            get; set;
+        }
+
+        public long NightID
+        {
+            get; set;
+        }
+
+        #region Public methods
+
+        public DataFileFlat Clone()
+        {
+            DataFileFlat value = (DataFileFlat)this.MemberwiseClone();
+
+            value.Night = null;
+            if (this.Night is not null)
+            {
+                value.Night = this.Night.Clone();
+            }
+
+            value.Filter = null;
+            if (this.Filter is not null)
+            {
+                value.Filter = this.Filter.Clone();
+            }
+
+            return value;
+        }
+
+        public void Initialize(SQLiteDataReader reader, bool filterInfo = false, bool nightInfo = false, bool siteInfo = false, bool equipmentInfo = false)
+        {
+            this.Binning = reader["FLA_BINNING"].FromDbString();
+            this.File = reader["FLA_FILE"].FromDbString();
+            this.ID = reader["FLA_ID"].FromDbLong();
+            this.NightID = reader["NIG_ID"].FromDbLong();
+            this.FilterID = reader["FIL_CODE"].FromDbString();
+
+            if (filterInfo && this.FilterID is not null)
+            {
+                this.Filter = new DataFilter();
+                this.Filter.Initialize(reader);
+            }
+
+            if (nightInfo)
+            {
+                this.Night = new DataNight();
+                this.Night.Initialize(reader, siteInfo, equipmentInfo);
+            }
+        }
+
+        #endregion
+    }
+
+    public sealed class DataFileLight
+    {
+        public string Binning
+        {
+            get; set;
+        }
+
+        public string File
+        {
+            get; set;
+        }
+
+        public DataFilter Filter
+        {
+            get; set;
+        }
+
+        public string FilterID
+        {
+            get; set;
+        }
+
+        public long? Gain
+        {
+            get; set;
+        }
+
+        public long ID
+        {
+            get; set;
+        }
+
+        public bool Ignore
+        {
+            get; set;
+        }
+
+        public long? ISO
+        {
+            get; set;
+        }
+
+        public long? Stack
+        {
+            get; set;
+        }
+
+        public bool Stacked
+        {
+            get; set;
+        }
+
+        public DataTarget Target
+        {
+            get; set;
+        }
+
+        public long TargetID
+        {
+            get; set;
+        }
+
+        public long? Temperature
+        {
+            get; set;
+        }
+
+        public long? Time
+        {
+            get; set;
+        }
+
+        #region Public methods
+
+        public DataFileLight Clone()
+        {
+            DataFileLight value = (DataFileLight)this.MemberwiseClone();
+
+            value.Target = null;
+            if (this.Target is not null)
+            {
+                value.Target = this.Target.Clone();
+            }
+
+            return value;
+        }
+
+        public void Initialize(SQLiteDataReader reader, bool filterInfo = false, bool targetInfo = false,
+            bool nightInfo = false, bool siteInfo = false, bool equipmentInfo = false)
+        {
+            this.Binning = reader["LIG_BINNING"].FromDbString();
+            this.File = reader["LIG_FILE"].FromDbString();
+            this.Gain = reader["LIG_GAIN"].FromDbLongNullable();
+            this.ID = reader["LIG_ID"].FromDbLong();
+            this.Ignore = reader["LIG_IGNORE"].FromDbBool();
+            this.ISO = reader["LIG_ISO"].FromDbLongNullable();
+            this.Stack = reader["LIG_STACK"].FromDbLongNullable();
+            this.Stacked = reader["LIG_STACKED"].FromDbBool();
+            this.Temperature = reader["LIG_TEMP"].FromDbLongNullable();
+            this.Time = reader["LIG_TIME"].FromDbLongNullable();
+            this.TargetID = reader["TAR_ID"].FromDbLong();
+            this.FilterID = reader["FIL_CODE"].FromDbString();
+
+            if (filterInfo && this.FilterID is not null)
+            {
+                this.Filter = new DataFilter();
+                this.Filter.Initialize(reader);
+            }
+
+            if (targetInfo)
+            {
+                this.Target = new DataTarget();
+                this.Target.Initialize(reader, nightInfo, siteInfo, equipmentInfo);
+            }
+        }
+
+        #endregion
+    }
 }

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace BradaRa.Client
+{
+    public partial class App : Application
+    {
+    }
+}
