@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.IO;
 using BradaRa.Client.ViewModels;
 using BradaRa.Client.ViewModels.Core;
 using BradaRa.Common.ReferentialData;

@@ -629,8 +629,8 @@ namespace BradaRa.Client.DataModels.Sources {
 				if(parameter is null || _results is null || _results.Count == 0) { return; }
 
 				List<IImageViewer> images = [ .. _results ];
-				var context = new ImageViewerDataModel(images, selected: parameter);
-				MainViewModel.Instance.PopupOpen<ImageViewerPopupViewModel>(parameter: context);
+				var context = new ImageViewerDataModel(images, parameter);
+				MainViewModel.Instance.PopupOpen<ImageViewerPopupViewModel>(null, context);
 			} catch(Exception exc) {
 				CoreMVVM.ShowError(exc);
 			}

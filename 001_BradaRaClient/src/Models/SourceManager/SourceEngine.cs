@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Text;
 using BradaRa.Common;
 using BradaRa.Client.DataModels;
+using BradaRa.Client.DataModels.Sources;
 using BradaRa.Client.Models.ReferentialManager;
 
 #endregion

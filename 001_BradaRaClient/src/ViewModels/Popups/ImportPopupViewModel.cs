@@ -2,6 +2,7 @@ using BradaRa.Client.DataModels;
 using BradaRa.Client.DataModels.Imports;
 using BradaRa.Client.DataModels.Sources;
 using BradaRa.Client.Models;
+using ReferentialManager = BradaRa.Client.Models.ReferentialManager;
 using BradaRa.Client.ViewModels.Core;
 using BradaRa.Common.SourceData;
 using System;

@@ -105,6 +105,11 @@ namespace BradaRa.Client.ViewModels.Popups
         }
 
         /// <summary>
+        /// Indique si la position GPS optionnelle est définie.
+        /// </summary>
+        public bool IsValid => _latitude.HasValue && _longitude.HasValue;
+
+        /// <summary>
         /// Permet de definir la latitude.
         /// </summary>
         public double? Latitude
@@ -553,7 +558,7 @@ namespace BradaRa.Client.ViewModels.Popups
                     Title = "Définir le répertoire de sauvegarde..."
                 };
 
-                if (_dlg.ShowDialog() == true && DataModels.AppSettingsDataModel.CheckSourcePath(_dlg.FolderName, true))
+                if (_dlg.ShowDialog() == true && Client.DataModels.AppSettingsDataModel.CheckSourcePath(_dlg.FolderName, true))
                 {
                     PathSave = _dlg.FolderName;
                 }
@@ -603,7 +608,7 @@ namespace BradaRa.Client.ViewModels.Popups
                     Title = "Définir le répertoire source.."
                 };
 
-                if (_dlg.ShowDialog() == true && DataModels.AppSettingsDataModel.CheckSourcePath(_dlg.FolderName, true))
+                if (_dlg.ShowDialog() == true && Client.DataModels.AppSettingsDataModel.CheckSourcePath(_dlg.FolderName, true))
                 {
                     PathSource = _dlg.FolderName;
                 }
