@@ -1,0 +1,107 @@
+using BradaRa.Client.DataModels;
+using BradaRa.Client.DataModels.Sources;
+using BradaRa.Client.Models.DataStructures;
+using BradaRa.Client.Models.SourceManager;
+using BradaRa.Client.ViewModels;
+using BradaRa.Client.ViewModels.Core;
+using BradaRa.Common.Licencing;
+using BradaRa.Common.SourceData;
+using Xunit;
+
+namespace BradaRa.Tests;
+
+public class StartTests : IDisposable
+{
+    private readonly string _dir = Directory.CreateTempSubdirectory("bradara").FullName;
+
+    public void Dispose() => Directory.Delete(_dir, true);
+
+    [Fact]
+    public void SettingsAndVersionsAreSavedAndLoadedBack()
+    {
+        string settingsFile = Path.Combine(_dir, "Datas", "AppSettings.dat");
+        new AppSettings { PathAstro = @"D:\Astro", PositionLatitude = 45.27, WorkTool = WorkAppList.Siril, PageNight = 40 }.Save(settingsFile);
+        AppSettings settings = AppSettings.Load(settingsFile);
+        Assert.Equal(@"D:\Astro", settings.PathAstro);
+        Assert.Equal(45.27, settings.PositionLatitude);
+        Assert.Null(settings.PositionLongitude);
+        Assert.Equal(WorkAppList.Siril, settings.WorkTool);
+        Assert.Equal(40, settings.PageNight);
+
+        string versionsFile = Path.Combine(_dir, "Datas", "Versions.dat");
+        new AppVersions { Database = "12", MediaNGC = "3" }.Save(versionsFile);
+        AppVersions versions = AppVersions.Load(versionsFile);
+        Assert.Equal("12", versions.Database);
+        Assert.Equal("3", versions.MediaNGC);
+        Assert.Equal("0", versions.MediaIC);
+
+        // First start: no file yet, the defaults
+        Assert.Null(AppSettings.Load(Path.Combine(_dir, "none.dat")).PathAstro);
+        Assert.Equal("0", AppVersions.Load(Path.Combine(_dir, "none.dat")).Database);
+    }
+
+    [Fact]
+    public void CommandLineNoInternet()
+    {
+        Assert.True(new ParametersDataModel([" -NoInternet "]).NoInternet);
+        Assert.False(new ParametersDataModel(["-internet"]).NoInternet);
+        Assert.False(new ParametersDataModel([]).NoInternet);
+    }
+
+    [Fact]
+    public void LicenceNotInTheEmbeddedListIsRefused()
+    {
+        string local = Path.Combine(MasterViewModel.RootPath, "Datas", "Licence.bal");
+        LicenceManagerDataModel manager = new LicenceManagerDataModel();
+        Assert.Empty(manager.GetGlobalLicence().Licences);
+
+        Assert.False(manager.SetLicence("astro@example.org", "0000-1111"));
+        Assert.False(manager.HaveLicence);
+        Assert.False(File.Exists(local));
+
+        // A local licence file is checked again against the embedded list at each start
+        LicenceFile file = new LicenceFile();
+        file.Licences.Add(new LicenceUser { Email = "astro@example.org", Licence = "0000-1111" });
+        file.Save(local);
+        try
+        {
+            Assert.False(new LicenceManagerDataModel().HaveLicence);
+        }
+        finally
+        {
+            File.Delete(local);
+        }
+    }
+
+    [Fact]
+    public void SourceToConvertOnlyWithTheLegacyLayout()
+    {
+        string legacy = Path.Combine(_dir, "Legacy");
+        Directory.CreateDirectory(Path.Combine(legacy, ".datas"));
+        File.WriteAllText(Path.Combine(legacy, ".datas", "settings.dat"), "{}");
+        using (SourceEngine engine = new SourceEngine(legacy))
+        {
+            Assert.True(engine.IsToConvert);
+        }
+
+        string current = Path.Combine(_dir, "Current");
+        Directory.CreateDirectory(current);
+        using (SourceEngine engine = new SourceEngine(current))
+        {
+            Assert.False(engine.IsToConvert);
+        }
+        Assert.True(File.Exists(Path.Combine(current, "Datas.db")));
+    }
+
+    [Fact]
+    public void FileNamesFollowTheImportTree()
+    {
+        using SourceEngine engine = new SourceEngine(_dir);
+        SourceNightDataModel night = new SourceNightDataModel(new DataNight { ID = 7, Date = new DateTime(2024, 8, 12) });
+
+        Assert.Equal(Path.Combine(_dir, "Bias", "2024", "2024-08-12", "7", "Bias_1.fit"), engine.GetFilename(FileCategories.Bias, "Bias_1.fit", night));
+        Assert.Equal(Path.Combine(_dir, "Flat", "2024", "2024-08-12", "7", "Flat_1.fit"), engine.GetFilename(FileCategories.Flat, "Flat_1.fit", night));
+        Assert.Equal(Path.Combine(_dir, "Global", "Bias", "3", "b.fit"), engine.GetFilename(FileCategories.GlobalBias, "b.fit", 3));
+        Assert.Equal(Path.Combine(_dir, "Global", "Dark", "3", "d.fit"), engine.GetFilename(FileCategories.GlobalDark, "d.fit", 3));
+    }
+}
