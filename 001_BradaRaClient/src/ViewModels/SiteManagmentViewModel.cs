@@ -102,7 +102,7 @@ namespace BradaRa.Client.ViewModels
             {
                 MainViewModel.Instance.LoadingStart();
                 _sites = new ObservableCollection<SourceSiteDataModel>();
-                Common.SourceData.DataSite[] sites = MainViewModel.Instance.Source.Commands.SiteList();
+                Common.SourceData.DataSite[] sites = MainViewModel.Instance.Source.Commands.SiteList().ToArray();
                 foreach ( Common.SourceData.DataSite site in sites ) _sites.Add(new SourceSiteDataModel(site));
                 OnPropertyChanged(nameof(Sites));
             }
