@@ -190,7 +190,7 @@ public sealed class DatabaseCommands : IDisposable
 
     public long ResultCountFilter(string targetName, long? catalogId, long? typeId, string constellationId, long? seasonId)
     {
-        return ReadTotal(GetSQL("ResultCountFilter", NamePattern(targetName), catalogId, typeId, constellationId, seasonId));
+        return ReadTotal(GetFilterSQL("ResultCountFilter", null, NamePattern(targetName), catalogId, typeId, constellationId, seasonId, null, null));
     }
 
     /// <summary>
@@ -234,8 +234,8 @@ public sealed class DatabaseCommands : IDisposable
     /// </summary>
     public List<DataResult> ResultListPageFilter(long page, long pageSize, string targetName, long? catalogId, long? typeId, string constellationId, long? seasonId)
     {
-        return ReadList<DataResult>(GetSQL("ResultListPageFilter", NamePattern(targetName), catalogId, typeId, constellationId, seasonId, page, pageSize),
-            (data, reader) => data.Initialize(reader, true));
+        string sqlText = GetFilterSQL("ResultListPageFilter", "ResultListPageOrder", NamePattern(targetName), catalogId, typeId, constellationId, seasonId, null, null, page, pageSize);
+        return ReadList<DataResult>(sqlText, (data, reader) => data.Initialize(reader, true));
     }
 
     public void ResultUpdate(DataResult data)
@@ -356,12 +356,13 @@ public sealed class DatabaseCommands : IDisposable
 
     public long ReferentialTargetCountFilter(string targetName, long? catalogId, long? typeId, string constellationId, long? seasonId, double? magnitudeMin, double? magnitudeMax)
     {
-        return ReadTotal(GetSQL("ReferentialTargetCountFilter", NamePattern(targetName), catalogId, typeId, constellationId, seasonId, magnitudeMin, magnitudeMax));
+        return ReadTotal(GetFilterSQL("ReferentialTargetCountFilter", null, NamePattern(targetName), catalogId, typeId, constellationId, seasonId, magnitudeMin, magnitudeMax));
     }
 
     public DataRefTarget ReferentialTargetDetail(string id)
     {
-        return ReadList<DataRefTarget>(GetSQL("ReferentialTargetDetail", id), (data, reader) => data.Initialize(reader, true, true, true, true, true, true)).FirstOrDefault();
+        string sqlText = _engine.FormatSQL(GetSQL("ReferentialTargetSelect") + GetSQL("ReferentialTargetDetail"), id);
+        return ReadList<DataRefTarget>(sqlText, (data, reader) => data.Initialize(reader, true, true, true, true, true, true)).FirstOrDefault();
     }
 
     /// <summary>
@@ -370,8 +371,9 @@ public sealed class DatabaseCommands : IDisposable
     public List<DataRefTarget> ReferentialTargetListPageFilter(long page, long pageSize, string targetName, long? catalogId, long? typeId, string constellationId, long? seasonId,
         double? magnitudeMin, double? magnitudeMax)
     {
-        return ReadList<DataRefTarget>(GetSQL("ReferentialTargetListPageFilter", NamePattern(targetName), catalogId, typeId, constellationId, seasonId, magnitudeMin, magnitudeMax,
-            page, pageSize), (data, reader) => data.Initialize(reader, true, true, true, true, true, true));
+        string sqlText = GetFilterSQL("ReferentialTargetSelect", "ReferentialTargetListPageFilter", NamePattern(targetName), catalogId, typeId, constellationId, seasonId,
+            magnitudeMin, magnitudeMax, page, pageSize);
+        return ReadList<DataRefTarget>(sqlText, (data, reader) => data.Initialize(reader, true, true, true, true, true, true));
     }
 
     public void ReferentialTypeAdd(DataRefType data)
@@ -478,6 +480,14 @@ public sealed class DatabaseCommands : IDisposable
             _engine.EndTransaction(TransactionStates.Rollback);
             throw;
         }
+    }
+
+    /// <summary>
+    /// SQL text of a query on the referential targets: its start, the TargetFilter and its end (none when null).
+    /// </summary>
+    private string GetFilterSQL(string start, string end, params object[] values)
+    {
+        return _engine.FormatSQL(GetSQL(start) + GetSQL("TargetFilter") + (end == null ? string.Empty : GetSQL(end)), values);
     }
 
     private string GetSQL(string name, params object[] values)

@@ -1,11 +1,3 @@
--- Values: target name pattern, catalog, type, constellation, season, magnitude min and max (NULL = any)
 SELECT COUNT(*) AS TOTAL
 FROM REF_TARGET T
 LEFT JOIN REF_CONSTELLATION O ON O.CON_ID = T.CON_ID
-WHERE ({0} IS NULL OR lower(T.TAR_ID) LIKE {0} OR lower(T.TAR_NAME) LIKE {0})
-  AND ({1} IS NULL OR T.CAT_ID = {1})
-  AND ({2} IS NULL OR T.TYP_ID = {2})
-  AND ({3} IS NULL OR T.CON_ID = {3})
-  AND ({4} IS NULL OR O.SEA_ID = {4})
-  AND ({5} IS NULL OR T.TAR_MAG >= {5})
-  AND ({6} IS NULL OR T.TAR_MAG <= {6})
