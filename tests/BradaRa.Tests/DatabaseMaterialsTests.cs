@@ -19,7 +19,7 @@ public class DatabaseMaterialsTests : IDisposable
 
     public DatabaseMaterialsTests()
     {
-        _engine.Open(Path.Combine(_dir, "Datas.db"), TransactionStrategies.ActiveReadSharedWrite, true);
+        _engine.Open(Path.Combine(_dir, "Datas.db"), TransactionStrategies.Optimist, true);
         foreach (string name in new[] { "Creation", "CreationReferences" })
         {
             using Stream stream = typeof(DatabaseCommands).Assembly.GetManifestResourceStream("BradaRa.Client.Assets.Database." + name + ".sql");
