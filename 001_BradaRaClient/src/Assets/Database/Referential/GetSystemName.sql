@@ -1,4 +1,4 @@
--- {0} : lower-cased name; the system name (TAR_ID) has no '-', '/' or ' '
+-- The lower-cased name given; the system name (TAR_ID) has no '-', '/' or ' '
 SELECT TAR_ID
 FROM REF_TARGET
 WHERE lower(TAR_ID) = replace(replace(replace({0}, '-', ''), '/', ''), ' ', '')
