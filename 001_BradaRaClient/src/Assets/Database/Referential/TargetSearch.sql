@@ -1,4 +1,4 @@
--- {0} : '%lower-cased search%'
+-- The search is given as '%lower-cased search%'
 SELECT T.*, 0 AS RESULT_COUNT,
        CA.CAT_NAME, CA.CAT_IMAGE, CA.CAT_DIR, CA.CAT_ORDER,
        TY.TYP_NAME
