@@ -1,0 +1,100 @@
+using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
+using BradaRa.Client.Models;
+using BradaRa.Common.RESTEngine;
+using BradaRa.Common.Updater;
+using BradaRa.Stubs;
+using Xunit;
+
+namespace BradaRa.Tests;
+
+// The update step, the forecast and the support upload against the stand-in server, started here on 127.0.0.1.
+public class ServicesTests : IDisposable
+{
+    private readonly string _dir = Directory.CreateTempSubdirectory("bradara").FullName;
+    private readonly StandInServer _server;
+
+    public ServicesTests()
+    {
+        _server = new StandInServer(Path.Combine(_dir, "server"));
+        RESTHelper.ServerAddress = $"http://127.0.0.1:{FreePort()}/";
+        _server.Start(RESTHelper.ServerAddress);
+    }
+
+    public void Dispose()
+    {
+        _server.Stop();
+        Directory.Delete(_dir, true);
+    }
+
+    private static int FreePort()
+    {
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    [Fact]
+    public void CompareVersionComparesEachNumber()
+    {
+        Assert.True(SystemBLL.CompareVersion("1.10", "1.9"));
+        Assert.False(SystemBLL.CompareVersion("1.9", "1.10"));
+        Assert.False(SystemBLL.CompareVersion("1.2", "1.2.0"));
+        Assert.False(SystemBLL.CompareVersion("0", "1.0.0.0"));
+    }
+
+    [Fact]
+    public async Task ForecastGivesHoursAndNightsFromToday()
+    {
+        RESTResult<BradaRa.Client.Models.Weather.WeatherDTO> result = await WeatherBLL.Forecast(45.2719444, 5.85888888, 7);
+
+        Assert.False(result.IsError, result.Exception?.ToString());
+        var weather = result.Result;
+        Assert.Equal(7 * 24, weather.Hourly.Times.Count);
+        Assert.Equal(DateTime.Today, weather.Hourly.Times[0]);
+        Assert.Equal(weather.Hourly.Times.Count, weather.Hourly.CloudCover.Count);
+        Assert.Equal(weather.Hourly.Times.Count, weather.Hourly.PrecipitationProbability.Count);
+        Assert.Equal(7, weather.Daily.Time.Count);
+        for (int i = 0; i < 7; i++)
+        {
+            Assert.Equal(DateTime.Today.AddDays(i), weather.Daily.Sunset[i].Date);
+            Assert.InRange((weather.Daily.Sunset[i] - weather.Daily.Sunrise[i]).TotalHours, 8, 16.5);
+        }
+        Assert.NotNull(weather.WeatherCurrent.Time);
+    }
+
+    [Fact]
+    public void SupportReceivesPackagedLogsAndMail()
+    {
+        string logs = Directory.CreateDirectory(Path.Combine(_dir, "Logs")).FullName;
+        File.WriteAllText(Path.Combine(logs, "BradaRa.log"), "une erreur");
+
+        Guid guid = Telemetry.PackageAndSendLogs(logs);
+        Telemetry.SendMailBug(guid, "Description du problème rencontré", "astro@example.org");
+
+        string received = Path.Combine(_server.SupportFolder, guid.ToString());
+        using (ZipArchive zip = ZipFile.OpenRead(Directory.GetFiles(received, "logs-*.zip").Single()))
+        using (StreamReader reader = new StreamReader(zip.GetEntry("BradaRa.log").Open()))
+        {
+            Assert.Equal("une erreur", reader.ReadToEnd());
+        }
+        string mail = File.ReadAllText(Path.Combine(received, "mail-bug.txt"));
+        Assert.Contains("astro@example.org", mail);
+        Assert.Contains("Description du problème rencontré", mail);
+    }
+
+    [Fact]
+    public async Task ServicesFailCleanlyWhenTheServerIsDown()
+    {
+        _server.Stop();
+
+        Assert.True((await SystemBLL.GetUpdateInfos()).IsError);
+        Assert.True((await SystemBLL.DownloadAndExtractImages(RESTHelper.ServerAddress + "update/files/MediaNGC.zip", _dir)).IsError);
+        Assert.True((await WeatherBLL.Forecast(45, 5, 7)).IsError);
+        // The support calls of the assistance screen report the failure by an exception, which it shows
+        Assert.ThrowsAny<Exception>(() => Telemetry.PackageAndSendLogs(_dir));
+    }
+}
