@@ -1,5 +1,8 @@
 // Stand-in for the BradaRa update server: answers the update definition built from the files its folder holds
-// (the referential Database.db and one media zip per media folder, under Medias) and serves those files. It holds no
+// (the referential Database.db, built by ReferentialDatabaseBuilder when missing, and one media zip per media folder,
+// under Medias) and serves those files. The media zips hold a blank placeholder image for each catalogue and for each
+// designation of the targets of Database.db (Messier/M1.jpg, NGC/NGC1952.jpg...; Catalogs and Messier go in the general
+// media) and for each image it names. The database version is its REF_Version, a zip's version its date. It holds no
 // application update and no auto updater: their version is "0" and their address empty.
 
 using System.IO.Compression;
@@ -18,6 +21,16 @@ public sealed class UpdateStandIn
     /// </summary>
     private static readonly byte[] PLACEHOLDER = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAEAAAABACAAAAACPAi4CAAAAKUlEQVR42u3MQREAAAwCIPuX1hD77SAA6VEEAoFAIBAIBAKBQCAQfA8Gpwvw4qrwDDIAAAAASUVORK5CYII=");
 
+    private const string IMAGES = @"
+        SELECT 'Catalogs/' || CAT_DIR || '.jpg' FROM REF_CATALOG
+        UNION SELECT 'Messier/' || TAR_MESSIER || '.jpg' FROM REF_TARGET WHERE TAR_MESSIER IS NOT NULL
+        UNION SELECT 'NGC/' || TAR_NGC || '.jpg' FROM REF_TARGET WHERE TAR_NGC IS NOT NULL
+        UNION SELECT 'IC/' || TAR_IC || '.jpg' FROM REF_TARGET WHERE TAR_IC IS NOT NULL
+        UNION SELECT 'Caldwell/' || TAR_CALDWELL || '.jpg' FROM REF_TARGET WHERE TAR_CALDWELL IS NOT NULL
+        UNION SELECT 'SH2/' || TAR_SH2 || '.jpg' FROM REF_TARGET WHERE TAR_SH2 IS NOT NULL
+        UNION SELECT TAR_IMAGE FROM REF_TARGET WHERE TAR_IMAGE IS NOT NULL
+        UNION SELECT CAT_IMAGE FROM REF_CATALOG WHERE CAT_IMAGE IS NOT NULL";
+
     private readonly string _folder;
 
     public UpdateStandIn(string folder)
@@ -30,18 +43,21 @@ public sealed class UpdateStandIn
     private string MediasFolder => Path.Combine(_folder, "Medias");
 
     /// <summary>
-    /// Builds the files it lacks : the media zips, with a blank image for each image the database names
+    /// Builds the files it lacks : Database.db and the media zips
     /// </summary>
     public void Prepare()
     {
         Directory.CreateDirectory(MediasFolder);
+        if (!System.IO.File.Exists(DatabaseFile))
+            ReferentialDatabaseBuilder.Build(DatabaseFile);
         if (MEDIAS.All(m => System.IO.File.Exists(Path.Combine(MediasFolder, m + ".zip"))))
             return;
 
-        Dictionary<string, ZipArchive> zips = MEDIAS.ToDictionary(m => m, m => ZipFile.Open(Path.Combine(MediasFolder, m + ".zip"), ZipArchiveMode.Create));
+        Dictionary<string, ZipArchive> zips = MEDIAS.ToDictionary(m => m, m => new ZipArchive(System.IO.File.Create(Path.Combine(MediasFolder, m + ".zip")), ZipArchiveMode.Create));
+        HashSet<string> entries = new HashSet<string>();
         try
         {
-            foreach (string image in DatabaseImages())
+            foreach (string image in Query(IMAGES))
             {
                 // "Datas\NGC\NGC7000.jpg" : extracted by the client into its Datas folder
                 List<string> parts = image.Split('/', '\\').Where(p => p.Length > 0).ToList();
@@ -51,7 +67,7 @@ public sealed class UpdateStandIn
                     continue;
                 string media = "Media" + parts[0].ToUpperInvariant() switch { "CALDWELL" => "Caldwell", "IC" => "IC", "NGC" => "NGC", "SH2" => "SH2", _ => "General" };
                 string entry = string.Join("/", parts);
-                if (zips[media].GetEntry(entry) == null)
+                if (entries.Add(entry))
                 {
                     using Stream stream = zips[media].CreateEntry(entry).Open();
                     stream.Write(PLACEHOLDER);
@@ -66,7 +82,7 @@ public sealed class UpdateStandIn
     }
 
     /// <summary>
-    /// Definition of the updates : the version of each file is its date
+    /// Definition of the updates
     /// </summary>
     public void Definition(HttpListenerContext context)
     {
@@ -75,7 +91,7 @@ public sealed class UpdateStandIn
         {
             ["app"] = new { version = "0", url = "" },
             ["autoUpdater"] = new { version = "0", url = "" },
-            ["database"] = new { version = System.IO.File.GetLastWriteTimeUtc(DatabaseFile).ToString("yyyyMMddHH"), url = files + "Database.db" },
+            ["database"] = new { version = Query("SELECT PAR_VALUE FROM REF_PARAMETER WHERE PAR_ID = 'REF_Version'").Single(), url = files + "Database.db" },
         };
         foreach (string media in MEDIAS)
         {
@@ -103,23 +119,16 @@ public sealed class UpdateStandIn
     }
 
     /// <summary>
-    /// Images named by the referential database (targets and catalogues)
+    /// First column of a query on the referential database
     /// </summary>
-    private List<string> DatabaseImages()
+    private List<string> Query(string sql)
     {
-        List<string> images = new List<string>();
-        if (!System.IO.File.Exists(DatabaseFile))
-            return images;
-
+        List<string> values = new List<string>();
         using DatabaseEngine engine = new DatabaseEngine();
         engine.Open(DatabaseFile, TransactionStrategies.Optimist, false);
-        foreach (string sql in new[] { "SELECT TAR_IMAGE FROM REF_TARGET", "SELECT CAT_IMAGE FROM REF_CATALOG" })
-        {
-            using var reader = engine.GetReader(sql);
-            while (reader.Read())
-                if (!reader.IsDBNull(0))
-                    images.Add(reader.GetString(0));
-        }
-        return images;
+        using var reader = engine.GetReader(sql);
+        while (reader.Read())
+            values.Add(reader.GetString(0));
+        return values;
     }
 }

@@ -2,6 +2,7 @@ using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using BradaRa.Client.Models;
+using BradaRa.Client.Models.ReferentialManager;
 using BradaRa.Common.RESTEngine;
 using BradaRa.Common.Updater;
 using BradaRa.Stubs;
@@ -35,6 +36,44 @@ public class ServicesTests : IDisposable
         int port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
         return port;
+    }
+
+    [Fact]
+    public async Task UpdateStepDownloadsDatabaseAndMedias()
+    {
+        long downloaded = 0;
+        ProgressChangedHandler progress = (total, bytes, percent) => downloaded = bytes;
+        SystemBLL.Service.ProgressChanged += progress;
+        try
+        {
+            RESTResult<UpdaterDefinitionDTO> infos = await SystemBLL.GetUpdateInfos();
+            Assert.False(infos.IsError, infos.Exception?.ToString());
+            UpdaterDefinitionDTO definition = infos.Result;
+            Assert.False(SystemBLL.CompareVersion(definition.App.Version, "1.0.0"));
+
+            string datas = Directory.CreateDirectory(Path.Combine(_dir, "client", "Datas")).FullName;
+            string database = Path.Combine(datas, "Database.db");
+            Assert.False((await SystemBLL.DownloadDatabase(definition.Database.Url, database)).IsError);
+            Assert.Equal(new FileInfo(database).Length, downloaded);
+            string ngc;
+            using (ReferentialEngine referential = new ReferentialEngine(database))
+            {
+                Assert.Equal(definition.Database.Version, referential.Commands.GetParameter("REF_Version"));
+                ngc = referential.Commands.TargetList().First(t => t.NGC != null).NGC;
+            }
+
+            foreach (UpdaterItemDTO media in new[] { definition.MediaGeneral, definition.MediaCaldwell, definition.MediaIC, definition.MediaNGC, definition.MediaSH2 })
+            {
+                Assert.False((await SystemBLL.DownloadAndExtractImages(media.Url, datas)).IsError);
+            }
+            Assert.All(new[] { "Catalogs", "Messier", "Caldwell", "IC", "NGC", "SH2" }, dir => Assert.True(Directory.Exists(Path.Combine(datas, dir)), dir));
+            Assert.True(File.Exists(Path.Combine(datas, "NGC", ngc + ".jpg")));
+            Assert.False((await SystemBLL.DownloadAndExtractUpdater(definition.AutoUpdater.Url, Path.Combine(_dir, "client", "Updater"))).IsError);
+        }
+        finally
+        {
+            SystemBLL.Service.ProgressChanged -= progress;
+        }
     }
 
     [Fact]
