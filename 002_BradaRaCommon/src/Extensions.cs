@@ -127,6 +127,14 @@ namespace BradaRa.Common
             return false;
         }
 
+        /// <summary>
+        /// Same day, whatever the time.
+        /// </summary>
+        public static bool IsSameDate(this DateTime date, DateTime other)
+        {
+            return date.Date == other.Date;
+        }
+
         public static long ToDbDate(this DateTime date)
         {
             return long.Parse(date.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
