@@ -285,7 +285,7 @@ namespace BradaRa.Client.ViewModels.Popups
         private void ProcessSourceDark(ImportCategoryDataModel category, SourceNightDataModel night)
         {
             string pathAstro = Path.Combine(MainViewModel.Instance.Settings.PathAstro, "Dark");
-            foreach (var pose in category.Items)
+            foreach (ImportPoseDataModel pose in category.Items)
             {
                 foreach (var file in pose.Files)
                 {
@@ -408,7 +408,7 @@ namespace BradaRa.Client.ViewModels.Popups
         private void ProcessSourceGlobalDark(ImportCategoryDataModel category, SourceEquipmentDataModel equipment)
         {
             string pathAstro = Path.Combine(MainViewModel.Instance.Settings.PathAstro, "Global", "Dark");
-            foreach (var pose in category.Items)
+            foreach (ImportPoseDataModel pose in category.Items)
             {
                 foreach (var file in pose.Files)
                 {
@@ -450,9 +450,9 @@ namespace BradaRa.Client.ViewModels.Popups
 
         private void ProcessSourceLight(ImportCategoryDataModel category, SourceNightDataModel night)
         {
-            foreach (var target in category.Items)
+            foreach (ImportTargetDataModel target in category.Items)
             {
-                foreach (var pose in target.Items)
+                foreach (ImportPoseDataModel pose in target.Items)
                 {
                     // Fichiers
                     foreach (var file in pose.Files)
@@ -503,9 +503,9 @@ namespace BradaRa.Client.ViewModels.Popups
 
         private void ProcessSourceMosaic(ImportCategoryDataModel category, SourceNightDataModel night)
         {
-            foreach (var target in category.Items)
+            foreach (ImportTargetDataModel target in category.Items)
             {
-                foreach (var mosaic in target.Items)
+                foreach (ImportMosaicDataModel mosaic in target.Items)
                 {
                     foreach (var pose in mosaic.Poses)
                     {
@@ -559,7 +559,7 @@ namespace BradaRa.Client.ViewModels.Popups
 
         private void ProcessSourceResult(ImportCategoryDataModel category, SourceNightDataModel night)
         {
-            foreach (var target in category.Items)
+            foreach (ImportTargetDataModel target in category.Items)
             {
                 foreach (var file in target.Files)
                 {
@@ -597,7 +597,7 @@ namespace BradaRa.Client.ViewModels.Popups
 
         private void ProcessSourceVideo(ImportCategoryDataModel category, SourceNightDataModel night)
         {
-            foreach (var target in category.Items)
+            foreach (ImportTargetDataModel target in category.Items)
             {
                 foreach (var file in target.Files)
                 {
