@@ -375,7 +375,7 @@ namespace BradaRa.Client.ViewModels.Popups
                 SetMessageFile(file.Name);
 
                 // Référencement
-                DataFileGlobalBias bias = MainViewModel.Instance.Source.Commands.GlobalBiasDetailAllByFile(file.Name);
+                DataGlobalBias bias = MainViewModel.Instance.Source.Commands.GlobalBiasDetailAllByFile(file.Name);
                 if (bias == null)
                 {
                     MainViewModel.Instance.Source.Commands.GlobalBiasAdd(equipment.ID, file.Name);
@@ -417,7 +417,7 @@ namespace BradaRa.Client.ViewModels.Popups
                     SetMessageFile(file.Name);
 
                     // Référencement
-                    DataFileGlobalDark dark = MainViewModel.Instance.Source.Commands.GlobalDarkDetailAllByFile(file.Name);
+                    DataGlobalDark dark = MainViewModel.Instance.Source.Commands.GlobalDarkDetailAllByFile(file.Name);
                     if (dark == null)
                     {
                         MainViewModel.Instance.Source.Commands.GlobalDarkAdd(equipment.ID, file.Name, pose.Pose);

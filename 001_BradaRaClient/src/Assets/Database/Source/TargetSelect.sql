@@ -1,0 +1,8 @@
+-- Arguments: target, night, name (any when NULL)
+SELECT T.*, N.*, S.*, E.*
+FROM TARGET T
+JOIN NIGHT N ON N.NIG_ID = T.NIG_ID
+LEFT JOIN SITE S ON S.SIT_ID = N.SIT_ID
+LEFT JOIN EQUIPMENT E ON E.EQU_ID = N.EQU_ID
+WHERE ({0} IS NULL OR T.TAR_ID = {0}) AND ({1} IS NULL OR T.NIG_ID = {1}) AND ({2} IS NULL OR lower(T.TAR_NAME) = lower({2}))
+ORDER BY T.TAR_NAME;
