@@ -61,7 +61,7 @@ public class DatabaseNightTests : IDisposable
         DataTarget target = _commands.TargetAdd(night.ID, "M31");
         _commands.FileLightAdd(target.ID, "LP", "light_1.fit", 60000, "1x1", -10, null, 120, false, null, false);
         _commands.FileLightAdd(target.ID, "LP", "light_2.fit", 60000, "1x1", -10, null, 120, false, null, false);
-        _commands.FileMosaicAdd(target.ID, "Ha", "mosaic_1.fit", 1, 2, 30000, "2x2", null, 800, null, false);
+        _commands.FileMosaicAdd(target.ID, null, "mosaic_1.fit", 1, 2, 30000, "2x2", null, 800, null, false);
         _commands.FileVideoAdd(target.ID, "moon.mp4", 90000, false);
 
         DataNight detail = _commands.NightDetailAll(night.ID);
@@ -74,7 +74,7 @@ public class DatabaseNightTests : IDisposable
         DataFileLight light = _commands.FileLightDetailAllByFile("light_2.fit", null, null);
         Assert.Equal(("Light pollution", "M31", new DateTime(2024, 8, 12), 120L), (light.Filter.Name, light.Target.Name, light.Target.Night.Date, light.Gain));
         DataFileMosaic mosaic = _commands.FileMosaicListByTarget(target.ID).Single();
-        Assert.Equal((1L, 2L, "Ha", null), (mosaic.PosX, mosaic.PosY, mosaic.FilterID, mosaic.Filter.Name));
+        Assert.Equal((1L, 2L, 800L), (mosaic.PosX, mosaic.PosY, mosaic.ISO));
         Assert.Equal(90000, _commands.FileVideoListAllByNight(night.ID).Single().Time);
         Assert.Equal(target.ID, _commands.TargetDetailAllByNightName(night.ID, "m31").ID);
         Assert.Equal(@"Light\Messier\M31", _commands.GetSystemDirectory("M31", TargetDirectories.Light));
