@@ -20,7 +20,7 @@ public class DatabaseNightTests : IDisposable
 
     public DatabaseNightTests()
     {
-        _engine.Open(Path.Combine(_dir, "Datas.db"), TransactionStrategies.Pessimistic, true);
+        _engine.Open(Path.Combine(_dir, "Datas.db"), TransactionStrategies.Optimist, true);
         foreach (string name in new[] { "Creation", "CreationReferences" })
         {
             using Stream stream = typeof(DatabaseCommands).Assembly.GetManifestResourceStream("BradaRa.Client.Assets.Database." + name + ".sql");
@@ -40,7 +40,6 @@ public class DatabaseNightTests : IDisposable
     {
         _commands.Dispose();
         _engine.Dispose();
-        SQLiteConnection.ClearAllPools();
         Directory.Delete(_dir, true);
     }
 

@@ -41,27 +41,17 @@ public sealed class DatabaseCommands : IDisposable
 
     public List<DataNight> FindEmptyNight()
     {
-        return ReadList<DataNight>("FindEmptyNight", (night, reader) => night.Initialize(reader));
+        return ReadList<DataNight>(GetSQL("FindEmptyNight"), (night, reader) => night.Initialize(reader));
     }
 
     public DataNight NightAdd(long? siteId, long? equipmentId, DateTime date, string title, string description)
     {
-        return NightDetail(ExecuteInsert("NightAdd", siteId, equipmentId, date, title, description));
+        return NightDetail(_engine.ExecuteInsert(GetSQL("NightAdd", siteId, equipmentId, date, title, description)));
     }
 
     public long NightCountFilter(string targetName, DateTime? dateMin, DateTime? dateMax, long? siteId, long? equipmentId, long? catalogId, long? targetTypeId)
     {
-        string sqlText = _engine.FormatSQL(GetSQL("NightCountFilter"), targetName, dateMin, dateMax, siteId, equipmentId, catalogId, targetTypeId);
-
-        using (SQLiteDataReader reader = _engine.GetReader(sqlText))
-        {
-            if (reader.Read() == true)
-            {
-                return reader["TOTAL"].FromDbLong();
-            }
-        }
-
-        return 0;
+        return ReadTotal(GetSQL("NightCountFilter", targetName, dateMin, dateMax, siteId, equipmentId, catalogId, targetTypeId));
     }
 
     /// <summary>
@@ -69,22 +59,22 @@ public sealed class DatabaseCommands : IDisposable
     /// </summary>
     public void NightDelete(long nightId)
     {
-        Execute("NightDelete", nightId);
+        _engine.Execute(GetSQL("NightDelete", nightId));
     }
 
     public DataNight NightDetail(long nightId)
     {
-        return ReadOne<DataNight>("NightDetail", (night, reader) => night.Initialize(reader), nightId);
+        return ReadList<DataNight>(GetSQL("NightDetail", nightId), (night, reader) => night.Initialize(reader)).FirstOrDefault();
     }
 
     public DataNight NightDetailAll(long nightId)
     {
-        return ReadOne<DataNight>("NightDetail", (night, reader) => night.Initialize(reader, true, true, true), nightId);
+        return ReadList<DataNight>(GetSQL("NightDetail", nightId), (night, reader) => night.Initialize(reader, true, true, true)).FirstOrDefault();
     }
 
     public List<DataNight> NightList()
     {
-        return ReadList<DataNight>("NightList", (night, reader) => night.Initialize(reader));
+        return ReadList<DataNight>(GetSQL("NightList"), (night, reader) => night.Initialize(reader));
     }
 
     /// <summary>
@@ -92,8 +82,8 @@ public sealed class DatabaseCommands : IDisposable
     /// </summary>
     public List<DataNight> NightListPageFilter(long page, long pageSize, string targetName, DateTime? dateMin, DateTime? dateMax, long? siteId, long? equipmentId, long? catalogId, long? targetTypeId)
     {
-        return ReadList<DataNight>("NightListPageFilter", (night, reader) => night.Initialize(reader, true, true, true),
-            page, pageSize, targetName, dateMin, dateMax, siteId, equipmentId, catalogId, targetTypeId);
+        string sqlText = GetSQL("NightListPageFilter", page, pageSize, targetName, dateMin, dateMax, siteId, equipmentId, catalogId, targetTypeId);
+        return ReadList<DataNight>(sqlText, (night, reader) => night.Initialize(reader, true, true, true));
     }
 
     /// <summary>
@@ -101,7 +91,7 @@ public sealed class DatabaseCommands : IDisposable
     /// </summary>
     public void NightMerge(long sourceId, long destinationId)
     {
-        Execute("NightMerge", sourceId, destinationId);
+        _engine.Execute(GetSQL("NightMerge", sourceId, destinationId));
     }
 
     /// <summary>
@@ -109,26 +99,26 @@ public sealed class DatabaseCommands : IDisposable
     /// </summary>
     public List<DataNight> NightSearch(DateTime date, long? siteId, long? equipmentId)
     {
-        return ReadList<DataNight>("NightSearchSame", (night, reader) => night.Initialize(reader, true, true), date, siteId, equipmentId);
+        return ReadList<DataNight>(GetSQL("NightSearchSame", date, siteId, equipmentId), (night, reader) => night.Initialize(reader, true, true));
     }
 
     public List<DataNight> NightSearch(DateTime? dateMin, DateTime? dateMax, long? siteId, long? equipmentId, string title, string targetName)
     {
-        return ReadList<DataNight>("NightSearch", (night, reader) => night.Initialize(reader, true, true), dateMin, dateMax, siteId, equipmentId, title, targetName);
+        return ReadList<DataNight>(GetSQL("NightSearch", dateMin, dateMax, siteId, equipmentId, title, targetName), (night, reader) => night.Initialize(reader, true, true));
     }
 
     public DataNightSummary NightsSummary()
     {
-        return ReadOne<DataNightSummary>("NightsSummary", (summary, reader) => summary.Initialize(reader));
+        return ReadList<DataNightSummary>(GetSQL("NightsSummary"), (summary, reader) => summary.Initialize(reader)).FirstOrDefault();
     }
 
     public List<DataNightTargetSummary> NightTargetListSummary(long nightId)
     {
-        List<DataNightTargetSummary> list = ReadList<DataNightTargetSummary>("NightTargetListSummary", (target, reader) => target.Initialize(reader), nightId);
+        List<DataNightTargetSummary> list = ReadList<DataNightTargetSummary>(GetSQL("NightTargetListSummary", nightId), (target, reader) => target.Initialize(reader));
 
         foreach (DataNightTargetSummary target in list)
         {
-            target.Poses = ReadList<DataNightTargetSummaryItem>("NightTargetListSummaryPoses", (pose, reader) => pose.Initialize(reader, true), nightId, target.ID);
+            target.Poses = ReadList<DataNightTargetSummaryItem>(GetSQL("NightTargetListSummaryPoses", nightId, target.ID), (pose, reader) => pose.Initialize(reader, true));
         }
 
         return list;
@@ -136,7 +126,7 @@ public sealed class DatabaseCommands : IDisposable
 
     public void NightUpdate(DataNight night)
     {
-        Execute("NightUpdate", night.ID, night.Date, night.Title, night.Description, night.SiteID, night.EquipmentID);
+        _engine.Execute(GetSQL("NightUpdate", night.ID, night.Date, night.Title, night.Description, night.SiteID, night.EquipmentID));
     }
 
     #endregion
@@ -145,12 +135,12 @@ public sealed class DatabaseCommands : IDisposable
 
     public List<DataTarget> FindEmptyTarget()
     {
-        return ReadList<DataTarget>("FindEmptyTarget", (target, reader) => target.Initialize(reader, true));
+        return ReadList<DataTarget>(GetSQL("FindEmptyTarget"), (target, reader) => target.Initialize(reader, true));
     }
 
     public DataTarget TargetAdd(long nightId, string name)
     {
-        return TargetDetail(ExecuteInsert("TargetAdd", nightId, name));
+        return TargetDetail(_engine.ExecuteInsert(GetSQL("TargetAdd", nightId, name)));
     }
 
     /// <summary>
@@ -158,32 +148,32 @@ public sealed class DatabaseCommands : IDisposable
     /// </summary>
     public void TargetDelete(long targetId)
     {
-        Execute("TargetDelete", targetId);
+        _engine.Execute(GetSQL("TargetDelete", targetId));
     }
 
     public DataTarget TargetDetail(long targetId)
     {
-        return ReadOne<DataTarget>("TargetSelect", (target, reader) => target.Initialize(reader), targetId, null, null);
+        return ReadList<DataTarget>(GetSQL("TargetSelect", targetId, null, null), (target, reader) => target.Initialize(reader)).FirstOrDefault();
     }
 
     public DataTarget TargetDetailAll(long targetId)
     {
-        return ReadOne<DataTarget>("TargetSelect", (target, reader) => target.Initialize(reader, true, true, true), targetId, null, null);
+        return ReadList<DataTarget>(GetSQL("TargetSelect", targetId, null, null), (target, reader) => target.Initialize(reader, true, true, true)).FirstOrDefault();
     }
 
     public DataTarget TargetDetailAllByNightName(long nightId, string name)
     {
-        return ReadOne<DataTarget>("TargetSelect", (target, reader) => target.Initialize(reader, true, true, true), null, nightId, name);
+        return ReadList<DataTarget>(GetSQL("TargetSelect", null, nightId, name), (target, reader) => target.Initialize(reader, true, true, true)).FirstOrDefault();
     }
 
     public DataTarget TargetDetailByNightName(long nightId, string name)
     {
-        return ReadOne<DataTarget>("TargetSelect", (target, reader) => target.Initialize(reader), null, nightId, name);
+        return ReadList<DataTarget>(GetSQL("TargetSelect", null, nightId, name), (target, reader) => target.Initialize(reader)).FirstOrDefault();
     }
 
     public List<DataTarget> TargetListByNight(long nightId)
     {
-        return ReadList<DataTarget>("TargetSelect", (target, reader) => target.Initialize(reader), null, nightId, null);
+        return ReadList<DataTarget>(GetSQL("TargetSelect", null, nightId, null), (target, reader) => target.Initialize(reader));
     }
 
     #endregion
@@ -192,94 +182,98 @@ public sealed class DatabaseCommands : IDisposable
 
     public DataFileBias FileBiasAdd(long nightId, string file)
     {
-        return new DataFileBias() { ID = ExecuteInsert("FileBiasAdd", nightId, file), NightID = nightId, File = file };
+        long id = _engine.ExecuteInsert(GetSQL("FileBiasAdd", nightId, file));
+        return new DataFileBias() { ID = id, NightID = nightId, File = file };
     }
 
     public void FileBiasDelete(long id)
     {
-        Execute("FileBiasDelete", id);
+        _engine.Execute(GetSQL("FileBiasDelete", id));
     }
 
     public DataFileBias FileBiasDetailAllByFile(string file, long? nightId)
     {
-        return ReadOne<DataFileBias>("FileBiasSelect", (bias, reader) => bias.Initialize(reader, true, true, true), file, nightId);
+        return ReadList<DataFileBias>(GetSQL("FileBiasSelect", file, nightId), (bias, reader) => bias.Initialize(reader, true, true, true)).FirstOrDefault();
     }
 
     public DataFileBias FileBiasDetailByFile(string file, long? nightId = null)
     {
-        return ReadOne<DataFileBias>("FileBiasSelect", (bias, reader) => bias.Initialize(reader), file, nightId);
+        return ReadList<DataFileBias>(GetSQL("FileBiasSelect", file, nightId), (bias, reader) => bias.Initialize(reader)).FirstOrDefault();
     }
 
     public List<DataFileBias> FileBiasListAllByNight(long nightId)
     {
-        return ReadList<DataFileBias>("FileBiasSelect", (bias, reader) => bias.Initialize(reader, true, true, true), null, nightId);
+        return ReadList<DataFileBias>(GetSQL("FileBiasSelect", null, nightId), (bias, reader) => bias.Initialize(reader, true, true, true));
     }
 
     public DataFileDark FileDarkAdd(long nightId, string file, long? time)
     {
-        return new DataFileDark() { ID = ExecuteInsert("FileDarkAdd", nightId, file, time), NightID = nightId, File = file, Time = time };
+        long id = _engine.ExecuteInsert(GetSQL("FileDarkAdd", nightId, file, time));
+        return new DataFileDark() { ID = id, NightID = nightId, File = file, Time = time };
     }
 
     public void FileDarkDelete(long id)
     {
-        Execute("FileDarkDelete", id);
+        _engine.Execute(GetSQL("FileDarkDelete", id));
     }
 
     public DataFileDark FileDarkDetailAllByFile(string file, long? nightId)
     {
-        return ReadOne<DataFileDark>("FileDarkSelect", (dark, reader) => dark.Initialize(reader, true, true, true), file, nightId);
+        return ReadList<DataFileDark>(GetSQL("FileDarkSelect", file, nightId), (dark, reader) => dark.Initialize(reader, true, true, true)).FirstOrDefault();
     }
 
     public DataFileDark FileDarkDetailByFile(string file, long? nightId = null)
     {
-        return ReadOne<DataFileDark>("FileDarkSelect", (dark, reader) => dark.Initialize(reader), file, nightId);
+        return ReadList<DataFileDark>(GetSQL("FileDarkSelect", file, nightId), (dark, reader) => dark.Initialize(reader)).FirstOrDefault();
     }
 
     public List<DataFileDark> FileDarkListAllByNight(long nightId)
     {
-        return ReadList<DataFileDark>("FileDarkSelect", (dark, reader) => dark.Initialize(reader, true, true, true), null, nightId);
+        return ReadList<DataFileDark>(GetSQL("FileDarkSelect", null, nightId), (dark, reader) => dark.Initialize(reader, true, true, true));
     }
 
     public void FileDarkUpdate(DataFileDark dark)
     {
-        Execute("FileDarkUpdate", dark.ID, dark.File, dark.Time, dark.NightID);
+        _engine.Execute(GetSQL("FileDarkUpdate", dark.ID, dark.File, dark.Time, dark.NightID));
     }
 
     public DataFileFlat FileFlatAdd(long nightId, string file, string filterCode, string binning)
     {
-        return new DataFileFlat() { ID = ExecuteInsert("FileFlatAdd", nightId, file, filterCode, binning), NightID = nightId, File = file, FilterID = filterCode, Binning = binning };
+        long id = _engine.ExecuteInsert(GetSQL("FileFlatAdd", nightId, file, filterCode, binning));
+        return new DataFileFlat() { ID = id, NightID = nightId, File = file, FilterID = filterCode, Binning = binning };
     }
 
     public void FileFlatDelete(long id)
     {
-        Execute("FileFlatDelete", id);
+        _engine.Execute(GetSQL("FileFlatDelete", id));
     }
 
     public DataFileFlat FileFlatDetailAllByFile(string file, long? nightId)
     {
-        return ReadOne<DataFileFlat>("FileFlatSelect", (flat, reader) => flat.Initialize(reader, true, true, true, true), file, nightId);
+        return ReadList<DataFileFlat>(GetSQL("FileFlatSelect", file, nightId), (flat, reader) => flat.Initialize(reader, true, true, true, true)).FirstOrDefault();
     }
 
     public DataFileFlat FileFlatDetailByFile(string file, long? nightId = null)
     {
-        return ReadOne<DataFileFlat>("FileFlatSelect", (flat, reader) => flat.Initialize(reader), file, nightId);
+        return ReadList<DataFileFlat>(GetSQL("FileFlatSelect", file, nightId), (flat, reader) => flat.Initialize(reader)).FirstOrDefault();
     }
 
     public List<DataFileFlat> FileFlatListAllByNight(long nightId)
     {
-        return ReadList<DataFileFlat>("FileFlatSelect", (flat, reader) => flat.Initialize(reader, true, true, true, true), null, nightId);
+        return ReadList<DataFileFlat>(GetSQL("FileFlatSelect", null, nightId), (flat, reader) => flat.Initialize(reader, true, true, true, true));
     }
 
     public void FileFlatUpdate(DataFileFlat flat)
     {
-        Execute("FileFlatUpdate", flat.ID, flat.File, flat.FilterID, flat.Binning, flat.NightID);
+        _engine.Execute(GetSQL("FileFlatUpdate", flat.ID, flat.File, flat.FilterID, flat.Binning, flat.NightID));
     }
 
     public DataFileLight FileLightAdd(long targetId, string filterCode, string file, long? time, string binning, long? temperature, long? iso, long? gain, bool ignore, long? stack, bool stacked)
     {
+        long id = _engine.ExecuteInsert(GetSQL("FileLightAdd", targetId, filterCode, file, time, binning, temperature, iso, gain, ignore, stack, stacked));
         return new DataFileLight()
         {
-            ID = ExecuteInsert("FileLightAdd", targetId, filterCode, file, time, binning, temperature, iso, gain, ignore, stack, stacked),
+            ID = id,
             TargetID = targetId, FilterID = filterCode, File = file, Time = time, Binning = binning, Temperature = temperature, ISO = iso, Gain = gain,
             Ignore = ignore, Stack = stack, Stacked = stacked,
         };
@@ -287,40 +281,41 @@ public sealed class DatabaseCommands : IDisposable
 
     public void FileLightDelete(long id)
     {
-        Execute("FileLightDelete", id);
+        _engine.Execute(GetSQL("FileLightDelete", id));
     }
 
     public DataFileLight FileLightDetailAllByFile(string file, long? nightId, long? targetId)
     {
-        return ReadOne<DataFileLight>("FileLightSelect", (light, reader) => light.Initialize(reader, true, true, true, true, true), file, nightId, targetId);
+        return ReadList<DataFileLight>(GetSQL("FileLightSelect", file, nightId, targetId), (light, reader) => light.Initialize(reader, true, true, true, true, true)).FirstOrDefault();
     }
 
     public DataFileLight FileLightDetailByFile(string file, long? nightId = null, long? targetId = null)
     {
-        return ReadOne<DataFileLight>("FileLightSelect", (light, reader) => light.Initialize(reader), file, nightId, targetId);
+        return ReadList<DataFileLight>(GetSQL("FileLightSelect", file, nightId, targetId), (light, reader) => light.Initialize(reader)).FirstOrDefault();
     }
 
     public List<DataFileLight> FileLightListAllByNight(long nightId)
     {
-        return ReadList<DataFileLight>("FileLightSelect", (light, reader) => light.Initialize(reader, true, true, true, true, true), null, nightId, null);
+        return ReadList<DataFileLight>(GetSQL("FileLightSelect", null, nightId, null), (light, reader) => light.Initialize(reader, true, true, true, true, true));
     }
 
     public List<DataFileLight> FileLightListByTarget(long targetId)
     {
-        return ReadList<DataFileLight>("FileLightSelect", (light, reader) => light.Initialize(reader, true, true, true, true, true), null, null, targetId);
+        return ReadList<DataFileLight>(GetSQL("FileLightSelect", null, null, targetId), (light, reader) => light.Initialize(reader, true, true, true, true, true));
     }
 
     public void FileLightUpdate(DataFileLight light)
     {
-        Execute("FileLightUpdate", light.ID, light.TargetID, light.FilterID, light.File, light.Time, light.Binning, light.Temperature, light.ISO, light.Gain,
-            light.Ignore, light.Stack, light.Stacked);
+        _engine.Execute(GetSQL("FileLightUpdate", light.ID, light.TargetID, light.FilterID, light.File, light.Time, light.Binning, light.Temperature, light.ISO, light.Gain,
+            light.Ignore, light.Stack, light.Stacked));
     }
 
     public DataFileMosaic FileMosaicAdd(long targetId, string filterCode, string file, long posX, long posY, long? time, string binning, long? temperature, long? iso, long? gain, bool ignore)
     {
+        long id = _engine.ExecuteInsert(GetSQL("FileMosaicAdd", targetId, filterCode, file, posX, posY, time, binning, temperature, iso, gain, ignore));
         return new DataFileMosaic()
         {
-            ID = ExecuteInsert("FileMosaicAdd", targetId, filterCode, file, posX, posY, time, binning, temperature, iso, gain, ignore),
+            ID = id,
             TargetID = targetId, FilterID = filterCode, File = file, PosX = posX, PosY = posY, Time = time, Binning = binning, Temperature = temperature,
             ISO = iso, Gain = gain, Ignore = ignore,
         };
@@ -328,118 +323,121 @@ public sealed class DatabaseCommands : IDisposable
 
     public void FileMosaicDelete(long id)
     {
-        Execute("FileMosaicDelete", id);
+        _engine.Execute(GetSQL("FileMosaicDelete", id));
     }
 
     public DataFileMosaic FileMosaicDetailAllByFile(string file, long? nightId, long? targetId)
     {
-        return ReadOne<DataFileMosaic>("FileMosaicSelect", (mosaic, reader) => mosaic.Initialize(reader, true, true, true, true, true), file, nightId, targetId);
+        return ReadList<DataFileMosaic>(GetSQL("FileMosaicSelect", file, nightId, targetId), (mosaic, reader) => mosaic.Initialize(reader, true, true, true, true, true)).FirstOrDefault();
     }
 
     public DataFileMosaic FileMosaicDetailByFile(string file, long? nightId = null, long? targetId = null)
     {
-        return ReadOne<DataFileMosaic>("FileMosaicSelect", (mosaic, reader) => mosaic.Initialize(reader), file, nightId, targetId);
+        return ReadList<DataFileMosaic>(GetSQL("FileMosaicSelect", file, nightId, targetId), (mosaic, reader) => mosaic.Initialize(reader)).FirstOrDefault();
     }
 
     public List<DataFileMosaic> FileMosaicListAllByNight(long nightId)
     {
-        return ReadList<DataFileMosaic>("FileMosaicSelect", (mosaic, reader) => mosaic.Initialize(reader, true, true, true, true, true), null, nightId, null);
+        return ReadList<DataFileMosaic>(GetSQL("FileMosaicSelect", null, nightId, null), (mosaic, reader) => mosaic.Initialize(reader, true, true, true, true, true));
     }
 
     public List<DataFileMosaic> FileMosaicListByTarget(long targetId)
     {
-        return ReadList<DataFileMosaic>("FileMosaicSelect", (mosaic, reader) => mosaic.Initialize(reader, true, true, true, true, true), null, null, targetId);
+        return ReadList<DataFileMosaic>(GetSQL("FileMosaicSelect", null, null, targetId), (mosaic, reader) => mosaic.Initialize(reader, true, true, true, true, true));
     }
 
     public void FileMosaicUpdate(DataFileMosaic mosaic)
     {
-        Execute("FileMosaicUpdate", mosaic.ID, mosaic.TargetID, mosaic.FilterID, mosaic.File, mosaic.PosX, mosaic.PosY, mosaic.Time, mosaic.Binning,
-            mosaic.Temperature, mosaic.ISO, mosaic.Gain, mosaic.Ignore);
+        _engine.Execute(GetSQL("FileMosaicUpdate", mosaic.ID, mosaic.TargetID, mosaic.FilterID, mosaic.File, mosaic.PosX, mosaic.PosY, mosaic.Time, mosaic.Binning,
+            mosaic.Temperature, mosaic.ISO, mosaic.Gain, mosaic.Ignore));
     }
 
     public DataFileVideo FileVideoAdd(long targetId, string file, long? time, bool ignore)
     {
-        return new DataFileVideo() { ID = ExecuteInsert("FileVideoAdd", targetId, file, time, ignore), TargetID = targetId, File = file, Time = time, Ignore = ignore };
+        long id = _engine.ExecuteInsert(GetSQL("FileVideoAdd", targetId, file, time, ignore));
+        return new DataFileVideo() { ID = id, TargetID = targetId, File = file, Time = time, Ignore = ignore };
     }
 
     public void FileVideoDelete(long id)
     {
-        Execute("FileVideoDelete", id);
+        _engine.Execute(GetSQL("FileVideoDelete", id));
     }
 
     public DataFileVideo FileVideoDetailAllByFile(string file, long? nightId, long? targetId)
     {
-        return ReadOne<DataFileVideo>("FileVideoSelect", (video, reader) => video.Initialize(reader, true, true, true, true), file, nightId, targetId);
+        return ReadList<DataFileVideo>(GetSQL("FileVideoSelect", file, nightId, targetId), (video, reader) => video.Initialize(reader, true, true, true, true)).FirstOrDefault();
     }
 
     public DataFileVideo FileVideoDetailByFile(string file, long? nightId = null, long? targetId = null)
     {
-        return ReadOne<DataFileVideo>("FileVideoSelect", (video, reader) => video.Initialize(reader), file, nightId, targetId);
+        return ReadList<DataFileVideo>(GetSQL("FileVideoSelect", file, nightId, targetId), (video, reader) => video.Initialize(reader)).FirstOrDefault();
     }
 
     public List<DataFileVideo> FileVideoListAllByNight(long nightId)
     {
-        return ReadList<DataFileVideo>("FileVideoSelect", (video, reader) => video.Initialize(reader, true, true, true, true), null, nightId, null);
+        return ReadList<DataFileVideo>(GetSQL("FileVideoSelect", null, nightId, null), (video, reader) => video.Initialize(reader, true, true, true, true));
     }
 
     public List<DataFileVideo> FileVideoListByTarget(long targetId)
     {
-        return ReadList<DataFileVideo>("FileVideoSelect", (video, reader) => video.Initialize(reader, true, true, true, true), null, null, targetId);
+        return ReadList<DataFileVideo>(GetSQL("FileVideoSelect", null, null, targetId), (video, reader) => video.Initialize(reader, true, true, true, true));
     }
 
     public void FileVideoUpdate(DataFileVideo video)
     {
-        Execute("FileVideoUpdate", video.ID, video.TargetID, video.File, video.Time, video.Ignore);
+        _engine.Execute(GetSQL("FileVideoUpdate", video.ID, video.TargetID, video.File, video.Time, video.Ignore));
     }
 
     public DataGlobalBias GlobalBiasAdd(long equipmentId, string file)
     {
-        return new DataGlobalBias() { ID = ExecuteInsert("GlobalBiasAdd", equipmentId, file), EquipmentID = equipmentId, File = file };
+        long id = _engine.ExecuteInsert(GetSQL("GlobalBiasAdd", equipmentId, file));
+        return new DataGlobalBias() { ID = id, EquipmentID = equipmentId, File = file };
     }
 
     public void GlobalBiasDelete(long id)
     {
-        Execute("GlobalBiasDelete", id);
+        _engine.Execute(GetSQL("GlobalBiasDelete", id));
     }
 
     public DataGlobalBias GlobalBiasDetailAllByFile(string file)
     {
-        return ReadOne<DataGlobalBias>("GlobalBiasDetailByFile", (bias, reader) => bias.Initialize(reader, true), file);
+        return ReadList<DataGlobalBias>(GetSQL("GlobalBiasDetailByFile", file), (bias, reader) => bias.Initialize(reader, true)).FirstOrDefault();
     }
 
     public DataGlobalBias GlobalBiasDetailByFile(string file)
     {
-        return ReadOne<DataGlobalBias>("GlobalBiasDetailByFile", (bias, reader) => bias.Initialize(reader), file);
+        return ReadList<DataGlobalBias>(GetSQL("GlobalBiasDetailByFile", file), (bias, reader) => bias.Initialize(reader)).FirstOrDefault();
     }
 
     public void GlobalBiasUpdate(DataGlobalBias bias)
     {
-        Execute("GlobalBiasUpdate", bias.ID, bias.File, bias.EquipmentID);
+        _engine.Execute(GetSQL("GlobalBiasUpdate", bias.ID, bias.File, bias.EquipmentID));
     }
 
     public DataGlobalDark GlobalDarkAdd(long equipmentId, string file, long? time)
     {
-        return new DataGlobalDark() { ID = ExecuteInsert("GlobalDarkAdd", equipmentId, file, time), EquipmentID = equipmentId, File = file, Time = time };
+        long id = _engine.ExecuteInsert(GetSQL("GlobalDarkAdd", equipmentId, file, time));
+        return new DataGlobalDark() { ID = id, EquipmentID = equipmentId, File = file, Time = time };
     }
 
     public void GlobalDarkDelete(long id)
     {
-        Execute("GlobalDarkDelete", id);
+        _engine.Execute(GetSQL("GlobalDarkDelete", id));
     }
 
     public DataGlobalDark GlobalDarkDetailAllByFile(string file)
     {
-        return ReadOne<DataGlobalDark>("GlobalDarkDetailByFile", (dark, reader) => dark.Initialize(reader, true), file);
+        return ReadList<DataGlobalDark>(GetSQL("GlobalDarkDetailByFile", file), (dark, reader) => dark.Initialize(reader, true)).FirstOrDefault();
     }
 
     public DataGlobalDark GlobalDarkDetailByFile(string file)
     {
-        return ReadOne<DataGlobalDark>("GlobalDarkDetailByFile", (dark, reader) => dark.Initialize(reader), file);
+        return ReadList<DataGlobalDark>(GetSQL("GlobalDarkDetailByFile", file), (dark, reader) => dark.Initialize(reader)).FirstOrDefault();
     }
 
     public void GlobalDarkUpdate(DataGlobalDark dark)
     {
-        Execute("GlobalDarkUpdate", dark.ID, dark.File, dark.Time, dark.EquipmentID);
+        _engine.Execute(GetSQL("GlobalDarkUpdate", dark.ID, dark.File, dark.Time, dark.EquipmentID));
     }
 
     #endregion
@@ -451,7 +449,7 @@ public sealed class DatabaseCommands : IDisposable
     /// </summary>
     public string GetSystemDirectory(string targetName, TargetDirectories type)
     {
-        DataRefCatalog catalog = ReadOne<DataRefCatalog>("GetSystemCatalog", (item, reader) => item.Initialize(reader), targetName);
+        DataRefCatalog catalog = ReadList<DataRefCatalog>(GetSQL("GetSystemCatalog", targetName), (item, reader) => item.Initialize(reader)).FirstOrDefault();
 
         if (catalog == null)
         {
@@ -480,52 +478,6 @@ public sealed class DatabaseCommands : IDisposable
         }
 
         return directory;
-    }
-
-    #endregion
-
-    #region Commands (nights, targets, files)
-
-    private void Execute(string name, params object[] values)
-    {
-        _engine.Execute(_engine.FormatSQL(GetSQL(name), values));
-    }
-
-    private long ExecuteInsert(string name, params object[] values)
-    {
-        return _engine.ExecuteInsert(_engine.FormatSQL(GetSQL(name), values));
-    }
-
-    private T ReadOne<T>(string name, Action<T, SQLiteDataReader> initialize, params object[] values) where T : class, new()
-    {
-        using (SQLiteDataReader reader = _engine.GetReader(_engine.FormatSQL(GetSQL(name), values)))
-        {
-            if (reader.Read() == true)
-            {
-                T item = new T();
-                initialize(item, reader);
-                return item;
-            }
-        }
-
-        return null;
-    }
-
-    private List<T> ReadList<T>(string name, Action<T, SQLiteDataReader> initialize, params object[] values) where T : new()
-    {
-        List<T> list = new List<T>();
-
-        using (SQLiteDataReader reader = _engine.GetReader(_engine.FormatSQL(GetSQL(name), values)))
-        {
-            while (reader.Read() == true)
-            {
-                T item = new T();
-                initialize(item, reader);
-                list.Add(item);
-            }
-        }
-
-        return list;
     }
 
     #endregion
