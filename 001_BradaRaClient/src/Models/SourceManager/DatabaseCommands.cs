@@ -39,17 +39,446 @@ public sealed class DatabaseCommands : IDisposable
 
     #region Nights
 
+    public List<DataNight> FindEmptyNight()
+    {
+        return ReadList<DataNight>(GetSQL("FindEmptyNight"), (night, reader) => night.Initialize(reader));
+    }
+
+    public DataNight NightAdd(long? siteId, long? equipmentId, DateTime date, string title, string description)
+    {
+        return NightDetail(_engine.ExecuteInsert(GetSQL("NightAdd", siteId, equipmentId, date, title, description)));
+    }
+
+    public long NightCountFilter(string targetName, DateTime? dateMin, DateTime? dateMax, long? siteId, long? equipmentId, long? catalogId, long? targetTypeId)
+    {
+        return ReadTotal(GetSQL("NightCountFilter", targetName, dateMin, dateMax, siteId, equipmentId, catalogId, targetTypeId));
+    }
+
+    /// <summary>
+    /// Deletes the night with its files and targets (the results stay, without night).
+    /// </summary>
+    public void NightDelete(long nightId)
+    {
+        _engine.Execute(GetSQL("NightDelete", nightId));
+    }
+
+    public DataNight NightDetail(long nightId)
+    {
+        return ReadList<DataNight>(GetSQL("NightDetail", nightId), (night, reader) => night.Initialize(reader)).FirstOrDefault();
+    }
+
+    public DataNight NightDetailAll(long nightId)
+    {
+        return ReadList<DataNight>(GetSQL("NightDetail", nightId), (night, reader) => night.Initialize(reader, true, true, true)).FirstOrDefault();
+    }
+
+    public List<DataNight> NightList()
+    {
+        return ReadList<DataNight>(GetSQL("NightList"), (night, reader) => night.Initialize(reader));
+    }
+
+    /// <summary>
+    /// Page (from 1) of the nights matching the filter, the last first.
+    /// </summary>
+    public List<DataNight> NightListPageFilter(long page, long pageSize, string targetName, DateTime? dateMin, DateTime? dateMax, long? siteId, long? equipmentId, long? catalogId, long? targetTypeId)
+    {
+        string sqlText = GetSQL("NightListPageFilter", page, pageSize, targetName, dateMin, dateMax, siteId, equipmentId, catalogId, targetTypeId);
+        return ReadList<DataNight>(sqlText, (night, reader) => night.Initialize(reader, true, true, true));
+    }
+
+    /// <summary>
+    /// Moves to the destination night what its files do not carry (the results); the files are added again by the caller.
+    /// </summary>
+    public void NightMerge(long sourceId, long destinationId)
+    {
+        _engine.Execute(GetSQL("NightMerge", sourceId, destinationId));
+    }
+
+    /// <summary>
+    /// Nights of the same day, site and equipment.
+    /// </summary>
+    public List<DataNight> NightSearch(DateTime date, long? siteId, long? equipmentId)
+    {
+        return ReadList<DataNight>(GetSQL("NightSearchSame", date, siteId, equipmentId), (night, reader) => night.Initialize(reader, true, true));
+    }
+
+    public List<DataNight> NightSearch(DateTime? dateMin, DateTime? dateMax, long? siteId, long? equipmentId, string title, string targetName)
+    {
+        return ReadList<DataNight>(GetSQL("NightSearch", dateMin, dateMax, siteId, equipmentId, title, targetName), (night, reader) => night.Initialize(reader, true, true));
+    }
+
+    public DataNightSummary NightsSummary()
+    {
+        return ReadList<DataNightSummary>(GetSQL("NightsSummary"), (summary, reader) => summary.Initialize(reader)).FirstOrDefault();
+    }
+
+    public List<DataNightTargetSummary> NightTargetListSummary(long nightId)
+    {
+        List<DataNightTargetSummary> list = ReadList<DataNightTargetSummary>(GetSQL("NightTargetListSummary", nightId), (target, reader) => target.Initialize(reader));
+
+        foreach (DataNightTargetSummary target in list)
+        {
+            target.Poses = ReadList<DataNightTargetSummaryItem>(GetSQL("NightTargetListSummaryPoses", nightId, target.ID), (pose, reader) => pose.Initialize(reader, true));
+        }
+
+        return list;
+    }
+
+    public void NightUpdate(DataNight night)
+    {
+        _engine.Execute(GetSQL("NightUpdate", night.ID, night.Date, night.Title, night.Description, night.SiteID, night.EquipmentID));
+    }
+
     #endregion
 
     #region Targets
+
+    public List<DataTarget> FindEmptyTarget()
+    {
+        return ReadList<DataTarget>(GetSQL("FindEmptyTarget"), (target, reader) => target.Initialize(reader, true));
+    }
+
+    public DataTarget TargetAdd(long nightId, string name)
+    {
+        return TargetDetail(_engine.ExecuteInsert(GetSQL("TargetAdd", nightId, name)));
+    }
+
+    /// <summary>
+    /// Deletes the target with its files.
+    /// </summary>
+    public void TargetDelete(long targetId)
+    {
+        _engine.Execute(GetSQL("TargetDelete", targetId));
+    }
+
+    public DataTarget TargetDetail(long targetId)
+    {
+        return ReadList<DataTarget>(GetSQL("TargetSelect", targetId, null, null), (target, reader) => target.Initialize(reader)).FirstOrDefault();
+    }
+
+    public DataTarget TargetDetailAll(long targetId)
+    {
+        return ReadList<DataTarget>(GetSQL("TargetSelect", targetId, null, null), (target, reader) => target.Initialize(reader, true, true, true)).FirstOrDefault();
+    }
+
+    public DataTarget TargetDetailAllByNightName(long nightId, string name)
+    {
+        return ReadList<DataTarget>(GetSQL("TargetSelect", null, nightId, name), (target, reader) => target.Initialize(reader, true, true, true)).FirstOrDefault();
+    }
+
+    public DataTarget TargetDetailByNightName(long nightId, string name)
+    {
+        return ReadList<DataTarget>(GetSQL("TargetSelect", null, nightId, name), (target, reader) => target.Initialize(reader)).FirstOrDefault();
+    }
+
+    public List<DataTarget> TargetListByNight(long nightId)
+    {
+        return ReadList<DataTarget>(GetSQL("TargetSelect", null, nightId, null), (target, reader) => target.Initialize(reader));
+    }
 
     #endregion
 
     #region Files
 
+    public DataFileBias FileBiasAdd(long nightId, string file)
+    {
+        long id = _engine.ExecuteInsert(GetSQL("FileBiasAdd", nightId, file));
+        return new DataFileBias() { ID = id, NightID = nightId, File = file };
+    }
+
+    public void FileBiasDelete(long id)
+    {
+        _engine.Execute(GetSQL("FileBiasDelete", id));
+    }
+
+    public DataFileBias FileBiasDetailAllByFile(string file, long? nightId)
+    {
+        return ReadList<DataFileBias>(GetSQL("FileBiasSelect", file, nightId), (bias, reader) => bias.Initialize(reader, true, true, true)).FirstOrDefault();
+    }
+
+    public DataFileBias FileBiasDetailByFile(string file, long? nightId = null)
+    {
+        return ReadList<DataFileBias>(GetSQL("FileBiasSelect", file, nightId), (bias, reader) => bias.Initialize(reader)).FirstOrDefault();
+    }
+
+    public List<DataFileBias> FileBiasListAllByNight(long nightId)
+    {
+        return ReadList<DataFileBias>(GetSQL("FileBiasSelect", null, nightId), (bias, reader) => bias.Initialize(reader, true, true, true));
+    }
+
+    public DataFileDark FileDarkAdd(long nightId, string file, long? time)
+    {
+        long id = _engine.ExecuteInsert(GetSQL("FileDarkAdd", nightId, file, time));
+        return new DataFileDark() { ID = id, NightID = nightId, File = file, Time = time };
+    }
+
+    public void FileDarkDelete(long id)
+    {
+        _engine.Execute(GetSQL("FileDarkDelete", id));
+    }
+
+    public DataFileDark FileDarkDetailAllByFile(string file, long? nightId)
+    {
+        return ReadList<DataFileDark>(GetSQL("FileDarkSelect", file, nightId), (dark, reader) => dark.Initialize(reader, true, true, true)).FirstOrDefault();
+    }
+
+    public DataFileDark FileDarkDetailByFile(string file, long? nightId = null)
+    {
+        return ReadList<DataFileDark>(GetSQL("FileDarkSelect", file, nightId), (dark, reader) => dark.Initialize(reader)).FirstOrDefault();
+    }
+
+    public List<DataFileDark> FileDarkListAllByNight(long nightId)
+    {
+        return ReadList<DataFileDark>(GetSQL("FileDarkSelect", null, nightId), (dark, reader) => dark.Initialize(reader, true, true, true));
+    }
+
+    public void FileDarkUpdate(DataFileDark dark)
+    {
+        _engine.Execute(GetSQL("FileDarkUpdate", dark.ID, dark.File, dark.Time, dark.NightID));
+    }
+
+    public DataFileFlat FileFlatAdd(long nightId, string file, string filterCode, string binning)
+    {
+        long id = _engine.ExecuteInsert(GetSQL("FileFlatAdd", nightId, file, filterCode, binning));
+        return new DataFileFlat() { ID = id, NightID = nightId, File = file, FilterID = filterCode, Binning = binning };
+    }
+
+    public void FileFlatDelete(long id)
+    {
+        _engine.Execute(GetSQL("FileFlatDelete", id));
+    }
+
+    public DataFileFlat FileFlatDetailAllByFile(string file, long? nightId)
+    {
+        return ReadList<DataFileFlat>(GetSQL("FileFlatSelect", file, nightId), (flat, reader) => flat.Initialize(reader, true, true, true, true)).FirstOrDefault();
+    }
+
+    public DataFileFlat FileFlatDetailByFile(string file, long? nightId = null)
+    {
+        return ReadList<DataFileFlat>(GetSQL("FileFlatSelect", file, nightId), (flat, reader) => flat.Initialize(reader)).FirstOrDefault();
+    }
+
+    public List<DataFileFlat> FileFlatListAllByNight(long nightId)
+    {
+        return ReadList<DataFileFlat>(GetSQL("FileFlatSelect", null, nightId), (flat, reader) => flat.Initialize(reader, true, true, true, true));
+    }
+
+    public void FileFlatUpdate(DataFileFlat flat)
+    {
+        _engine.Execute(GetSQL("FileFlatUpdate", flat.ID, flat.File, flat.FilterID, flat.Binning, flat.NightID));
+    }
+
+    public DataFileLight FileLightAdd(long targetId, string filterCode, string file, long? time, string binning, long? temperature, long? iso, long? gain, bool ignore, long? stack, bool stacked)
+    {
+        long id = _engine.ExecuteInsert(GetSQL("FileLightAdd", targetId, filterCode, file, time, binning, temperature, iso, gain, ignore, stack, stacked));
+        return new DataFileLight()
+        {
+            ID = id,
+            TargetID = targetId, FilterID = filterCode, File = file, Time = time, Binning = binning, Temperature = temperature, ISO = iso, Gain = gain,
+            Ignore = ignore, Stack = stack, Stacked = stacked,
+        };
+    }
+
+    public void FileLightDelete(long id)
+    {
+        _engine.Execute(GetSQL("FileLightDelete", id));
+    }
+
+    public DataFileLight FileLightDetailAllByFile(string file, long? nightId, long? targetId)
+    {
+        return ReadList<DataFileLight>(GetSQL("FileLightSelect", file, nightId, targetId), (light, reader) => light.Initialize(reader, true, true, true, true, true)).FirstOrDefault();
+    }
+
+    public DataFileLight FileLightDetailByFile(string file, long? nightId = null, long? targetId = null)
+    {
+        return ReadList<DataFileLight>(GetSQL("FileLightSelect", file, nightId, targetId), (light, reader) => light.Initialize(reader)).FirstOrDefault();
+    }
+
+    public List<DataFileLight> FileLightListAllByNight(long nightId)
+    {
+        return ReadList<DataFileLight>(GetSQL("FileLightSelect", null, nightId, null), (light, reader) => light.Initialize(reader, true, true, true, true, true));
+    }
+
+    public List<DataFileLight> FileLightListByTarget(long targetId)
+    {
+        return ReadList<DataFileLight>(GetSQL("FileLightSelect", null, null, targetId), (light, reader) => light.Initialize(reader, true, true, true, true, true));
+    }
+
+    public void FileLightUpdate(DataFileLight light)
+    {
+        _engine.Execute(GetSQL("FileLightUpdate", light.ID, light.TargetID, light.FilterID, light.File, light.Time, light.Binning, light.Temperature, light.ISO, light.Gain,
+            light.Ignore, light.Stack, light.Stacked));
+    }
+
+    public DataFileMosaic FileMosaicAdd(long targetId, string filterCode, string file, long posX, long posY, long? time, string binning, long? temperature, long? iso, long? gain, bool ignore)
+    {
+        long id = _engine.ExecuteInsert(GetSQL("FileMosaicAdd", targetId, filterCode, file, posX, posY, time, binning, temperature, iso, gain, ignore));
+        return new DataFileMosaic()
+        {
+            ID = id,
+            TargetID = targetId, FilterID = filterCode, File = file, PosX = posX, PosY = posY, Time = time, Binning = binning, Temperature = temperature,
+            ISO = iso, Gain = gain, Ignore = ignore,
+        };
+    }
+
+    public void FileMosaicDelete(long id)
+    {
+        _engine.Execute(GetSQL("FileMosaicDelete", id));
+    }
+
+    public DataFileMosaic FileMosaicDetailAllByFile(string file, long? nightId, long? targetId)
+    {
+        return ReadList<DataFileMosaic>(GetSQL("FileMosaicSelect", file, nightId, targetId), (mosaic, reader) => mosaic.Initialize(reader, true, true, true, true, true)).FirstOrDefault();
+    }
+
+    public DataFileMosaic FileMosaicDetailByFile(string file, long? nightId = null, long? targetId = null)
+    {
+        return ReadList<DataFileMosaic>(GetSQL("FileMosaicSelect", file, nightId, targetId), (mosaic, reader) => mosaic.Initialize(reader)).FirstOrDefault();
+    }
+
+    public List<DataFileMosaic> FileMosaicListAllByNight(long nightId)
+    {
+        return ReadList<DataFileMosaic>(GetSQL("FileMosaicSelect", null, nightId, null), (mosaic, reader) => mosaic.Initialize(reader, true, true, true, true, true));
+    }
+
+    public List<DataFileMosaic> FileMosaicListByTarget(long targetId)
+    {
+        return ReadList<DataFileMosaic>(GetSQL("FileMosaicSelect", null, null, targetId), (mosaic, reader) => mosaic.Initialize(reader, true, true, true, true, true));
+    }
+
+    public void FileMosaicUpdate(DataFileMosaic mosaic)
+    {
+        _engine.Execute(GetSQL("FileMosaicUpdate", mosaic.ID, mosaic.TargetID, mosaic.FilterID, mosaic.File, mosaic.PosX, mosaic.PosY, mosaic.Time, mosaic.Binning,
+            mosaic.Temperature, mosaic.ISO, mosaic.Gain, mosaic.Ignore));
+    }
+
+    public DataFileVideo FileVideoAdd(long targetId, string file, long? time, bool ignore)
+    {
+        long id = _engine.ExecuteInsert(GetSQL("FileVideoAdd", targetId, file, time, ignore));
+        return new DataFileVideo() { ID = id, TargetID = targetId, File = file, Time = time, Ignore = ignore };
+    }
+
+    public void FileVideoDelete(long id)
+    {
+        _engine.Execute(GetSQL("FileVideoDelete", id));
+    }
+
+    public DataFileVideo FileVideoDetailAllByFile(string file, long? nightId, long? targetId)
+    {
+        return ReadList<DataFileVideo>(GetSQL("FileVideoSelect", file, nightId, targetId), (video, reader) => video.Initialize(reader, true, true, true, true)).FirstOrDefault();
+    }
+
+    public DataFileVideo FileVideoDetailByFile(string file, long? nightId = null, long? targetId = null)
+    {
+        return ReadList<DataFileVideo>(GetSQL("FileVideoSelect", file, nightId, targetId), (video, reader) => video.Initialize(reader)).FirstOrDefault();
+    }
+
+    public List<DataFileVideo> FileVideoListAllByNight(long nightId)
+    {
+        return ReadList<DataFileVideo>(GetSQL("FileVideoSelect", null, nightId, null), (video, reader) => video.Initialize(reader, true, true, true, true));
+    }
+
+    public List<DataFileVideo> FileVideoListByTarget(long targetId)
+    {
+        return ReadList<DataFileVideo>(GetSQL("FileVideoSelect", null, null, targetId), (video, reader) => video.Initialize(reader, true, true, true, true));
+    }
+
+    public void FileVideoUpdate(DataFileVideo video)
+    {
+        _engine.Execute(GetSQL("FileVideoUpdate", video.ID, video.TargetID, video.File, video.Time, video.Ignore));
+    }
+
+    public DataGlobalBias GlobalBiasAdd(long equipmentId, string file)
+    {
+        long id = _engine.ExecuteInsert(GetSQL("GlobalBiasAdd", equipmentId, file));
+        return new DataGlobalBias() { ID = id, EquipmentID = equipmentId, File = file };
+    }
+
+    public void GlobalBiasDelete(long id)
+    {
+        _engine.Execute(GetSQL("GlobalBiasDelete", id));
+    }
+
+    public DataGlobalBias GlobalBiasDetailAllByFile(string file)
+    {
+        return ReadList<DataGlobalBias>(GetSQL("GlobalBiasDetailByFile", file), (bias, reader) => bias.Initialize(reader, true)).FirstOrDefault();
+    }
+
+    public DataGlobalBias GlobalBiasDetailByFile(string file)
+    {
+        return ReadList<DataGlobalBias>(GetSQL("GlobalBiasDetailByFile", file), (bias, reader) => bias.Initialize(reader)).FirstOrDefault();
+    }
+
+    public void GlobalBiasUpdate(DataGlobalBias bias)
+    {
+        _engine.Execute(GetSQL("GlobalBiasUpdate", bias.ID, bias.File, bias.EquipmentID));
+    }
+
+    public DataGlobalDark GlobalDarkAdd(long equipmentId, string file, long? time)
+    {
+        long id = _engine.ExecuteInsert(GetSQL("GlobalDarkAdd", equipmentId, file, time));
+        return new DataGlobalDark() { ID = id, EquipmentID = equipmentId, File = file, Time = time };
+    }
+
+    public void GlobalDarkDelete(long id)
+    {
+        _engine.Execute(GetSQL("GlobalDarkDelete", id));
+    }
+
+    public DataGlobalDark GlobalDarkDetailAllByFile(string file)
+    {
+        return ReadList<DataGlobalDark>(GetSQL("GlobalDarkDetailByFile", file), (dark, reader) => dark.Initialize(reader, true)).FirstOrDefault();
+    }
+
+    public DataGlobalDark GlobalDarkDetailByFile(string file)
+    {
+        return ReadList<DataGlobalDark>(GetSQL("GlobalDarkDetailByFile", file), (dark, reader) => dark.Initialize(reader)).FirstOrDefault();
+    }
+
+    public void GlobalDarkUpdate(DataGlobalDark dark)
+    {
+        _engine.Execute(GetSQL("GlobalDarkUpdate", dark.ID, dark.File, dark.Time, dark.EquipmentID));
+    }
+
     #endregion
 
     #region System directory
+
+    /// <summary>
+    /// Directory of a target (Light\&lt;catalogue&gt;\&lt;name&gt; or Result\...), from the referential copy; null for an unknown target.
+    /// </summary>
+    public string GetSystemDirectory(string targetName, TargetDirectories type)
+    {
+        DataRefCatalog catalog = ReadList<DataRefCatalog>(GetSQL("GetSystemCatalog", targetName), (item, reader) => item.Initialize(reader)).FirstOrDefault();
+
+        if (catalog == null)
+        {
+            return null;
+        }
+
+        return GetSystemDirectory(catalog.Directory, targetName, type);
+    }
+
+    public string GetSystemDirectory(DataRefTarget target, TargetDirectories type)
+    {
+        return GetSystemDirectory(target.Catalog.Directory, target.ID, type);
+    }
+
+    private static string GetSystemDirectory(string catalogDirectory, string targetName, TargetDirectories type)
+    {
+        string directory = catalogDirectory + "\\" + targetName;
+
+        if (type == TargetDirectories.Result)
+        {
+            directory = "Result\\" + directory;
+        }
+        else
+        {
+            directory = "Light\\" + directory;
+        }
+
+        return directory;
+    }
 
     #endregion
 
