@@ -1,10 +1,12 @@
 using BradaRa.Client.DataModels;
 using BradaRa.Client.DataModels.Sources;
 using BradaRa.Client.Models.DataStructures;
+using BradaRa.Client.Models.ReferentialManager;
 using BradaRa.Client.Models.SourceManager;
 using BradaRa.Client.ViewModels;
 using BradaRa.Client.ViewModels.Core;
 using BradaRa.Common.Licencing;
+using BradaRa.Common.ReferentialData;
 using BradaRa.Common.SourceData;
 using Xunit;
 
@@ -103,5 +105,14 @@ public class StartTests : IDisposable
         Assert.Equal(Path.Combine(_dir, "Flat", "2024", "2024-08-12", "7", "Flat_1.fit"), engine.GetFilename(FileCategories.Flat, "Flat_1.fit", night));
         Assert.Equal(Path.Combine(_dir, "Global", "Bias", "3", "b.fit"), engine.GetFilename(FileCategories.GlobalBias, "b.fit", 3));
         Assert.Equal(Path.Combine(_dir, "Global", "Dark", "3", "d.fit"), engine.GetFilename(FileCategories.GlobalDark, "d.fit", 3));
+
+        // Lights and mosaics under the catalogue directory of the target (the referential copy of the source)
+        engine.Commands.ReferentialCatalogAdd(new DataRefCatalog { ID = 1, Name = "Messier", Directory = "Messier", Order = 1 });
+        engine.Commands.ReferentialTargetAddBatch([new DataRefTarget { ID = "M 31", Name = "Andromeda", CatalogID = 1 }]);
+        SourceTargetDataModel target = new SourceTargetDataModel(new DataTarget { ID = 4, Name = "M 31", Night = new DataNight { ID = 7, Date = new DateTime(2024, 8, 12) } });
+        string targetDirectory = Path.Combine(_dir, engine.Commands.GetSystemDirectory("M 31", TargetDirectories.Light));
+        Assert.EndsWith("M 31", targetDirectory);
+        Assert.Equal(Path.Combine(targetDirectory, "2024", "2024-08-12", "7", "Light_1.fit"), engine.GetFilename(FileCategories.Light, "Light_1.fit", target));
+        Assert.Equal(Path.Combine(targetDirectory, "2024", "2024-08-12", "7", "2-3", "Light_2.fit"), engine.GetFilename(FileCategories.Mosaic, "Light_2.fit", target, 2, 3));
     }
 }
