@@ -143,6 +143,18 @@ namespace BradaRa.Client.DataModels
             return result;
         }
 
+        /// <summary>
+        /// Durée d'une vidéo (.mp4, .avi) lue dans son en-tête
+        /// </summary>
+        public static Task<long> GetVideoLengthMilliseconds(string file)
+        {
+            return Task.Run(() =>
+            {
+                using var video = TagLib.File.Create(file);
+                return (long)video.Properties.Duration.TotalMilliseconds;
+            });
+        }
+
         public static string ToDirDate(this DateTime date)
         {
             return date.ToString("yyyy-MM-dd");

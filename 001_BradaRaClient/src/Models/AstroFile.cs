@@ -11,6 +11,7 @@ namespace BradaRa.Client.Models
     public enum AstroFileModes
     {
         AutoDetect,
+        Auto = AutoDetect,
         ASIAirStandard,
         ASIAirPlan,
         SeestarVideo,

@@ -425,7 +425,7 @@ namespace BradaRa.Client.ViewModels.Popups
                 {
                     switch (cat.Category)
                     {
-                        case FileCategories.None:
+                        case FileCategories.Bias:
                         case FileCategories.GlobalBias:
                             ProcessBias(cat);
                             break;

@@ -1,0 +1,17 @@
+namespace BradaRa.Client;
+
+/// <summary>
+/// Valeurs fixes partagées par les écrans.
+/// </summary>
+public static class Constants
+{
+    /// <summary>
+    /// Image affichée pour une cible qui n'en a pas.
+    /// </summary>
+    public static readonly Uri IMAGE_DEFAULT = new Uri("pack://application:,,,/Assets/Images/ImageDefault.png", UriKind.Absolute);
+
+    /// <summary>
+    /// Répertoires (sous Datas) du média général : images des catalogues et des cibles Messier.
+    /// </summary>
+    public static readonly string[] MEDIAS_DIRS_GENERAL = { "Catalogs", "Messier" };
+}
