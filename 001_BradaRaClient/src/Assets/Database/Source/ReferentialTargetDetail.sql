@@ -1,0 +1,1 @@
+WHERE lower(T.TAR_ID) = lower({0})
