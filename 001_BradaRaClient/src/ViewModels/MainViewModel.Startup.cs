@@ -60,7 +60,9 @@ namespace BradaRa.Client.ViewModels
                 _referential = new ReferentialEngine(Path.Combine(RootPath, "Datas", "Database.db"));
                 OnPropertyChanged(nameof(Referential));
 
-                if (_source.Commands.GetParameter("REF_Version") != _referential.Commands.GetParameter("REF_Version"))
+                if (_source.IsToConvert)
+                    PopupOpen<DatabaseUpgradePopupViewModel>();
+                else if (_source.Commands.GetParameter("REF_Version") != _referential.Commands.GetParameter("REF_Version"))
                     PopupOpen<SyncSourceRefPopupViewModel>();
                 else
                     StartupFinal();

@@ -67,11 +67,11 @@ namespace BradaRa.Client.Models.Convertions
             ImportSourceSettings();
 
             ImportNights();
-            ImportBiases();
-            ImportDarks();
-            ImportFlats();
-            ImportLights();
-            ImportMosaics();
+            ImportBiases().Wait();
+            ImportDarks().Wait();
+            ImportFlats().Wait();
+            ImportLights().Wait();
+            ImportMosaics().Wait();
             ImportResults();
 
             ProcessFileStructure();
@@ -211,7 +211,7 @@ namespace BradaRa.Client.Models.Convertions
                 string[] targetDirs = Directory.GetDirectories(lightDir);
                 foreach (string targetDir in targetDirs)
                 {
-                    string targetName = targetDir.Split("\\").Last();
+                    string targetName = targetDir.Split(Path.DirectorySeparatorChar).Last();
                     string[] years = Directory.GetDirectories(targetDir);
 
                     foreach (string year in years)
@@ -254,7 +254,7 @@ namespace BradaRa.Client.Models.Convertions
                 string[] targetDirs = Directory.GetDirectories(lightDir);
                 foreach (string targetDir in targetDirs)
                 {
-                    string targetName = targetDir.Split("\\").Last();
+                    string targetName = targetDir.Split(Path.DirectorySeparatorChar).Last();
                     string[] years = Directory.GetDirectories(targetDir);
 
                     foreach (string year in years)
@@ -265,7 +265,7 @@ namespace BradaRa.Client.Models.Convertions
                         {
                             foreach (string panel in panels)
                             {
-                                string[] panelAxis = panel.Split('\\').Last().Split('-');
+                                string[] panelAxis = panel.Split(Path.DirectorySeparatorChar).Last().Split('-');
                                 if (panelAxis.Length == 2 && long.TryParse(panelAxis[0], out long posX) && long.TryParse(panelAxis[1], out long posY))
                                 {
                                     List<string> lights = panel.GetAstroFiles();
@@ -313,7 +313,7 @@ namespace BradaRa.Client.Models.Convertions
                     foreach (var night in siteNights)
                     {
                         DeprecatedNightInfo infos = DeprecatedNightInfo.Load(night);
-                        _commands.NightAdd(infos.Site.HasValue ? _mapSites[infos.Site.Value] : null, default, infos.Date, infos.Title, infos.Description);
+                        _commands.NightAdd(infos.Site.HasValue && _mapSites.ContainsKey(infos.Site.Value) ? _mapSites[infos.Site.Value] : null, default, infos.Date, infos.Title, infos.Description);
                     }
                 }
             }
@@ -341,7 +341,7 @@ namespace BradaRa.Client.Models.Convertions
                 string[] targets = Directory.GetDirectories(this._directoryResults);
                 foreach (string target in targets)
                 {
-                    string targetName = target.Split("\\").Last();
+                    string targetName = target.Split(Path.DirectorySeparatorChar).Last();
                     var files = target.GetResultFiles();
                     foreach (string file in files)
                     {
@@ -446,7 +446,7 @@ namespace BradaRa.Client.Models.Convertions
             {
                 DateTime curDate;
                 if (DateTime.TryParseExact(
-                    biasYear.Substring(biasYear.LastIndexOf('\\') + 1),
+                    biasYear.Substring(biasYear.LastIndexOf(Path.DirectorySeparatorChar) + 1),
                     "yyyy-MM-dd",
                     CultureInfo.InvariantCulture,
                     DateTimeStyles.None,
@@ -494,7 +494,7 @@ namespace BradaRa.Client.Models.Convertions
             {
                 DateTime curDate;
                 if (DateTime.TryParseExact(
-                    darkYear.Substring(darkYear.LastIndexOf('\\') + 1),
+                    darkYear.Substring(darkYear.LastIndexOf(Path.DirectorySeparatorChar) + 1),
                     "yyyy-MM-dd",
                     CultureInfo.InvariantCulture,
                     DateTimeStyles.None,
@@ -542,7 +542,7 @@ namespace BradaRa.Client.Models.Convertions
             {
                 DateTime curDate;
                 if (DateTime.TryParseExact(
-                    flatYear.Substring(flatYear.LastIndexOf('\\') + 1),
+                    flatYear.Substring(flatYear.LastIndexOf(Path.DirectorySeparatorChar) + 1),
                     "yyyy-MM-dd",
                     CultureInfo.InvariantCulture,
                     DateTimeStyles.None,
@@ -588,7 +588,7 @@ namespace BradaRa.Client.Models.Convertions
             string[] lightTargets = Directory.GetDirectories(lightDir);
             foreach (string lightTarget in lightTargets)
             {
-                string systemDir = MainViewModel.Instance.Referential.Commands.GetSystemDirectory(lightTarget.Substring(lightTarget.LastIndexOf('\\') + 1), ReferentialManager.TargetDirectories.Light);
+                string systemDir = MainViewModel.Instance.Referential.Commands.GetSystemDirectory(lightTarget.Substring(lightTarget.LastIndexOf(Path.DirectorySeparatorChar) + 1), ReferentialManager.TargetDirectories.Light);
                 string targetDirPath = Path.Combine(_directorySource, systemDir);
                 if (!Directory.Exists(targetDirPath))
                 {
@@ -600,7 +600,7 @@ namespace BradaRa.Client.Models.Convertions
                 {
                     DateTime curDate;
                     if (DateTime.TryParseExact(
-                        lightYear.Substring(lightYear.LastIndexOf('\\') + 1),
+                        lightYear.Substring(lightYear.LastIndexOf(Path.DirectorySeparatorChar) + 1),
                         "yyyy-MM-dd",
                         CultureInfo.InvariantCulture,
                         DateTimeStyles.None,
@@ -639,7 +639,7 @@ namespace BradaRa.Client.Models.Convertions
                         string[] panels = Directory.GetDirectories(lightYear);
                         foreach (string panel in panels)
                         {
-                            string[] panelAxis = panel.Substring(panel.LastIndexOf('\\') + 1).Split('-');
+                            string[] panelAxis = panel.Substring(panel.LastIndexOf(Path.DirectorySeparatorChar) + 1).Split('-');
                             if (panelAxis.Length == 2 && int.TryParse(panelAxis[0], out int posX) && int.TryParse(panelAxis[1], out int posY))
                             {
                                 string newName = $"{posX}-{posY}";
@@ -672,7 +672,7 @@ namespace BradaRa.Client.Models.Convertions
             string[] resultTargets = Directory.GetDirectories(resultDir);
             foreach (string resultTarget in resultTargets)
             {
-                string systemDir = MainViewModel.Instance.Referential.Commands.GetSystemDirectory(resultTarget.Substring(resultTarget.LastIndexOf('\\') + 1), ReferentialManager.TargetDirectories.Result);
+                string systemDir = MainViewModel.Instance.Referential.Commands.GetSystemDirectory(resultTarget.Substring(resultTarget.LastIndexOf(Path.DirectorySeparatorChar) + 1), ReferentialManager.TargetDirectories.Result);
                 string targetDirPath = Path.Combine(_directorySource, systemDir);
                 if (!Directory.Exists(targetDirPath))
                 {

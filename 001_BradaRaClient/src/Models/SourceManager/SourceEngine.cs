@@ -7,7 +7,9 @@ using System.Text;
 using BradaRa.Common;
 using BradaRa.Client.DataModels;
 using BradaRa.Client.DataModels.Sources;
+using BradaRa.Client.Models.Convertions;
 using BradaRa.Client.Models.ReferentialManager;
+using BradaRa.Client.ViewModels;
 
 #endregion
 
@@ -34,6 +36,15 @@ public sealed class SourceEngine : IDisposable
         _directory = directory;
 
         OpenEngine();
+    }
+
+    /// <summary>
+    /// Brings the directory to the current layout : a legacy source is converted into Datas.db and the current tree.
+    /// </summary>
+    public void Update()
+    {
+        if (IsToConvert)
+            new SourceConvertionScratch(_engine, _directory, MainViewModel.Instance.Settings.GetData().PathResult).Start();
     }
 
     public void Dispose()
