@@ -14,4 +14,9 @@ public static class Constants
     /// Répertoires (sous Datas) du média général : images des catalogues et des cibles Messier.
     /// </summary>
     public static readonly string[] MEDIAS_DIRS_GENERAL = { "Catalogs", "Messier" };
+
+    /// <summary>
+    /// Répertoire (sous Datas) des cartes du ciel GAG, un sous-répertoire par magnitude maximale.
+    /// </summary>
+    public const string MEDIAS_DIR_MAPS = "Maps";
 }
