@@ -220,6 +220,17 @@ namespace BradaRa.Client.ViewModels
             }
         }
 
+        protected override void OnSignal(string id, object message)
+        {
+            if (id == "SelectionChanged" && message is IWorkExportFile && _categories != null)
+            {
+                foreach (WorkExportCategoryDataModel category in _categories)
+                {
+                    category.Refresh();
+                }
+            }
+        }
+
         /// <summary>
         /// Noeud de filtre d'une liste, créé au premier fichier (un fichier sans filtre va dans un filtre sans nom).
         /// </summary>

@@ -6,4 +6,6 @@ namespace BradaRa.Client.DataModels.FileManager;
 public interface IFileManagerDirectory : IDisposable
 {
     IFileManagerDirectory Parent { get; }
+
+    List<FileManagerFileDataModel> GetFiles();
 }
