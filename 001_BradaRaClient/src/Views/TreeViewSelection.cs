@@ -30,7 +30,12 @@ namespace BradaRa.Client.Views
             }
         }
 
-        private static void OnTreeSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e) => ((TreeView)sender).SetCurrentValue(SelectedItemProperty, e.NewValue);
+        private static void OnTreeSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            // Un arbre vidé (nouvelle liste) laisse au modèle sa sélection
+            if (e.NewValue != null)
+                ((TreeView)sender).SetCurrentValue(SelectedItemProperty, e.NewValue);
+        }
         #endregion
     }
 }
