@@ -5,53 +5,67 @@ namespace BradaRa.Client.Views
 {
     /// <summary>
     /// Relie le chargement et le déchargement d'une vue aux commandes LoadedCommand / UnloadedCommand de son modèle.
-    /// La commande de déchargement est celle du modèle chargé (la vue qui s'en va peut déjà voir le modèle suivant).
     /// </summary>
     public static class ViewCommands
     {
         #region Fields
-        public static readonly DependencyProperty LoadedProperty = DependencyProperty.RegisterAttached("Loaded", typeof(ICommand), typeof(ViewCommands),
-            new PropertyMetadata(null, OnCommandChanged));
-
-        public static readonly DependencyProperty UnloadedProperty = DependencyProperty.RegisterAttached("Unloaded", typeof(ICommand), typeof(ViewCommands),
-            new PropertyMetadata(null, OnCommandChanged));
-
-        private static readonly DependencyProperty LoadedUnloadedProperty = DependencyProperty.RegisterAttached("LoadedUnloaded", typeof(ICommand), typeof(ViewCommands));
+        public static readonly DependencyProperty LoadedProperty = DependencyProperty.RegisterAttached("Loaded", typeof(ICommand), typeof(ViewCommands), new PropertyMetadata(null, OnLoadedChanged));
+        public static readonly DependencyProperty UnloadedProperty = DependencyProperty.RegisterAttached("Unloaded", typeof(ICommand), typeof(ViewCommands), new PropertyMetadata(null, OnUnloadedChanged));
         #endregion
 
         #region Methods
-        public static ICommand GetLoaded(DependencyObject element) => (ICommand)element.GetValue(LoadedProperty);
-
-        public static void SetLoaded(DependencyObject element, ICommand value) => element.SetValue(LoadedProperty, value);
-
-        public static ICommand GetUnloaded(DependencyObject element) => (ICommand)element.GetValue(UnloadedProperty);
-
-        public static void SetUnloaded(DependencyObject element, ICommand value) => element.SetValue(UnloadedProperty, value);
-
-        private static void OnCommandChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
+        public static ICommand GetLoaded(DependencyObject element)
         {
-            if (sender is not FrameworkElement element)
-                return;
+            return (ICommand)element.GetValue(LoadedProperty);
+        }
 
-            element.Loaded -= OnElementLoaded;
-            element.Loaded += OnElementLoaded;
-            element.Unloaded -= OnElementUnloaded;
-            element.Unloaded += OnElementUnloaded;
+        public static void SetLoaded(DependencyObject element, ICommand value)
+        {
+            element.SetValue(LoadedProperty, value);
+        }
+
+        public static ICommand GetUnloaded(DependencyObject element)
+        {
+            return (ICommand)element.GetValue(UnloadedProperty);
+        }
+
+        public static void SetUnloaded(DependencyObject element, ICommand value)
+        {
+            element.SetValue(UnloadedProperty, value);
+        }
+
+        private static void OnLoadedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            if (d is FrameworkElement element)
+            {
+                element.Loaded -= OnElementLoaded;
+                if (e.NewValue != null)
+                {
+                    element.Loaded += OnElementLoaded;
+                }
+            }
+        }
+
+        private static void OnUnloadedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            if (d is FrameworkElement element)
+            {
+                element.Unloaded -= OnElementUnloaded;
+                if (e.NewValue != null)
+                {
+                    element.Unloaded += OnElementUnloaded;
+                }
+            }
         }
 
         private static void OnElementLoaded(object sender, RoutedEventArgs e)
         {
-            DependencyObject element = (DependencyObject)sender;
-            element.SetValue(LoadedUnloadedProperty, GetUnloaded(element));
-            GetLoaded(element)?.Execute(null);
+            GetLoaded((DependencyObject)sender)?.Execute(null);
         }
 
         private static void OnElementUnloaded(object sender, RoutedEventArgs e)
         {
-            DependencyObject element = (DependencyObject)sender;
-            ICommand command = (ICommand)element.GetValue(LoadedUnloadedProperty);
-            element.ClearValue(LoadedUnloadedProperty);
-            command?.Execute(null);
+            GetUnloaded((DependencyObject)sender)?.Execute(null);
         }
         #endregion
     }
