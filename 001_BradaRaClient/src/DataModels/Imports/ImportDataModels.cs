@@ -1,9 +1,13 @@
 using BradaRa.Client.Models;
 using BradaRa.Client.ViewModels;
 using BradaRa.Client.ViewModels.Core;
+using BradaRa.Common;
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace BradaRa.Client.DataModels.Imports
 {
@@ -1061,6 +1065,125 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
+        /// Range un fichier dans sa catégorie, sa cible, sa mosaïque et sa pose
+        /// </summary>
+        /// <param name="file">Fichier analysé</param>
+        /// <returns>Faux si la source n'a pas la catégorie du fichier</returns>
+        public bool Add(ImportFileDataModel file)
+        {
+            // Le répertoire du fichier porte la cible et la case de mosaïque (M31_1-2)
+            var directory = Path.GetFileName(file.FileDirectory).GetTarget();
+            FileCategories type = FileCategories.Light;
+            if (file.MediaType == MediaType.Image)
+                type = FileCategories.Result;
+            else if (file.SourceType == SourceTypes.Bias)
+                type = IsGlobal ? FileCategories.GlobalBias : FileCategories.Bias;
+            else if (file.SourceType == SourceTypes.Dark)
+                type = IsGlobal ? FileCategories.GlobalDark : FileCategories.Dark;
+            else if (file.SourceType == SourceTypes.Flat)
+                type = FileCategories.Flat;
+            else if (file.SourceType == SourceTypes.Video)
+                type = FileCategories.Video;
+            else if (file.IsStacked)
+                type = FileCategories.Stacked;
+            else if (directory.IsMosaic)
+                type = FileCategories.Mosaic;
+
+            ImportCategoryDataModel category = GetCategory(type);
+            if (category == null)
+                return false;
+
+            string target = file.Target ?? directory.Name;
+            switch (type)
+            {
+                case FileCategories.Bias:
+                case FileCategories.Flat:
+                case FileCategories.GlobalBias:
+                    category.Files.Add(file);
+                    break;
+                case FileCategories.Dark:
+                case FileCategories.GlobalDark:
+                    GetItem(category.Items, (ImportPoseDataModel p) => p.Pose == file.Pose, () => new ImportPoseDataModel(file.Pose, true, IsGlobal)).Files.Add(file);
+                    break;
+                case FileCategories.Video:
+                case FileCategories.Result:
+                    GetItem(category.Items, (ImportTargetDataModel p) => p.Target == target, () => new ImportTargetDataModel(target, target, false, type)).Files.Add(file);
+                    break;
+                case FileCategories.Mosaic:
+                    ImportTargetDataModel mosaicTarget = GetItem(category.Items, (ImportTargetDataModel p) => p.Target == target, () => new ImportTargetDataModel(target, target, false, type));
+                    ImportMosaicDataModel mosaic = GetItem(mosaicTarget.Items, (ImportMosaicDataModel p) => p.MosaicX == directory.MosaicX && p.MosaicY == directory.MosaicY, () => new ImportMosaicDataModel(directory.MosaicX, directory.MosaicY));
+                    GetItem(mosaic.Poses, (ImportPoseDataModel p) => p.Pose == file.Pose, () => new ImportPoseDataModel(file.Pose, false, false)).Files.Add(file);
+                    break;
+                default:
+                    ImportTargetDataModel lightTarget = GetItem(category.Items, (ImportTargetDataModel p) => p.Target == target, () => new ImportTargetDataModel(target, target, true, type));
+                    GetItem(lightTarget.Items, (ImportPoseDataModel p) => p.Pose == file.Pose, () => new ImportPoseDataModel(file.Pose, false, false)).Files.Add(file);
+                    break;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Répartit les fichiers d'un appareil (ASIAir, Seestar) en une source par nuit d'observation, triées par date
+        /// </summary>
+        /// <param name="type">Type des sources</param>
+        /// <param name="files">Fichiers analysés</param>
+        /// <param name="night">Nuit d'une date (existante ou à créer)</param>
+        /// <returns>Sources ayant des fichiers</returns>
+        public static List<ImportSourceDataModel> ByNight(ImportSourceTypes type, List<ImportFileDataModel> files, Func<DateTime, Sources.SourceNightDataModel> night)
+        {
+            Dictionary<DateTime, ImportSourceDataModel> sources = new Dictionary<DateTime, ImportSourceDataModel>();
+            foreach (ImportFileDataModel file in files)
+            {
+                DateTime date = (file.Date ?? File.GetLastWriteTime(file.Filename)).GetNightDate();
+                if (!sources.TryGetValue(date, out ImportSourceDataModel source))
+                {
+                    source = new ImportSourceDataModel(type);
+                    source.Night = night(date);
+                    sources.Add(date, source);
+                }
+                source.Add(file);
+            }
+
+            List<ImportSourceDataModel> result = sources.Values.Where(p => p.TotalFiles > 0).ToList();
+            result.Sort();
+            return result;
+        }
+
+        /// <summary>
+        /// Analyse les fichiers d'un répertoire et de ses sous-répertoires (Seestar : vidéos et images résultats comprises)
+        /// </summary>
+        /// <param name="type">Type de la source</param>
+        /// <param name="directory">Répertoire choisi</param>
+        /// <param name="filters">Codes des filtres connus</param>
+        /// <returns>Fichiers reconnus</returns>
+        public static async Task<List<ImportFileDataModel>> ReadFiles(ImportSourceTypes type, string directory, string[] filters)
+        {
+            List<ImportFileDataModel> files = new List<ImportFileDataModel>();
+            foreach (string path in Directory.GetDirectories(directory, "*", SearchOption.AllDirectories).Prepend(directory))
+            {
+                List<string> names = path.GetAstroFiles();
+                if (type == ImportSourceTypes.Seestar)
+                {
+                    // Sans les vignettes (_thn) qui accompagnent chaque image
+                    names.AddRange(path.GetResultFiles().Where(p => !Path.GetFileNameWithoutExtension(p).EndsWith("_thn")));
+                }
+
+                foreach (string name in names)
+                {
+                    AstroFileModes mode = AstroFileModes.Auto;
+                    if (type == ImportSourceTypes.Seestar)
+                        mode = name.GetMediaType() == MediaType.Video ? AstroFileModes.SeestarVideo : AstroFileModes.SeestarImage;
+
+                    AstroFile file = new AstroFile(name, mode, filters);
+                    await file.Initialize();
+                    if (file.IsValid)
+                        files.Add(new ImportFileDataModel(file));
+                }
+            }
+            return files;
+        }
+
+        /// <summary>
         /// Test l'existance d'un fichier
         /// </summary>
         /// <param name="filename">Fichier Ã  tester</param>
@@ -1095,6 +1218,20 @@ namespace BradaRa.Client.DataModels.Imports
             for (int i = 0; i < _categories.Count; i++)
                 total += _categories[i].GetTotalFiles();
             return total;
+        }
+
+        /// <summary>
+        /// Retourne l'élément de la liste qui répond au critère, créé s'il manque
+        /// </summary>
+        private static T GetItem<T, TItem>(ObservableCollection<TItem> items, Func<T, bool> match, Func<T> create) where T : TItem
+        {
+            T item = items.OfType<T>().FirstOrDefault(match);
+            if (item == null)
+            {
+                item = create();
+                items.Add(item);
+            }
+            return item;
         }
 
         /// <summary>
