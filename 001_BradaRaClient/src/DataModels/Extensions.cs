@@ -2,6 +2,7 @@ using BradaRa.Client.DataModels.WorkExport;
 using BradaRa.Client.Models.DataStructures;
 using BradaRa.Client.ViewModels.Core;
 using BradaRa.Common.SourceData;
+using System.Collections.ObjectModel;
 using System.IO;
 
 namespace BradaRa.Client.DataModels
@@ -34,6 +35,20 @@ namespace BradaRa.Client.DataModels
             files.AddRange(xisfFiles);
 
             return files;
+        }
+
+        /// <summary>
+        /// Elément de la liste qui répond au critère, ajouté s'il manque (arbres de l'import et de l'export de travail)
+        /// </summary>
+        public static T GetItem<T, TItem>(this ObservableCollection<TItem> items, Func<T, bool> match, Func<T> create) where T : TItem
+        {
+            T item = items.OfType<T>().FirstOrDefault(match);
+            if (item == null)
+            {
+                item = create();
+                items.Add(item);
+            }
+            return item;
         }
 
         public static MediaType GetMediaType(this string path)

@@ -126,7 +126,7 @@ namespace BradaRa.Client.ViewModels
                 WorkExportCategoryDataModel dark = new WorkExportCategoryDataModel(FileCategories.Dark, true);
                 foreach (DataFileDark data in commands.FileDarkListAllByNight(_night.ID))
                 {
-                    GetItem(dark.Items, p => p.Pose == data.Time, () => new WorkExportPoseDataModel(data.Time, true)).Files.Add(new SourceFileDarkDataModel(data));
+                    dark.Items.GetItem(p => p.Pose == data.Time, () => new WorkExportPoseDataModel(data.Time, true)).Files.Add(new SourceFileDarkDataModel(data));
                 }
 
                 WorkExportCategoryDataModel flat = new WorkExportCategoryDataModel(FileCategories.Flat, false);
@@ -153,7 +153,7 @@ namespace BradaRa.Client.ViewModels
                     else
                     {
                         WorkExportFilterDataModel filter = GetFilter(GetTarget(light.Items, data.Target.Name, true).Items, data.Filter, FileCategories.Light);
-                        GetItem(filter.Items, p => p.Pose == data.Time, () => new WorkExportPoseDataModel(data.Time, false)).Files.Add(file);
+                        filter.Items.GetItem(p => p.Pose == data.Time, () => new WorkExportPoseDataModel(data.Time, false)).Files.Add(file);
                     }
                 }
 
@@ -165,9 +165,9 @@ namespace BradaRa.Client.ViewModels
                         continue;
                     }
 
-                    WorkExportMosaicDataModel panel = GetItem(GetTarget(mosaic.Items, data.Target.Name, false).Items, p => p.MosaicX == data.PosX && p.MosaicY == data.PosY, () => new WorkExportMosaicDataModel(data.PosX, data.PosY));
+                    WorkExportMosaicDataModel panel = GetTarget(mosaic.Items, data.Target.Name, false).Items.GetItem((WorkExportMosaicDataModel p) => p.MosaicX == data.PosX && p.MosaicY == data.PosY, () => new WorkExportMosaicDataModel(data.PosX, data.PosY));
                     WorkExportFilterDataModel filter = GetFilter(panel.Items, data.Filter, FileCategories.Mosaic);
-                    GetItem(filter.Items, p => p.Pose == data.Time, () => new WorkExportPoseDataModel(data.Time, false)).Files.Add(new SourceFileMosaicDataModel(data) { IsSelected = !data.Ignore });
+                    filter.Items.GetItem(p => p.Pose == data.Time, () => new WorkExportPoseDataModel(data.Time, false)).Files.Add(new SourceFileMosaicDataModel(data) { IsSelected = !data.Ignore });
                 }
 
                 WorkExportCategoryDataModel video = new WorkExportCategoryDataModel(FileCategories.Video, false);
@@ -192,7 +192,7 @@ namespace BradaRa.Client.ViewModels
                     }
                     foreach (DataGlobalDark data in commands.DiagnosticGlobalDarkList().Where(p => p.EquipmentID == _night.Equipment.ID))
                     {
-                        GetItem(globalDark.Items, p => p.Pose == data.Time, () => new WorkExportPoseDataModel(data.Time, true)).Files.Add(new SourceGlobalDarkDataModel(data));
+                        globalDark.Items.GetItem(p => p.Pose == data.Time, () => new WorkExportPoseDataModel(data.Time, true)).Files.Add(new SourceGlobalDarkDataModel(data));
                     }
                 }
 
@@ -236,26 +236,12 @@ namespace BradaRa.Client.ViewModels
         /// </summary>
         private static WorkExportFilterDataModel GetFilter(ObservableCollection<IWorkExport> items, DataFilter filter, FileCategories category)
         {
-            return GetItem(items, p => p.Filter.Code == filter?.Code, () => new WorkExportFilterDataModel(filter ?? new DataFilter() { Name = string.Empty }, category));
-        }
-
-        /// <summary>
-        /// Noeud d'une liste qui répond au critère, créé s'il manque.
-        /// </summary>
-        private static T GetItem<T>(ObservableCollection<IWorkExport> items, Func<T, bool> match, Func<T> create) where T : IWorkExport
-        {
-            T item = items.OfType<T>().FirstOrDefault(match);
-            if (item == null)
-            {
-                item = create();
-                items.Add(item);
-            }
-            return item;
+            return items.GetItem(p => p.Filter.Code == filter?.Code, () => new WorkExportFilterDataModel(filter ?? new DataFilter() { Name = string.Empty }, category));
         }
 
         private static WorkExportTargetDataModel GetTarget(ObservableCollection<IWorkExport> items, string target, bool isContentPose)
         {
-            return GetItem(items, p => p.Target == target, () => new WorkExportTargetDataModel(target, isContentPose));
+            return items.GetItem(p => p.Target == target, () => new WorkExportTargetDataModel(target, isContentPose));
         }
 
         private void OnBackCommandExecute(object parameter)

@@ -1103,20 +1103,20 @@ namespace BradaRa.Client.DataModels.Imports
                     break;
                 case FileCategories.Dark:
                 case FileCategories.GlobalDark:
-                    GetItem(category.Items, (ImportPoseDataModel p) => p.Pose == file.Pose, () => new ImportPoseDataModel(file.Pose, true, IsGlobal)).Files.Add(file);
+                    category.Items.GetItem((ImportPoseDataModel p) => p.Pose == file.Pose, () => new ImportPoseDataModel(file.Pose, true, IsGlobal)).Files.Add(file);
                     break;
                 case FileCategories.Video:
                 case FileCategories.Result:
-                    GetItem(category.Items, (ImportTargetDataModel p) => p.Target == target, () => new ImportTargetDataModel(target, target, false, type)).Files.Add(file);
+                    category.Items.GetItem((ImportTargetDataModel p) => p.Target == target, () => new ImportTargetDataModel(target, target, false, type)).Files.Add(file);
                     break;
                 case FileCategories.Mosaic:
-                    ImportTargetDataModel mosaicTarget = GetItem(category.Items, (ImportTargetDataModel p) => p.Target == target, () => new ImportTargetDataModel(target, target, false, type));
-                    ImportMosaicDataModel mosaic = GetItem(mosaicTarget.Items, (ImportMosaicDataModel p) => p.MosaicX == directory.MosaicX && p.MosaicY == directory.MosaicY, () => new ImportMosaicDataModel(directory.MosaicX, directory.MosaicY));
-                    GetItem(mosaic.Poses, (ImportPoseDataModel p) => p.Pose == file.Pose, () => new ImportPoseDataModel(file.Pose, false, false)).Files.Add(file);
+                    ImportTargetDataModel mosaicTarget = category.Items.GetItem((ImportTargetDataModel p) => p.Target == target, () => new ImportTargetDataModel(target, target, false, type));
+                    ImportMosaicDataModel mosaic = mosaicTarget.Items.GetItem((ImportMosaicDataModel p) => p.MosaicX == directory.MosaicX && p.MosaicY == directory.MosaicY, () => new ImportMosaicDataModel(directory.MosaicX, directory.MosaicY));
+                    mosaic.Poses.GetItem((ImportPoseDataModel p) => p.Pose == file.Pose, () => new ImportPoseDataModel(file.Pose, false, false)).Files.Add(file);
                     break;
                 default:
-                    ImportTargetDataModel lightTarget = GetItem(category.Items, (ImportTargetDataModel p) => p.Target == target, () => new ImportTargetDataModel(target, target, true, type));
-                    GetItem(lightTarget.Items, (ImportPoseDataModel p) => p.Pose == file.Pose, () => new ImportPoseDataModel(file.Pose, false, false)).Files.Add(file);
+                    ImportTargetDataModel lightTarget = category.Items.GetItem((ImportTargetDataModel p) => p.Target == target, () => new ImportTargetDataModel(target, target, true, type));
+                    lightTarget.Items.GetItem((ImportPoseDataModel p) => p.Pose == file.Pose, () => new ImportPoseDataModel(file.Pose, false, false)).Files.Add(file);
                     break;
             }
             return true;
@@ -1218,20 +1218,6 @@ namespace BradaRa.Client.DataModels.Imports
             for (int i = 0; i < _categories.Count; i++)
                 total += _categories[i].GetTotalFiles();
             return total;
-        }
-
-        /// <summary>
-        /// Retourne l'élément de la liste qui répond au critère, créé s'il manque
-        /// </summary>
-        private static T GetItem<T, TItem>(ObservableCollection<TItem> items, Func<T, bool> match, Func<T> create) where T : TItem
-        {
-            T item = items.OfType<T>().FirstOrDefault(match);
-            if (item == null)
-            {
-                item = create();
-                items.Add(item);
-            }
-            return item;
         }
 
         /// <summary>
