@@ -1,4 +1,3 @@
-using System.Text;
 using BradaRa.Client.Models.SourceManager;
 using BradaRa.Common;
 using BradaRa.Common.ReferentialData;
@@ -15,24 +14,19 @@ public class DatabaseMaterialsTests : IDisposable
 {
     private readonly string _dir = Directory.CreateTempSubdirectory("bradara").FullName;
     private readonly DatabaseEngine _engine = new DatabaseEngine();
+    private readonly SourceEngine _source;
     private readonly DatabaseCommands _commands;
 
     public DatabaseMaterialsTests()
     {
-        _engine.Open(Path.Combine(_dir, "Datas.db"), TransactionStrategies.Optimist, true);
-        foreach (string name in new[] { "Creation", "CreationReferences" })
-        {
-            using Stream stream = typeof(DatabaseCommands).Assembly.GetManifestResourceStream("BradaRa.Client.Assets.Database." + name + ".sql");
-            using StreamReader reader = new StreamReader(stream, Encoding.Latin1);
-            _engine.Execute(reader.ReadToEnd());
-        }
-
-        _commands = new DatabaseCommands(_engine);
+        _source = new SourceEngine(_dir);
+        _commands = _source.Commands;
+        _engine.Open(Path.Combine(_dir, "Datas.db"), TransactionStrategies.Optimist, false);
     }
 
     public void Dispose()
     {
-        _commands.Dispose();
+        _source.Dispose();
         _engine.Dispose();
         Directory.Delete(_dir, true);
     }

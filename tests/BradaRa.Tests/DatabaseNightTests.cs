@@ -1,6 +1,5 @@
 using System.Data.SQLite;
 using System.Globalization;
-using System.Text;
 using BradaRa.Client.Models.ReferentialManager;
 using BradaRa.Client.Models.SourceManager;
 using BradaRa.Common;
@@ -16,16 +15,14 @@ public class DatabaseNightTests : IDisposable
 {
     private readonly string _dir = Directory.CreateTempSubdirectory("bradara").FullName;
     private readonly DatabaseEngine _engine = new DatabaseEngine();
+    private readonly SourceEngine _source;
     private readonly DatabaseCommands _commands;
 
     public DatabaseNightTests()
     {
-        _engine.Open(Path.Combine(_dir, "Datas.db"), TransactionStrategies.Optimist, true);
-        foreach (string name in new[] { "Creation", "CreationReferences" })
-        {
-            using Stream stream = typeof(DatabaseCommands).Assembly.GetManifestResourceStream("BradaRa.Client.Assets.Database." + name + ".sql");
-            _engine.Execute(new StreamReader(stream, Encoding.Latin1).ReadToEnd());
-        }
+        _source = new SourceEngine(_dir);
+        _commands = _source.Commands;
+        _engine.Open(Path.Combine(_dir, "Datas.db"), TransactionStrategies.Optimist, false);
 
         _engine.Execute("INSERT INTO REF_CATALOG (CAT_ID, CAT_NAME, CAT_DIR, CAT_ORDER) VALUES (1, 'Messier', 'Messier', 1), (2, 'NGC', 'NGC', 2);" +
             "INSERT INTO REF_TYPE (TYP_ID, TYP_NAME) VALUES (1, 'Galaxie'), (2, 'Nebuleuse');" +
@@ -33,12 +30,11 @@ public class DatabaseNightTests : IDisposable
             "INSERT INTO FILTER (FIL_CODE, FIL_NAME) VALUES ('LP', 'Light pollution');" +
             "INSERT INTO SITE (SIT_NAME, SIT_LAT, SIT_LON) VALUES ('Jardin', 45.5, 5.9);" +
             "INSERT INTO EQUIPMENT (EQU_NAME) VALUES ('Lunette');");
-        _commands = new DatabaseCommands(_engine);
     }
 
     public void Dispose()
     {
-        _commands.Dispose();
+        _source.Dispose();
         _engine.Dispose();
         Directory.Delete(_dir, true);
     }
