@@ -151,6 +151,8 @@ public class DatabaseMaterialsTests : IDisposable
         Assert.Equal(50, page.Count);
         Assert.Equal(("M51", "M100"), (page[0].ID, page[49].ID));
         Assert.Equal("Messier", page[0].Catalog.Directory);
+        // A page follows the catalogues' IDs, as the collection groups it (CollectionCatalogDataModel), not their display order
+        Assert.Equal(new[] { "M110", "Sh2155", "NGC1" }, _commands.ReferentialTargetListPageFilter(2, 100, null, null, null, null, null, null, null).Skip(9).Take(3).Select(t => t.ID));
         DataRefTarget m31 = _commands.ReferentialTargetListPageFilter(1, 10, "andromeda", null, null, null, null, null, null).Single();
         Assert.Equal(("M31", "Galaxie", "Automne"), (m31.ID, m31.Type.Name, m31.Constellation.Season.Name));
         Assert.Equal("Andromeda Galaxy", _commands.ReferentialTargetDetail("m31").Name);
@@ -192,6 +194,10 @@ public class DatabaseMaterialsTests : IDisposable
         _commands.ResultDelete(older.ID);
         Assert.Null(_commands.ResultDetailByFile("m31-a.jpg"));
         Assert.Equal(3, _commands.ResultList().Count);
+
+        // Grouped by catalogue ID as the gallery groups a page (GalleryCatalogDataModel): Sharpless (2) before NGC (3)
+        _commands.ResultAdd(null, "Sh2155", "sh2.jpg", null);
+        Assert.Equal(new[] { "m31-b.jpg", "m42.jpg", "sh2.jpg", "ngc7.jpg" }, _commands.ResultListPageFilter(1, 10, null, null, null, null, null).Select(r => r.File));
     }
 
     [Fact]

@@ -1,5 +1,7 @@
 using System.Data.SQLite;
 using System.Globalization;
+using BradaRa.Client.DataModels;
+using BradaRa.Client.Models;
 using BradaRa.Client.Models.ReferentialManager;
 using BradaRa.Client.Models.SourceManager;
 using BradaRa.Common;
@@ -103,6 +105,15 @@ public class DatabaseNightTests : IDisposable
         Assert.Equal(new[] { 5, 3, 1 }, _commands.NightListPageFilter(1, 10, null, null, null, 1, null, null, null).Select(n => n.Date.Day));
         Assert.Equal(2, _commands.NightCountFilter(null, null, null, null, null, 2, null));
         Assert.Equal(2, _commands.NightCountFilter(null, null, null, 1, null, null, 1));
+
+        // A site cleared in the search popup stays cleared at the next edit of the filter (FilterDataModel.GetData)
+        FilterDataModel filter = new FilterDataModel(new FilterData { Site = _commands.SiteList().Single() });
+        filter.Edit();
+        filter.Modify.Site = null;
+        filter.Apply();
+        filter.Edit();
+        filter.Apply();
+        Assert.Equal(5, _commands.NightCountFilter(null, null, null, filter.Site?.ID, filter.Equipment?.ID, null, null));
     }
 
     [Fact]

@@ -439,6 +439,8 @@ namespace BradaRa.Client.DataModels
             _data.Season = null;
             _data.Quadrant = null;
             _data.Constallation = null;
+            _data.Site = null;
+            _data.Equipment = null;
 
             if (_constellation != null)
                 _data.Constallation = _constellation.GetData();

@@ -192,6 +192,8 @@ public sealed class GalleryViewModel : BaseViewModel
             else if (id == "FilterChanged" || 
                      id == "ResultDeleted")
             {
+                if (id == "ResultDeleted")
+                    RefreshTotals();
                 InitFilter();
             }
         }

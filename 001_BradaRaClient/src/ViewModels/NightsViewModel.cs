@@ -458,7 +458,7 @@ namespace BradaRa.Client.ViewModels
 					}
 					if (MainViewModel.Instance.Settings.AutoSavePossible())
 					{
-						cSource = System.IO.Path.Combine(MainViewModel.Instance.Settings.PathSave, cSubNameSource, cDate, target.ID.ToString());
+						cSource = System.IO.Path.Combine(MainViewModel.Instance.Settings.PathSave, cSubNameSource, cDate);
 						if (System.IO.Directory.Exists(cSource))
 						{
 							System.IO.Directory.Delete(cSource, true);

@@ -478,6 +478,7 @@ namespace BradaRa.Client.DataModels.Sources {
 			OnPropertyChanged(nameof(Description));
 			OnPropertyChanged(nameof(TotalBias));
 			OnPropertyChanged(nameof(TotalFlat));
+			OnPropertyChanged(nameof(Detail));
 		}
 
 

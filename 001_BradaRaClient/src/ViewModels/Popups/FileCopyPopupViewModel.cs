@@ -148,7 +148,7 @@ namespace BradaRa.Client.ViewModels.Popups
                     File.Copy(file.Item1, file.Item2, true);
                     Increment();
                 }
-                Close(true);
+                Close(!IsCancel);
             }
             catch (Exception ex)
             {

@@ -1,3 +1,3 @@
 -- Page (from 1) and page size after the TargetFilter
-ORDER BY C.CAT_ORDER, length(T.TAR_ID), T.TAR_ID
+ORDER BY C.CAT_ID, length(T.TAR_ID), T.TAR_ID
 LIMIT {8} OFFSET ({7} - 1) * {8}
