@@ -11,6 +11,7 @@ using Xunit;
 
 namespace BradaRa.Tests;
 
+[Collection("MainViewModel")]
 public class ConversionTests : IDisposable
 {
     private readonly string _dir = Directory.CreateTempSubdirectory("bradara").FullName;

@@ -1,10 +1,13 @@
+using System.Reflection;
 using BradaRa.Client.DataModels;
 using BradaRa.Client.DataModels.Imports;
 using BradaRa.Client.DataModels.Sources;
 using BradaRa.Client.Models.ReferentialManager;
 using BradaRa.Client.Models.SourceManager;
+using BradaRa.Client.ViewModels;
 using BradaRa.Common.ReferentialData;
 using BradaRa.Common.SourceData;
+using BradaRa.Stubs;
 using Xunit;
 
 namespace BradaRa.Tests;
@@ -12,13 +15,25 @@ namespace BradaRa.Tests;
 /// <summary>
 /// The import screen's models over device folders, and what the import writes for them.
 /// </summary>
+[Collection("MainViewModel")]
 public class ImportTests : IDisposable
 {
     private static readonly string[] Filters = { "L", "Ha", "IRCUT" };
 
     private readonly string _dir = Directory.CreateTempSubdirectory("bradara").FullName;
 
-    public void Dispose() => Directory.Delete(_dir, true);
+    // The referential opened at start, where the reading of the files looks up the system names of the targets
+    public ImportTests()
+    {
+        ReferentialDatabaseBuilder.Build(Path.Combine(_dir, "Database.db"));
+        typeof(MainViewModel).GetField("_referential", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MainViewModel.Instance, new ReferentialEngine(Path.Combine(_dir, "Database.db")));
+    }
+
+    public void Dispose()
+    {
+        MainViewModel.Instance.Referential?.Dispose();
+        Directory.Delete(_dir, true);
+    }
 
     private string Device(string root, params string[] files)
     {
@@ -44,11 +59,11 @@ public class ImportTests : IDisposable
             Path.Combine("Autorun", "Log", "notes.txt"));
 
         List<ImportFileDataModel> files = await ImportSourceDataModel.ReadFiles(ImportSourceTypes.ASIAir, asiair, Filters);
-        return ImportSourceDataModel.ByNight(ImportSourceTypes.ASIAir, files, date => new SourceNightDataModel(date));
+        return ImportSourceDataModel.ByNight(ImportSourceTypes.ASIAir, files, date => new SourceNightDataModel(date), out _);
     }
 
     private static ImportTargetDataModel Target(ImportSourceDataModel source, FileCategories category, string name)
-        => source.GetCategory(category).Items.Cast<ImportTargetDataModel>().Single(p => p.Target == name);
+        => source.GetCategory(category).Items.Cast<ImportTargetDataModel>().Single(p => p.Name == name);
 
     [Fact]
     public async Task ASIAirFolderGivesOneSourcePerNightWithCalibrationsTargetsPosesAndMosaics()
@@ -88,7 +103,7 @@ public class ImportTests : IDisposable
             Path.Combine("M 42", "Stacked_120_M 42_10.0s_IRCUT_20240115-203000_thn.jpg"));
 
         List<ImportFileDataModel> files = await ImportSourceDataModel.ReadFiles(ImportSourceTypes.Seestar, seestar, Filters);
-        ImportSourceDataModel night = ImportSourceDataModel.ByNight(ImportSourceTypes.Seestar, files, date => new SourceNightDataModel(date)).Single();
+        ImportSourceDataModel night = ImportSourceDataModel.ByNight(ImportSourceTypes.Seestar, files, date => new SourceNightDataModel(date), out _).Single();
 
         Assert.Equal(new DateTime(2024, 1, 15), night.Night.Date);
         Assert.Equal(4, night.TotalFiles);
@@ -152,5 +167,39 @@ public class ImportTests : IDisposable
         Assert.Equal((1L, 2L), (mosaic.PosX, mosaic.PosY));
         string panelFile = Path.Combine(astro, commands.GetSystemDirectory("M33", TargetDirectories.Light), date, "1-2", mosaicFile.Name);
         Assert.Equal(panelFile, engine.GetFilename(FileCategories.Mosaic, mosaic.File, new SourceTargetDataModel(commands.TargetDetailAll(m33.ID)), mosaic.PosX, mosaic.PosY));
+    }
+
+    [Fact]
+    public async Task SeestarTargetIsStoredUnderItsSystemNameAndAnUnknownTargetIsRejected()
+    {
+        string seestar = Device("MyWorks",
+            Path.Combine("M 42_sub", "Light_M 42_10.0s_IRCUT_20240115-201530.fit"),
+            Path.Combine("C2023A3_sub", "Light_C2023A3_10.0s_IRCUT_20240115-211530.fit"));
+        List<ImportFileDataModel> files = await ImportSourceDataModel.ReadFiles(ImportSourceTypes.Seestar, seestar, Filters);
+        ImportSourceDataModel source = ImportSourceDataModel.ByNight(ImportSourceTypes.Seestar, files, date => new SourceNightDataModel(date), out List<string> rejects).Single();
+
+        // The comet is not in the referential: its name is listed, its file stays out of the import
+        Assert.Equal(["C2023A3"], rejects);
+        Assert.Equal(1, source.TotalFiles);
+        ImportTargetDataModel m42 = Assert.Single(source.GetCategory(FileCategories.Light).Items.Cast<ImportTargetDataModel>());
+        Assert.Equal(("M42", "M 42"), (m42.Target, m42.Name));
+
+        // The writes of ImportPopupViewModel.ProcessSourceLight, on a source holding its copy of the referential's M42
+        string astro = Path.Combine(_dir, "Astro");
+        Directory.CreateDirectory(astro);
+        using SourceEngine engine = new SourceEngine(astro);
+        DatabaseCommands commands = engine.Commands;
+        commands.ReferentialCatalogAdd(new DataRefCatalog { ID = 1, Name = "Messier", Directory = "Messier", Order = 1 });
+        commands.ReferentialTargetAddBatch([new DataRefTarget { ID = "M42", Name = "Orion", CatalogID = 1 }]);
+        commands.FilterAdd("IRCUT", "IR cut");
+        DataNight night = commands.NightAdd(null, null, source.Night.Date, null, null);
+        ImportPoseDataModel pose = (ImportPoseDataModel)m42.Items.Single();
+        ImportFileDataModel file = pose.Files.Single();
+        DataTarget target = commands.TargetDetailAllByNightName(night.ID, m42.Target) ?? commands.TargetAdd(night.ID, m42.Target);
+        commands.FileLightAdd(target.ID, file.Filter, file.Name, pose.Pose, file.Binning, file.Temperature, file.ISO, file.Gain, false, file.Stack, file.IsStacked);
+
+        DataFileLight light = commands.FileLightListAllByNight(night.ID).Single();
+        string expected = Path.Combine(astro, @"Light\Messier\M42", "2024", "2024-01-15", night.ID.ToString(), file.Name);
+        Assert.Equal(expected, engine.GetFilename(FileCategories.Light, light.File, new SourceTargetDataModel(commands.TargetDetailAll(target.ID))));
     }
 }

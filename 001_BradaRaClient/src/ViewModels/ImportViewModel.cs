@@ -63,6 +63,11 @@ namespace BradaRa.Client.ViewModels
 
         public ICommand EditCommand => _editCommand;
 
+        /// <summary>
+        /// Fichiers sous le noeud choisi, quel que soit son type.
+        /// </summary>
+        public List<ImportFileDataModel> Files => GetFiles(_selection).ToList();
+
         public ICommand GlobalCommand => _globalCommand;
 
         public ICommand ImportCommand => _importCommand;
@@ -85,6 +90,7 @@ namespace BradaRa.Client.ViewModels
                 {
                     _selection = value;
                     OnPropertyChanged(nameof(Selection));
+                    OnPropertyChanged(nameof(Files));
                 }
             }
         }
@@ -175,7 +181,8 @@ namespace BradaRa.Client.ViewModels
                 {
                     DataEquipment equipment = MainViewModel.Instance.Source.Commands.EquipmentList().FirstOrDefault(p => type == ImportSourceTypes.ASIAir ? p.Default : p.DefaultSeestar);
                     List<ImportFileDataModel> files = await ReadFiles(type, path);
-                    AddSources(ImportSourceDataModel.ByNight(type, files, date => GetNight(date, equipment)));
+                    AddSources(ImportSourceDataModel.ByNight(type, files, date => GetNight(date, equipment), out List<string> rejects));
+                    OpenRejects(rejects);
                 }
                 finally
                 {
@@ -317,7 +324,7 @@ namespace BradaRa.Client.ViewModels
                 // Les fichiers cochés du noeud, tous s'il n'y en a pas
                 List<ImportFileDataModel> files = GetFiles(_selection).ToList();
                 List<ImportFileDataModel> selected = files.Where(p => p.IsSelected).ToList();
-                MainViewModel.Instance.PopupOpen<ImportFilesEditPopupViewModel>(null, _current, _selection, selected.Count > 0 ? selected : files);
+                MainViewModel.Instance.PopupOpen<ImportFilesEditPopupViewModel>(popup => OnPropertyChanged(nameof(Files)), _current, _selection, selected.Count > 0 ? selected : files);
             }
             catch (Exception ex)
             {
@@ -427,6 +434,17 @@ namespace BradaRa.Client.ViewModels
             }
         }
 
+        /// <summary>
+        /// Cibles inconnues du référentiel, dont les fichiers restent hors de l'import.
+        /// </summary>
+        private static void OpenRejects(List<string> rejects)
+        {
+            if (rejects.Count > 0)
+            {
+                MainViewModel.Instance.PopupOpen<RejectPopupViewModel>(null, rejects);
+            }
+        }
+
         private async void PopupCustomClose(PopupViewModel popup, string path)
         {
             try
@@ -449,6 +467,7 @@ namespace BradaRa.Client.ViewModels
                         source.Add(file);
                     }
                     source.Refresh();
+                    OpenRejects(source.Rejects);
                 }
                 finally
                 {
@@ -504,17 +523,27 @@ namespace BradaRa.Client.ViewModels
         {
             try
             {
-                if (!popup.Result)
+                // Les sources importées quittent la page, celles d'un import annulé y restent
+                if (!popup.Values.TryGetValue("Imported", out object value))
                 {
                     return;
                 }
 
-                Current = null;
-                foreach (ImportSourceDataModel source in _sources)
+                List<ImportSourceDataModel> imported = (List<ImportSourceDataModel>)value;
+                if (imported.Contains(_current))
+                {
+                    Current = null;
+                }
+                foreach (ImportSourceDataModel source in imported)
                 {
                     source.Dispose();
                 }
-                Sources = new List<ImportSourceDataModel>();
+                Sources = _sources.Except(imported).ToList();
+
+                if (!popup.Result)
+                {
+                    return;
+                }
 
                 MainViewModel.Instance.Notification("Import", "L'import des fichiers dans votre répertoire source s'est effectué avec succès.");
             }

@@ -876,6 +876,7 @@ namespace BradaRa.Client.DataModels.Imports
         private Sources.SourceNightDataModel _night;
         private SourceEquipmentDataModel _equipment;
         private ObservableCollection<ImportCategoryDataModel> _categories;
+        private List<string> _rejects;
 
         #endregion // Fields
 
@@ -987,6 +988,14 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
+        /// Retourne les noms des cibles inconnues du référentiel, dont les fichiers restent hors de l'import
+        /// </summary>
+        public List<string> Rejects
+        {
+            get { return _rejects; }
+        }
+
+        /// <summary>
         /// Retourne ou dÃ©fini le nombre de fichiers total
         /// </summary>
         public int TotalFiles
@@ -1023,6 +1032,7 @@ namespace BradaRa.Client.DataModels.Imports
             _equipment = null;
             _isSelected = false;
             _categories = new ObservableCollection<ImportCategoryDataModel>();
+            _rejects = new List<string>();
             if (_type == ImportSourceTypes.Global)
             {
                 _categories.Add(new ImportCategoryDataModel(FileCategories.GlobalBias, false));
@@ -1068,7 +1078,7 @@ namespace BradaRa.Client.DataModels.Imports
         /// Range un fichier dans sa catégorie, sa cible, sa mosaïque et sa pose
         /// </summary>
         /// <param name="file">Fichier analysé</param>
-        /// <returns>Faux si la source n'a pas la catégorie du fichier</returns>
+        /// <returns>Faux si la source n'a pas la catégorie du fichier ou si sa cible est inconnue du référentiel</returns>
         public bool Add(ImportFileDataModel file)
         {
             // Le répertoire du fichier porte la cible et la case de mosaïque (M31_1-2)
@@ -1093,7 +1103,20 @@ namespace BradaRa.Client.DataModels.Imports
             if (category == null)
                 return false;
 
-            string target = file.Target ?? directory.Name;
+            // La cible sous son nom système (TAR_ID) du référentiel, le nom lu est affiché ; une cible inconnue est rejetée
+            string name = file.Target ?? directory.Name;
+            string target = null;
+            if (type == FileCategories.Light || type == FileCategories.Stacked || type == FileCategories.Mosaic || type == FileCategories.Video || type == FileCategories.Result)
+            {
+                target = MainViewModel.Instance.Referential.Commands.GetSystemName(name);
+                if (target == null)
+                {
+                    if (!_rejects.Contains(name))
+                        _rejects.Add(name);
+                    return false;
+                }
+            }
+
             switch (type)
             {
                 case FileCategories.Bias:
@@ -1107,15 +1130,15 @@ namespace BradaRa.Client.DataModels.Imports
                     break;
                 case FileCategories.Video:
                 case FileCategories.Result:
-                    category.Items.GetItem((ImportTargetDataModel p) => p.Target == target, () => new ImportTargetDataModel(target, target, false, type)).Files.Add(file);
+                    category.Items.GetItem((ImportTargetDataModel p) => p.Target == target, () => new ImportTargetDataModel(target, name, false, type)).Files.Add(file);
                     break;
                 case FileCategories.Mosaic:
-                    ImportTargetDataModel mosaicTarget = category.Items.GetItem((ImportTargetDataModel p) => p.Target == target, () => new ImportTargetDataModel(target, target, false, type));
+                    ImportTargetDataModel mosaicTarget = category.Items.GetItem((ImportTargetDataModel p) => p.Target == target, () => new ImportTargetDataModel(target, name, false, type));
                     ImportMosaicDataModel mosaic = mosaicTarget.Items.GetItem((ImportMosaicDataModel p) => p.MosaicX == directory.MosaicX && p.MosaicY == directory.MosaicY, () => new ImportMosaicDataModel(directory.MosaicX, directory.MosaicY));
                     mosaic.Poses.GetItem((ImportPoseDataModel p) => p.Pose == file.Pose, () => new ImportPoseDataModel(file.Pose, false, false)).Files.Add(file);
                     break;
                 default:
-                    ImportTargetDataModel lightTarget = category.Items.GetItem((ImportTargetDataModel p) => p.Target == target, () => new ImportTargetDataModel(target, target, true, type));
+                    ImportTargetDataModel lightTarget = category.Items.GetItem((ImportTargetDataModel p) => p.Target == target, () => new ImportTargetDataModel(target, name, true, type));
                     lightTarget.Items.GetItem((ImportPoseDataModel p) => p.Pose == file.Pose, () => new ImportPoseDataModel(file.Pose, false, false)).Files.Add(file);
                     break;
             }
@@ -1128,8 +1151,9 @@ namespace BradaRa.Client.DataModels.Imports
         /// <param name="type">Type des sources</param>
         /// <param name="files">Fichiers analysés</param>
         /// <param name="night">Nuit d'une date (existante ou à créer)</param>
+        /// <param name="rejects">Noms des cibles inconnues du référentiel</param>
         /// <returns>Sources ayant des fichiers</returns>
-        public static List<ImportSourceDataModel> ByNight(ImportSourceTypes type, List<ImportFileDataModel> files, Func<DateTime, Sources.SourceNightDataModel> night)
+        public static List<ImportSourceDataModel> ByNight(ImportSourceTypes type, List<ImportFileDataModel> files, Func<DateTime, Sources.SourceNightDataModel> night, out List<string> rejects)
         {
             Dictionary<DateTime, ImportSourceDataModel> sources = new Dictionary<DateTime, ImportSourceDataModel>();
             foreach (ImportFileDataModel file in files)
@@ -1144,6 +1168,7 @@ namespace BradaRa.Client.DataModels.Imports
                 source.Add(file);
             }
 
+            rejects = sources.Values.SelectMany(p => p.Rejects).Distinct().ToList();
             List<ImportSourceDataModel> result = sources.Values.Where(p => p.TotalFiles > 0).ToList();
             result.Sort();
             return result;

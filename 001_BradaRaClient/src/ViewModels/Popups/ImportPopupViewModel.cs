@@ -170,16 +170,20 @@ namespace BradaRa.Client.ViewModels.Popups
         {
             try
             {
+                List<ImportSourceDataModel> imported = new List<ImportSourceDataModel>();
                 foreach (ImportSourceDataModel source in _sources)
                 {
                     if (_isCancel)
                         break;
 
                     ProcessSource(source);
+                    if (!_isCancel)
+                        imported.Add(source);
                 }
 
                 MainViewModel.Instance.AutoSaveDb();
-                Close(true);
+                Values["Imported"] = imported;
+                Close(!_isCancel);
             }
             catch (Exception ex)
             {
@@ -591,6 +595,8 @@ namespace BradaRa.Client.ViewModels.Popups
 
                     // Référencement Fichier
                     MainViewModel.Instance.Source.Commands.ResultAdd(night.ID, target.Target, filenameAstro, night.Date);
+
+                    Increment();
                 }
             }
         }
