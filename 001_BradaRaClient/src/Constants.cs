@@ -19,4 +19,24 @@ public static class Constants
     /// Répertoire (sous Datas) des cartes du ciel GAG, un sous-répertoire par magnitude maximale.
     /// </summary>
     public const string MEDIAS_DIR_MAPS = "Maps";
+
+    /// <summary>
+    /// Répertoire (sous Datas) du média Caldwell.
+    /// </summary>
+    public const string MEDIAS_DIR_CALDWELL = "Caldwell";
+
+    /// <summary>
+    /// Répertoire (sous Datas) du média IC.
+    /// </summary>
+    public const string MEDIAS_DIR_IC = "IC";
+
+    /// <summary>
+    /// Répertoire (sous Datas) du média NGC.
+    /// </summary>
+    public const string MEDIAS_DIR_NGC = "NGC";
+
+    /// <summary>
+    /// Répertoire (sous Datas) du média SH2.
+    /// </summary>
+    public const string MEDIAS_DIR_SH2 = "SH2";
 }

@@ -115,11 +115,11 @@ namespace BradaRa.Client.ViewModels.Popups
                 }
                 if (Settings.Restart)
                 {
-                    MainViewModel.Instance.Restart();
+                    MainViewModel.Instance.Startup();
                 }
                 else if (Settings.Refresh)
                 {
-                    MainViewModel.Instance.Refresh();
+                    MainViewModel.Instance.Startup();
                 }
                 Close(true);
             }
