@@ -32,6 +32,7 @@ namespace BradaRa.Client.ViewModels.Popups
         private string _pathDestination;
         private string _pathOrigin;
 
+        private RelayCommand _closeCommand;
         private RelayCommand _originCommand;
         private RelayCommand _destinationCommand;
 
@@ -54,6 +55,11 @@ namespace BradaRa.Client.ViewModels.Popups
                 }
             }
         }
+
+        /// <summary>
+        /// Allows you to close the popup
+        /// </summary>
+        public ICommand CloseCommand => _closeCommand;
 
         /// <summary>
         /// Allows you to select the destination directory
@@ -222,13 +228,13 @@ namespace BradaRa.Client.ViewModels.Popups
         /// Called when the close command is executed
         /// </summary>
         /// <param name="parameter">Command parameter</param>
-        protected override void OnCloseCommandExecute(object parameter)
+        private void OnCloseCommandExecute(object parameter)
         {
             try
             {
                 if (_toRefresh)
                 {
-                    MainViewModel.Instance.Refresh();
+                    MainViewModel.Instance.Startup();
                 }
                 Close(true);
             }
@@ -259,6 +265,7 @@ namespace BradaRa.Client.ViewModels.Popups
         /// </summary>
         protected override void OnInitializeCommand()
         {
+            _closeCommand = new RelayCommand(OnCloseCommandExecute);
             _originCommand = new RelayCommand(OnOriginCommandExecute);
             _destinationCommand = new RelayCommand(OnDestinationCommandExecute);
         }
