@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 
 using BradaRa.Client.ViewModels.Core;
 using BradaRa.Common.Licencing;
-using BradaRa.Commons.Licencing;
 
 namespace BradaRa.Client.ViewModels.DataModels
 {
