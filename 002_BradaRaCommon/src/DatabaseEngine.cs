@@ -9,7 +9,7 @@ namespace BradaRa.Common
 {
     /// <summary>
     /// Access to one SQLite database through one connection, shared by the UI thread and the background threads.
-    /// Each command runs under a lock; an open transaction keeps the lock until it ends.
+    /// Each command runs under a lock; an open transaction keeps the lock until it ends, an open reader until it is closed.
     /// </summary>
     public sealed class DatabaseEngine : IDisposable
     {
@@ -33,7 +33,15 @@ namespace BradaRa.Common
                 throw new InvalidOperationException("A transaction is already open.");
             }
 
-            _transaction = _connection.BeginTransaction();
+            try
+            {
+                _transaction = _connection.BeginTransaction();
+            }
+            catch
+            {
+                Monitor.Exit(_lock);
+                throw;
+            }
         }
 
         public void Dispose()
@@ -49,6 +57,12 @@ namespace BradaRa.Common
 
         public void EndTransaction(TransactionStates state)
         {
+            if (_transaction == null)
+            {
+                // A failed commit has already ended (and rolled back) the transaction
+                return;
+            }
+
             try
             {
                 if (state == TransactionStates.Commit)
@@ -78,13 +92,15 @@ namespace BradaRa.Common
             {
                 if (_strategy != TransactionStrategies.Pessimistic || _transaction != null)
                 {
-                    return CreateCommand(sql).ExecuteNonQuery();
+                    using SQLiteCommand command = CreateCommand(sql);
+                    return command.ExecuteNonQuery();
                 }
 
                 BeginTransaction();
                 try
                 {
-                    int result = CreateCommand(sql).ExecuteNonQuery();
+                    using SQLiteCommand command = CreateCommand(sql);
+                    int result = command.ExecuteNonQuery();
                     EndTransaction(TransactionStates.Commit);
                     return result;
                 }
@@ -116,11 +132,24 @@ namespace BradaRa.Common
             return string.Format(CultureInfo.InvariantCulture, sql, (values ?? new object[] { null }).Select(ToLiteral).ToArray());
         }
 
+        /// <summary>
+        /// The lock stays taken until the reader is closed: the command, disposed at once, waits for its reader.
+        /// </summary>
         public SQLiteDataReader GetReader(string sql)
         {
-            lock (_lock)
+            Monitor.Enter(_lock);
+            try
             {
-                return CreateCommand(sql).ExecuteReader();
+                SQLiteCommand command = CreateCommand(sql);
+                command.Disposed += (sender, e) => Monitor.Exit(_lock);
+                SQLiteDataReader reader = command.ExecuteReader();
+                command.Dispose();
+                return reader;
+            }
+            catch
+            {
+                Monitor.Exit(_lock);
+                throw;
             }
         }
 

@@ -72,6 +72,27 @@ public class CommonDataTests : IDisposable
     }
 
     [Fact]
+    public void EngineKeepsItsLockWhileAReaderIsOpenAndReportsAFailedCommit()
+    {
+        using DatabaseEngine engine = new DatabaseEngine();
+        engine.Open(Path.Combine(_dir, "Engine.db"), TransactionStrategies.Pessimistic, true);
+        engine.Execute("CREATE TABLE P (ID INTEGER PRIMARY KEY); CREATE TABLE C (PID INTEGER REFERENCES P (ID) DEFERRABLE INITIALLY DEFERRED); INSERT INTO P VALUES (1)");
+
+        Task insert;
+        using (SQLiteDataReader reader = engine.GetReader("SELECT ID FROM P"))
+        {
+            insert = Task.Run(() => engine.Execute("INSERT INTO P VALUES (2)"));
+            Assert.False(insert.Wait(300));
+            Assert.True(reader.Read());
+        }
+        Assert.True(insert.Wait(5000));
+
+        // The deferred key fails at the commit: its own error, and the engine stays usable
+        Assert.Throws<SQLiteException>(() => engine.Execute("INSERT INTO C VALUES (5)"));
+        Assert.True(Task.Run(() => engine.Execute("INSERT INTO C VALUES (1)")).Wait(5000));
+    }
+
+    [Fact]
     public void LicenceFileRoundTripsEncrypted()
     {
         string file = Path.Combine(_dir, "Licence.bal");
