@@ -182,6 +182,8 @@ namespace BradaRa.Client.ViewModels
                 if ( _ienumdata.Count == 0 )
                 {
                     MainViewModel.Instance.Notification("Estimation Synchronisation", "L'estimation n'a trouvé aucun fichier à synchroniser.");
+                    Files = null;
+                    StartEnable = false;
                     return;
                 }
                 List<SyncDataModel> files = new List<SyncDataModel>();
@@ -245,7 +247,7 @@ namespace BradaRa.Client.ViewModels
                 CoreMVVM.SafeUIDispatch(new Action( () => { Message = "Suppression des répertoires vide..."; } ));
                 if ( _emptyOrigin ) _engine!.DeleteEmptyDir(_pathOrigin!, true);
                 if ( _emptyTarget ) _engine!.DeleteEmptyDir(_pathDestination!, true);
-                MainViewModel.Instance.Notification("Synchronisation", "La synchronisation s'est terminée avec succès.");
+                if ( _cancelEnable ) MainViewModel.Instance.Notification("Synchronisation", "La synchronisation s'est terminée avec succès.");
             }
             catch ( Exception ex ) { CoreMVVM.ShowError(ex); }
             CoreMVVM.SafeUIDispatch(new Action(() => { Stop(); }));

@@ -98,6 +98,7 @@ namespace BradaRa.Client.DataModels.WorkExport
 
             OnPropertyChanged(nameof(TotalFiles));
             OnPropertyChanged(nameof(TotalSelected));
+            OnPropertyChanged(nameof(ShowCounter));
         }
         public void Selection(SelectionModes mode)
         {

@@ -177,6 +177,7 @@ namespace BradaRa.Client.ViewModels.Popups
             }
             catch (Exception e)
             {
+                Process = false;
                 CoreMVVM.ShowError(e, false);
             }
         }

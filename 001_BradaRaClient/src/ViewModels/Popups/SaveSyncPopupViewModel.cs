@@ -307,6 +307,7 @@ namespace BradaRa.Client.ViewModels.Popups
                 {
                     return;
                 }
+                Cancel = false;
                 new Thread(StartSync) { IsBackground = true, Priority = ThreadPriority.Normal }.Start();
             }
             catch (Exception ex)
@@ -365,7 +366,7 @@ namespace BradaRa.Client.ViewModels.Popups
                 else
                 {
                     FileInfo targetInfo = new FileInfo(equivalent);
-                    if (sourceInfo.Length != targetInfo.Length)
+                    if (sourceInfo.Length != targetInfo.Length || sourceInfo.LastWriteTimeUtc != targetInfo.LastWriteTimeUtc)
                     {
                         list.Add(new SyncFile(file, equivalent, sourceInfo.Attributes.HasFlag(FileAttributes.Hidden)));
                     }
@@ -410,8 +411,9 @@ namespace BradaRa.Client.ViewModels.Popups
         /// </summary>
         private void CreateDirectoryWithFlags(string toCreate, bool isHidden)
         {
-            string[] items = toCreate.Split('\\');
-            string path = string.Empty;
+            string root = Path.GetPathRoot(toCreate);
+            string[] items = toCreate.Substring(root.Length).TrimStart('\\').Split('\\');
+            string path = root.TrimEnd('\\');
             foreach (string name in items)
             {
                 if (!string.IsNullOrWhiteSpace(path))
@@ -438,10 +440,6 @@ namespace BradaRa.Client.ViewModels.Popups
         {
             string[] directories = Directory.GetDirectories(root);
             string[] files = Directory.GetFiles(root);
-            if (files.Length > 0)
-            {
-                return;
-            }
             foreach (string directory in directories)
             {
                 DeleteEmptyDirRecursive(directory);

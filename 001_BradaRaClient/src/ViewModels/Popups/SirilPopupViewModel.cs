@@ -148,7 +148,7 @@ namespace BradaRa.Client.ViewModels.Popups
                     {
                         if (mosaic.IsSelected)
                         {
-                            _mosaicToCopy++;
+                            _mosaicToCopy = data.Mosaics.Count(p => p.IsSelected);
                             _maxValue += mosaic.CountFilesByFilter(filter);
                         }
                     }
@@ -241,7 +241,7 @@ namespace BradaRa.Client.ViewModels.Popups
                 string pathFlats = Path.Combine(MainViewModel.Instance.Settings.PathSiril, "flats");
                 string pathLights = Path.Combine(MainViewModel.Instance.Settings.PathSiril, "lights");
                 string pathProcess = Path.Combine(MainViewModel.Instance.Settings.PathSiril, "process");
-                if (_clearSiril)
+                if (_clearSiril && Directory.Exists(MainViewModel.Instance.Settings.PathSiril))
                 {
                     Directory.Delete(MainViewModel.Instance.Settings.PathSiril, true);
                     Directory.CreateDirectory(MainViewModel.Instance.Settings.PathSiril);
@@ -349,7 +349,7 @@ namespace BradaRa.Client.ViewModels.Popups
                                         return;
                                     }
                                 }
-                                if (!Directory.GetFiles(targetMosaic).Any())
+                                if (!Directory.GetFileSystemEntries(targetMosaic).Any())
                                 {
                                     Directory.Delete(targetMosaic, true);
                                 }

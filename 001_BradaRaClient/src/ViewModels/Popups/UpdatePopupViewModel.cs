@@ -203,15 +203,14 @@ namespace BradaRa.Client.ViewModels.Popups
                     if (result.IsError)
                     {
                         await CoreMVVM.ShowErrorAsync(result.Exception, false);
-                        return false;
+                        return await NextStep(true);
                     }
                 }
                 catch (Exception ex)
                 {
                     //Début de traitement avec ou pas de connexion internet
                     CoreMVVM.Log(ex, true);
-                    if(!await NextStep(true))
-                        return false;
+                    return await NextStep(true);
                 }
             }
 
@@ -536,8 +535,9 @@ namespace BradaRa.Client.ViewModels.Popups
                         return false;
                 }
 
-                //Enregistrement de la nouvelle version
-                MainViewModel.Instance.Versions.Updater = _definition.AutoUpdater.Version;
+                //Enregistrement de la nouvelle version si le téléchargement a réussi
+                if (result != null && !result.IsError)
+                    MainViewModel.Instance.Versions.Updater = _definition.AutoUpdater.Version;
             }
             return true;
         }
@@ -652,7 +652,7 @@ namespace BradaRa.Client.ViewModels.Popups
                     {
                         //Rafraichissement des informations
                         Progress = (progressPercentage.HasValue) ? progressPercentage.Value : 0;
-                        FileMax = (totalFileSize.HasValue) ? (totalFileSize.Value / 1000000) : totalBytesDownloaded;
+                        FileMax = (totalFileSize.HasValue) ? (totalFileSize.Value / 1000000) : (totalBytesDownloaded / 1000000);
                         FileCurrent = totalBytesDownloaded / 1000000;
                     }
                     catch(Exception)

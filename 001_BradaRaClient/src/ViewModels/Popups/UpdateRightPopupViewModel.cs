@@ -203,7 +203,7 @@ namespace BradaRa.Client.ViewModels.Popups
                         try
                         {
                             Progress = (progressPercentage == null) ? 0.0 : progressPercentage.Value;
-                            FileMax = (totalFileSize == null) ? totalBytesDownloaded : totalFileSize.Value / 1000000;
+                            FileMax = (totalFileSize == null) ? totalBytesDownloaded / 1000000 : totalFileSize.Value / 1000000;
                             FileCurrent = totalBytesDownloaded / 1000000;
                         }
                         catch (Exception) { }

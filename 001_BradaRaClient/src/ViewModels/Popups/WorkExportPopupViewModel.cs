@@ -457,6 +457,12 @@ namespace BradaRa.Client.ViewModels.Popups
                     }
                 }
 
+                if (IsCancel)
+                {
+                    Close(false);
+                    return;
+                }
+
                 if (MainViewModel.Instance.Settings.WorkTool == WorkAppList.Siril && File.Exists(MainViewModel.Instance.Settings.WorkSirilExe))
                 {
                     if (_startExe)
