@@ -115,4 +115,22 @@ public class StartTests : IDisposable
         Assert.Equal(Path.Combine(targetDirectory, "2024", "2024-08-12", "7", "Light_1.fit"), engine.GetFilename(FileCategories.Light, "Light_1.fit", target));
         Assert.Equal(Path.Combine(targetDirectory, "2024", "2024-08-12", "7", "2-3", "Light_2.fit"), engine.GetFilename(FileCategories.Mosaic, "Light_2.fit", target, 2, 3));
     }
+
+    [Fact]
+    public void FloatingOpenedGetsTheNavigationEnter()
+    {
+        Master master = new Master();
+        Floating floating = master.FloatingOpen<Floating>(null);
+        Assert.Same(floating, Assert.Single(master.Floatings));
+        Assert.Equal(1, floating.Entered);
+    }
+
+    private sealed class Master : MasterViewModel { }
+
+    private sealed class Floating : FloatingViewModel
+    {
+        public int Entered { get; private set; }
+
+        public override void OnNavigationEnter() => Entered++;
+    }
 }

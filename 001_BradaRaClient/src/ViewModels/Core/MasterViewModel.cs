@@ -69,6 +69,8 @@ namespace BradaRa.Client.ViewModels.Core {
 
                 _floatings.Add(instance);
 
+                instance.OnNavigationEnter();
+
                 return (T)instance;
             }
             catch (Exception e) {
