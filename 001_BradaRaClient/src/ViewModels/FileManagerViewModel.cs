@@ -88,6 +88,13 @@ namespace BradaRa.Client.ViewModels
         protected override void OnDispose()
         {
             _current = null;
+            if (_files != null)
+            {
+                foreach (FileManagerFileDataModel file in _files)
+                {
+                    file.Dispose();
+                }
+            }
             Files = null;
             if (_directories != null)
             {

@@ -100,12 +100,12 @@ public sealed class GalleryViewModel : BaseViewModel
         _filter.ActiveSite = false;
         _filter.ActiveEquipment = false;
 
-        _filterControl = new FilterControlModel(_filter, Key.F1);
+        _filterControl = new FilterControlModel(_filter, Key.Z);
 
         _pagination = new PaginationControlModel();
         _catalogs = new List<GalleryCatalogDataModel>();
 
-        _keyStates.Add(new KeyState(Key.F1, _filterControl.FilterCommand));
+        _keyStates.Add(new KeyState(Key.Z, _filterControl.FilterCommand));
     }
 
     protected override void OnDispose()

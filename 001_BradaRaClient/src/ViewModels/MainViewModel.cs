@@ -159,7 +159,7 @@ namespace BradaRa.Client.ViewModels
         {
             try
             {
-                Process.Start(new ProcessStartInfo(exe) { UseShellExecute = true, WorkingDirectory = Instance._settings.WorkPath });
+                Process.Start(new ProcessStartInfo(exe) { UseShellExecute = true, WorkingDirectory = Instance._settings.WorkPath })?.Dispose();
             }
             catch (Exception ex)
             {

@@ -101,6 +101,7 @@ namespace BradaRa.Client.ViewModels
             try
             {
                 MainViewModel.Instance.LoadingStart();
+                if ( _sites != null ) foreach ( SourceSiteDataModel data in _sites) data.Dispose();
                 _sites = new ObservableCollection<SourceSiteDataModel>();
                 Common.SourceData.DataSite[] sites = MainViewModel.Instance.Source.Commands.SiteList().ToArray();
                 foreach ( Common.SourceData.DataSite site in sites ) _sites.Add(new SourceSiteDataModel(site));

@@ -269,6 +269,12 @@ public sealed class VerifyViewModel : BaseViewModel
 				_cache = null;
 			}
 
+			if (_target != null)
+			{
+				_target.Dispose();
+				_target = null;
+			}
+
 			if (_currentTarget == null)
 			{
 				List = null;

@@ -467,7 +467,7 @@ namespace BradaRa.Client.ViewModels.Popups
                 {
                     IsStacked = true;
                 }
-                if(_currentIsStacked != file.IsStacked)
+                if(_files[0].IsStacked != file.IsStacked)
                 {
                     _invalid = true;
                 }
@@ -478,6 +478,11 @@ namespace BradaRa.Client.ViewModels.Popups
 
         private void LoadFilters()
         {
+            if (_filters != null)
+            {
+                foreach (SourceFilterDataModel dat in _filters)
+                    dat.Dispose();
+            }
             List<SourceFilterDataModel> ls = new List<SourceFilterDataModel>();
             ls.Add(new SourceFilterDataModel());
             foreach(DataFilter f in MainViewModel.Instance.Source.Commands.FilterList())

@@ -127,6 +127,10 @@ namespace BradaRa.Client.ViewModels.Popups {
 
         private async void OnDeleteCommandExecute(Object parameter) {
             try {
+                if (_detail == null) {
+                    return;
+                }
+
                 var result = await CoreMVVM.ShowQuestion("Etes-vous sûr de vouloir supprimer le filtre '" + _detail.Name + "' ?", false);
                 if (result != MessageBoxResult.Yes) {
                     return;

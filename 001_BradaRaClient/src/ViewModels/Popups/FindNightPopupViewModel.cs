@@ -358,6 +358,13 @@ namespace BradaRa.Client.ViewModels.Popups
         }
 
         CurrentItem = null;
+        if (_items is not null)
+        {
+          foreach (var item in _items)
+          {
+            item.Dispose();
+          }
+        }
         Items = items;
       }
       catch (Exception ex)

@@ -197,7 +197,7 @@ namespace BradaRa.Client.ViewModels.Popups
         /// </summary>
         public Boolean IsNext
             {
-            get { return _files != null ? _currentIndex < _files.Count - 1 : false; }
+            get { return _files != null ? _currentIndex < _files.Count : false; }
             }
 
         /// <summary>
@@ -205,7 +205,7 @@ namespace BradaRa.Client.ViewModels.Popups
         /// </summary>
         public Boolean IsPrevious
             {
-            get { return _files != null ? _currentIndex > 0 : false; }
+            get { return _files != null ? _currentIndex > 1 : false; }
             }
 
         /// <summary>
@@ -386,6 +386,8 @@ namespace BradaRa.Client.ViewModels.Popups
                     }
                 CoreMVVM.SafeUIDispatch(() =>
                 {
+                    if (_files.ElementAtOrDefault(_currentIndex - 1) != file)
+                        return;
                     Current = file;
                     CurrentImage = ImageSourceFromBitmap(BitmapConverter.ToWindowsBitmap(primaryHdu, _histogram));
                     IsLoading = false;

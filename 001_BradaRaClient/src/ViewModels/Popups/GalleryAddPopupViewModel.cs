@@ -250,7 +250,7 @@ namespace BradaRa.Client.ViewModels.Popups
             {
               Directory.CreateDirectory(pathSave);
             }
-            File.Copy(item.Item1, Path.Combine(pathSave, fileImage));
+            File.Copy(item.Item1, Path.Combine(pathSave, fileImage), true);
           }
 
           MainViewModel.Instance.Source.Commands.ResultAdd(_night?.ID, _target.ID, fileImage, _date.Value);

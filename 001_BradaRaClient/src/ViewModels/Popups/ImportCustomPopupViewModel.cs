@@ -254,6 +254,10 @@ namespace BradaRa.Client.ViewModels.Popups
 
         private void LoadEquipements()
         {
+            if (_equipements != null)
+                foreach (var item in _equipements)
+                    if (item != _currentEquipment)
+                        item.Dispose();
             Equipments = [];
             foreach (var item in MainViewModel.Instance.Source.Commands.EquipmentList())
                 _equipements.Add(new SourceEquipmentDataModel(item));
@@ -261,6 +265,10 @@ namespace BradaRa.Client.ViewModels.Popups
 
         private void LoadSites()
         {
+            if (_sites != null)
+                foreach (var item in _sites)
+                    if (item != _currentSite)
+                        item.Dispose();
             Sites = [];
             foreach (var item in MainViewModel.Instance.Source.Commands.SiteList())
                 _sites.Add(new SourceSiteDataModel(item));

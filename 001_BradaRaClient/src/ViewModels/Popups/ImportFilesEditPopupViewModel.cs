@@ -270,6 +270,11 @@ namespace BradaRa.Client.ViewModels.Popups {
         }
 
         private void LoadFilters() {
+            if(_filters != null) {
+                foreach(SourceFilterDataModel current in _filters) {
+                    current.Dispose();
+                }
+            }
             List<SourceFilterDataModel> filters = new List<SourceFilterDataModel> { new SourceFilterDataModel() };
             foreach(DataFilter filter in MainViewModel.Instance.Source.Commands.FilterList()) {
                 filters.Add(new SourceFilterDataModel(filter));

@@ -68,6 +68,11 @@ namespace BradaRa.Client.ViewModels.Popups {
         #region Methods
 
         private void LoadEquipements() {
+            if(_equipements != null) {
+                foreach(SourceEquipmentDataModel current in _equipements) {
+                    current.Dispose();
+                }
+            }
             Equipments = new ObservableCollection<SourceEquipmentDataModel>();
             foreach(DataEquipment equipment in MainViewModel.Instance.Source.Commands.EquipmentList()) {
                 _equipements.Add(new SourceEquipmentDataModel(equipment));

@@ -195,6 +195,16 @@ namespace BradaRa.Client.ViewModels.Popups
 
         private void LoadEquipements()
         {
+            if (_equipements != null)
+            {
+                foreach (SourceEquipmentDataModel item in _equipements)
+                {
+                    if (_data.Equipment == null || item.ID != _data.Equipment?.ID)
+                    {
+                        item.Dispose();
+                    }
+                }
+            }
             Equipments = new ObservableCollection<SourceEquipmentDataModel>();
             foreach (DataEquipment row in MainViewModel.Instance.Source.Commands.EquipmentList())
             {
@@ -204,6 +214,16 @@ namespace BradaRa.Client.ViewModels.Popups
 
         private void LoadSites()
         {
+            if (_sites != null)
+            {
+                foreach (SourceSiteDataModel item in _sites)
+                {
+                    if (_data.Site == null || item.ID != _data.Site?.ID)
+                    {
+                        item.Dispose();
+                    }
+                }
+            }
             Sites = new ObservableCollection<SourceSiteDataModel>();
             foreach (DataSite row in MainViewModel.Instance.Source.Commands.SiteList())
             {
