@@ -54,6 +54,27 @@ public class AstroFileTests : IDisposable
         Assert.Equal(new DateTime(2024, 1, 15, 20, 30, 0), stacked.Date);
     }
 
+    [Theory]
+    [InlineData("Light_M31_2.5s_Bin1_L_gain120_20231012-223015_-10.0C_0001.fit", AstroFileModes.Auto, 2500)]
+    [InlineData("Light_Moon_2000us_Bin1_L_gain120_20231012-223015_-10.0C_0001.fit", AstroFileModes.Auto, 2)]
+    [InlineData("Light_M33_1-2_0.5s_Bin1_L_gain100_20231012-230000_-10.0C_0001.fit", AstroFileModes.ASIAirPlan, 500)]
+    [InlineData("Light_M33_1-2_2000us_Bin1_L_gain100_20231012-230000_-10.0C_0001.fit", AstroFileModes.ASIAirPlan, 2)]
+    [InlineData("Light_M 42_0.5s_IRCUT_20240115-201530.fit", AstroFileModes.Auto, 500)]
+    [InlineData("Light_M 42_2000us_IRCUT_20240115-201530.fit", AstroFileModes.SeestarImage, 2)]
+    public async Task ExposureInSecondsOrMicrosecondsIsStoredInMilliseconds(string name, AstroFileModes mode, long milliseconds)
+    {
+        Assert.Equal(milliseconds, (await Parse(name, mode)).Pose);
+    }
+
+    [Fact]
+    public async Task ShortLightNameIsTakenAsLightWithoutExposure()
+    {
+        var file = await Parse("Light_M31.fit");
+
+        Assert.Equal(SourceTypes.Light, file.SourceType);
+        Assert.Null(file.Pose);
+    }
+
     [Fact]
     public async Task UnknownNameIsRejected()
     {

@@ -56,10 +56,10 @@ namespace BradaRa.Client.DataModels
             : base(data)
         {
             _isSelected = true;
+            _files = new List<AstroFileDataModel>();
             var files = Directory.GetFiles(data, "*.fit*");
             if (files != null && files.Length > 0)
             {
-                _files = new List<AstroFileDataModel>();
                 foreach (var file in files)
                 {
                     var item = new AstroFileDataModel(file);

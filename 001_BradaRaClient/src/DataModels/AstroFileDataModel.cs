@@ -274,11 +274,17 @@ namespace BradaRa.Client.DataModels
             }
 
             Boolean isMicro = false;
+            Boolean isMilli = false;
             String poseS = _type == SourceTypes.Light ? split[2].ToLower() : split[1].ToLower();
-            if (poseS.IndexOf("us") > 0 || poseS.IndexOf("ms") > 0)
+            if (poseS.IndexOf("us") > 0)
             {
                 isMicro = true;
-                poseS = poseS.Replace("us", "").Replace("ms", "");
+                poseS = poseS.Replace("us", "");
+            }
+            else if (poseS.IndexOf("ms") > 0)
+            {
+                isMilli = true;
+                poseS = poseS.Replace("ms", "");
             }
             else
             {
@@ -293,6 +299,10 @@ namespace BradaRa.Client.DataModels
             if (isMicro)
             {
                 _pose = new PoseDataModel(TimeSpan.FromMicroseconds(poseV));
+            }
+            else if (isMilli)
+            {
+                _pose = new PoseDataModel(TimeSpan.FromMilliseconds(poseV));
             }
             else
             {
@@ -319,18 +329,18 @@ namespace BradaRa.Client.DataModels
                 if (split.Length == 3)
                 {
                     date = splitter[splitter.Length - 2];
-                    type = splitter[splitter.Length - 4].ToLower();
+                    type = splitter.ElementAtOrDefault(splitter.Length - 4)?.ToLower();
                 }
                 else
                 {
-                    date = splitter[splitter.Length - 3];
-                    type = splitter[splitter.Length - 5].ToLower();
+                    date = splitter.ElementAtOrDefault(splitter.Length - 3);
+                    type = splitter.ElementAtOrDefault(splitter.Length - 5)?.ToLower();
                 }
             }
             else
             {
                 date = splitter[splitter.Length - 2];
-                type = splitter[splitter.Length - 3].ToLower();
+                type = splitter.ElementAtOrDefault(splitter.Length - 3)?.ToLower();
             }
 
             switch (type)

@@ -189,7 +189,7 @@ namespace BradaRa.Client.DataModels {
         /// </summary>
         public void InitializeSource() {
             try {
-                if (File.Exists(Path.Combine(_data, ".datas", "settings.dat"))) {
+                if (!String.IsNullOrWhiteSpace(_data) && File.Exists(Path.Combine(_data, ".datas", "settings.dat"))) {
                     _settings = new AstroSourceSettingsDataModel(AstroSourceSettings.Load(Path.Combine(_data, ".datas", "settings.dat")));
                 } else {
                     _settings = new AstroSourceSettingsDataModel(new AstroSourceSettings());

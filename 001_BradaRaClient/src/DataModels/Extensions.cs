@@ -34,7 +34,8 @@ namespace BradaRa.Client.DataModels
             files.AddRange(vidFiles2);
             files.AddRange(xisfFiles);
 
-            return files;
+            // Sous Windows, *.fit prend aussi les .fits
+            return files.Distinct().ToList();
         }
 
         /// <summary>
@@ -87,7 +88,8 @@ namespace BradaRa.Client.DataModels
             files.AddRange(txtFiles6);
             files.AddRange(txtFiles7);
 
-            return files;
+            // Sous Windows, *.tif prend aussi les .tiff
+            return files.Distinct().ToList();
         }
 
         /// <summary>

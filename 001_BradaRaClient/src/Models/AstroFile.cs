@@ -311,12 +311,18 @@ namespace BradaRa.Client.Models
 
             Target = split[1];
             bool isInUS = false;
+            bool isInMS = false;
             string temp = SourceType == SourceTypes.Light ? split[3].ToLower() : split[2].ToLower();
 
-            if (temp.IndexOf("us") > 0 || temp.IndexOf("ms") > 0)
+            if (temp.IndexOf("us") > 0)
             {
                 isInUS = true;
-                temp = temp.Replace("us", "").Replace("ms", "");
+                temp = temp.Replace("us", "");
+            }
+            else if (temp.IndexOf("ms") > 0)
+            {
+                isInMS = true;
+                temp = temp.Replace("ms", "");
             }
             else
             {
@@ -336,11 +342,15 @@ namespace BradaRa.Client.Models
 
             if (isInUS)
             {
+                Pose = (long)TimeSpan.FromMicroseconds(delay).TotalMilliseconds;
+            }
+            else if (isInMS)
+            {
                 Pose = (long)TimeSpan.FromMilliseconds(delay).TotalMilliseconds;
             }
             else
             {
-                Pose = (long)TimeSpan.FromSeconds(delay).TotalSeconds * 1000;
+                Pose = (long)TimeSpan.FromSeconds(delay).TotalMilliseconds;
             }
 
             Binning = GetBinningFromFile(split);
@@ -384,12 +394,18 @@ namespace BradaRa.Client.Models
 
             Target = split[1];
             bool isInUS = false;
+            bool isInMS = false;
             string temp = SourceType == SourceTypes.Light ? split[2].ToLower() : split[1].ToLower();
 
-            if (temp.IndexOf("us") > 0 || temp.IndexOf("ms") > 0)
+            if (temp.IndexOf("us") > 0)
             {
                 isInUS = true;
-                temp = temp.Replace("us", "").Replace("ms", "");
+                temp = temp.Replace("us", "");
+            }
+            else if (temp.IndexOf("ms") > 0)
+            {
+                isInMS = true;
+                temp = temp.Replace("ms", "");
             }
             else
             {
@@ -409,11 +425,15 @@ namespace BradaRa.Client.Models
 
             if (isInUS)
             {
+                Pose = (long)TimeSpan.FromMicroseconds(delay).TotalMilliseconds;
+            }
+            else if (isInMS)
+            {
                 Pose = (long)TimeSpan.FromMilliseconds(delay).TotalMilliseconds;
             }
             else
             {
-                Pose = (long)TimeSpan.FromSeconds(delay).TotalSeconds * 1000;
+                Pose = (long)TimeSpan.FromSeconds(delay).TotalMilliseconds;
             }
 
             Binning = GetBinningFromFile(split);
@@ -518,6 +538,12 @@ namespace BradaRa.Client.Models
                 return;
             }
 
+            if (split.Length < (IsStacked ? 4 : 3))
+            {
+                await ParseUnknow();
+                return;
+            }
+
             int correction = 0;
             if (IsStacked)
             {
@@ -535,12 +561,18 @@ namespace BradaRa.Client.Models
 
             Target = split[1 + correction];
             bool isInUS = false;
+            bool isInMS = false;
             string temp = split[2 + correction].ToLower();
 
-            if (temp.IndexOf("us") > 0 || temp.IndexOf("ms") > 0)
+            if (temp.IndexOf("us") > 0)
             {
                 isInUS = true;
-                temp = temp.Replace("us", "").Replace("ms", "");
+                temp = temp.Replace("us", "");
+            }
+            else if (temp.IndexOf("ms") > 0)
+            {
+                isInMS = true;
+                temp = temp.Replace("ms", "");
             }
             else
             {
@@ -560,11 +592,15 @@ namespace BradaRa.Client.Models
 
             if (isInUS)
             {
+                Pose = (long)TimeSpan.FromMicroseconds(delay).TotalMilliseconds;
+            }
+            else if (isInMS)
+            {
                 Pose = (long)TimeSpan.FromMilliseconds(delay).TotalMilliseconds;
             }
             else
             {
-                Pose = (long)TimeSpan.FromSeconds(delay).TotalSeconds * 1000;
+                Pose = (long)TimeSpan.FromSeconds(delay).TotalMilliseconds;
             }
 
             Filter = filter;

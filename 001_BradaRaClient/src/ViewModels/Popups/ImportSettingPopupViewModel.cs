@@ -385,8 +385,8 @@ namespace BradaRa.Client.ViewModels.Popups {
 				dlg.ShowHiddenFiles = true;
 				if(dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
 					DirectorySource = dlg.SelectedPath;
+					ExtractInfo();
 				}
-				ExtractInfo();
 			}
 			catch (Exception ex) {
 				CoreMVVM.ShowError(ex);
