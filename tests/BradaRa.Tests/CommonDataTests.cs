@@ -86,4 +86,16 @@ public class CommonDataTests : IDisposable
         Assert.Equal([BradaRaRights.AstroAll], loaded.Licences[0].Rights);
         Assert.Equal("", LicenceFile.Encrypt(""));
     }
+
+    [Fact]
+    public void GlobalMapsSkipOnlyThePrintVariants()
+    {
+        // A maps folder whose path holds an underscore
+        string maps = Directory.CreateDirectory(Path.Combine(_dir, "Cartes_GAG")).FullName;
+        File.WriteAllText(Path.Combine(maps, "Ori.jpg"), "");
+        File.WriteAllText(Path.Combine(maps, "Ori_Print.jpg"), "");
+
+        var global = new BradaRa.Client.DataModels.MapGagCategoryDataModel(maps, "Cartes globales");
+        Assert.Equal([Path.Combine(maps, "Ori.jpg")], global.Items.Select(i => i.GetData()));
+    }
 }

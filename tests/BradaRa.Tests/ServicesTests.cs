@@ -1,8 +1,10 @@
 using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
+using BradaRa.Client.DataModels;
 using BradaRa.Client.Models;
 using BradaRa.Client.Models.ReferentialManager;
+using BradaRa.Client.Models.Weather;
 using BradaRa.Common.RESTEngine;
 using BradaRa.Common.Updater;
 using BradaRa.Stubs;
@@ -103,6 +105,35 @@ public class ServicesTests : IDisposable
             Assert.InRange((weather.Daily.Sunset[i] - weather.Daily.Sunrise[i]).TotalHours, 8, 16.5);
         }
         Assert.NotNull(weather.WeatherCurrent.Time);
+    }
+
+    [Fact]
+    public void ForecastWithoutEveningHoursOrDailyGivesNoNight()
+    {
+        // Hourly rows of a morning only: no row falls in the night that follows
+        List<DateTime> morning = Enumerable.Range(0, 12).Select(h => DateTime.Today.AddHours(h)).ToList();
+        WeatherDTO data = new WeatherDTO
+        {
+            Hourly = new WeatherHourlyDTO
+            {
+                Times = morning, ApparentTemperature = morning.Select(h => 10.0).ToList(), Precipitation = morning.Select(h => 0.0).ToList(),
+                PrecipitationProbability = morning.Select(h => 0.0).ToList(), WeatherCode = morning.Select(h => 0).ToList(), CloudCover = morning.Select(h => 0).ToList(),
+                CloudCoverLow = morning.Select(h => 0).ToList(), CloudCoverMid = morning.Select(h => 0).ToList(), CloudCoverHigh = morning.Select(h => 0).ToList()
+            },
+            HourlyUnits = new WeatherUnitsDTO(),
+            Daily = new WeatherDailyDTO { Time = [DateTime.Today], Sunrise = [DateTime.Today.AddHours(7)], Sunset = [DateTime.Today.AddHours(20)] },
+            DailyUnits = new WeatherDailyUnitsDTO()
+        };
+        WeatherDataModel weather = new WeatherDataModel(data);
+        Assert.Single(weather.Prevision.Days);
+        Assert.Empty(weather.GoodNights);
+
+        // Without the daily section: the hours, no night
+        data.Daily = null;
+        data.DailyUnits = null;
+        weather = new WeatherDataModel(data);
+        Assert.Equal(12, weather.Prevision.Days[0].HourDatas.Count);
+        Assert.Empty(weather.GoodNights);
     }
 
     [Fact]

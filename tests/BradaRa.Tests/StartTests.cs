@@ -37,6 +37,19 @@ public class StartTests : IDisposable
         Assert.Equal("3", versions.MediaNGC);
         Assert.Equal("0", versions.MediaIC);
 
+        // A file of an earlier version lacking members: their defaults
+        File.WriteAllText(settingsFile, "{\"PathAstro\":\"D:\\\\Astro\"}");
+        settings = AppSettings.Load(settingsFile);
+        Assert.Equal(@"D:\Astro", settings.PathAstro);
+        Assert.Equal(20, settings.PageNight);
+        Assert.Equal(20, settings.PageGallery);
+        Assert.Equal(30, settings.WeatherCloudPrediction);
+
+        // Each weather option of the home page reads its own member
+        AppSettingsDataModel model = new AppSettingsDataModel(new AppSettings { WeatherOnHome = true });
+        Assert.True(model.WeatherOnHome);
+        Assert.False(model.WeatherNightOnHome);
+
         // First start: no file yet, the defaults
         Assert.Null(AppSettings.Load(Path.Combine(_dir, "none.dat")).PathAstro);
         Assert.Equal("0", AppVersions.Load(Path.Combine(_dir, "none.dat")).Database);

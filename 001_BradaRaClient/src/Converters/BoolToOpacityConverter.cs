@@ -23,7 +23,8 @@ namespace BradaRa.Client.Converters
                 bool invertedValue = (bool)value;
                 if (parameter is string && !string.IsNullOrWhiteSpace((string)parameter))
                 {
-                    double.TryParse((string)parameter, out opacity);
+                    if (!double.TryParse((string)parameter, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out opacity))
+                        opacity = 0.5;
                 }
 
                 if (!invertedValue)

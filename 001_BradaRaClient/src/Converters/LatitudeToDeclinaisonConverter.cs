@@ -10,12 +10,12 @@ public sealed class LatitudeToDeclinaisonConverter : IValueConverter
     {
         if (value is Double d)
         {
-            Int32 degrees = (Int32) d;
+            Int32 degrees = (Int32) Math.Abs(d);
 
-            Int32 minutes = (Int32) ((d - degrees) * 60);
-            Int32 seconds = (Int32) (((d - degrees) * 60 - minutes) * 60);
+            Int32 minutes = (Int32) ((Math.Abs(d) - degrees) * 60);
+            Int32 seconds = (Int32) (((Math.Abs(d) - degrees) * 60 - minutes) * 60);
 
-            return $"{degrees:00}°{minutes:00}'{seconds:00}\"";
+            return $"{(d < 0 ? "-" : String.Empty)}{degrees:00}°{minutes:00}'{seconds:00}\"";
         }
 
         return value;

@@ -21,15 +21,15 @@ public sealed class StringSubstringConverter : IValueConverter
         {
             Int32 startindex = Int32.Parse(s: parameterparts[0]);
 
-            return text.Substring(startIndex: startindex);
+            return text.Substring(startIndex: Math.Min(startindex, text.Length));
         }
         else if (parameterparts.Length >= 2)
         {
-            Int32 start  = Int32.Parse(s: parameterparts[0]);
+            Int32 start  = Math.Min(Int32.Parse(s: parameterparts[0]), text.Length);
             Int32 length = Int32.Parse(s: parameterparts[1]);
 
-            return length >= 0 ? text.Substring(startIndex: start, length: length)
-                       : text.Substring(startIndex: start, length: text.Length + length);
+            return length >= 0 ? text.Substring(startIndex: start, length: Math.Min(length, text.Length - start))
+                       : text.Substring(startIndex: start, length: Math.Max(0, Math.Min(text.Length + length, text.Length - start)));
         }
         else { return text; }
     }

@@ -409,12 +409,12 @@ namespace BradaRa.Client.DataModels
 
         public bool WeatherNightOnHome
         {
-            get { return _data.WeatherOnHome; }
+            get { return _data.WeatherNightOnHome; }
             set
             {
-                if (_data.WeatherOnHome != value)
+                if (_data.WeatherNightOnHome != value)
                 {
-                    _data.WeatherOnHome = value;
+                    _data.WeatherNightOnHome = value;
                     OnPropertyChanged(nameof(WeatherNightOnHome));
                     Save();
 
@@ -427,12 +427,12 @@ namespace BradaRa.Client.DataModels
 
         public bool WeatherOnHome
         {
-            get { return _data.WeatherNightOnHome; }
+            get { return _data.WeatherOnHome; }
             set
             {
-                if (_data.WeatherNightOnHome != value)
+                if (_data.WeatherOnHome != value)
                 {
-                    _data.WeatherNightOnHome = value;
+                    _data.WeatherOnHome = value;
                     OnPropertyChanged(nameof(WeatherOnHome));
                     Save();
 

@@ -49,7 +49,7 @@ namespace BradaRa.Client.DataModels
             var files = Directory.GetFiles(data, "*.jpg");
             foreach (var item in files)
             {
-                if (item.Contains("_"))
+                if (Path.GetFileName(item).Contains("_"))
                     continue;
                 _items.Add(new MapGagItemDataModel(item, this));
             }
@@ -64,7 +64,7 @@ namespace BradaRa.Client.DataModels
             var files = Directory.GetFiles(data, "*.jpg");
             foreach (var item in files)
             {
-                if (item.Contains("_"))
+                if (Path.GetFileName(item).Contains("_"))
                     continue;
                 _items.Add(new MapGagItemDataModel(item, this, "Carte globale"));
             }
@@ -78,9 +78,9 @@ namespace BradaRa.Client.DataModels
         {
             int i, j;
             if (!int.TryParse(_data.Substring(_data.LastIndexOf('\\') + 1), out i))
-                return 1;
+                return int.TryParse(other.GetData().Substring(other.GetData().LastIndexOf('\\') + 1), out j) ? 1 : 0;
             if (!int.TryParse(other.GetData().Substring(other.GetData().LastIndexOf('\\') + 1), out j))
-                return 1;
+                return -1;
             return i.CompareTo(j);
         }
 

@@ -69,6 +69,10 @@ namespace BradaRa.Client.DataModels
             _clouds = 0;
             _temperature = 0;
 
+            // Aucune prévision horaire dans la nuit (fin de la période de prévision) : nuit non retenue
+            if (_datas.Count == 0)
+                return;
+
             foreach (var row in _datas)
             {
                 _clouds += row.CloudCover.Value;

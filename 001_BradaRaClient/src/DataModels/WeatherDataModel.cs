@@ -229,7 +229,7 @@ namespace BradaRa.Client.DataModels
         {
             _goodNights.Clear();
 
-            if (_previsions == null)
+            if (_previsions == null || _daily == null)
             {
                 return;
             }

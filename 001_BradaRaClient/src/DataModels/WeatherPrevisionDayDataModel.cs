@@ -120,9 +120,9 @@ namespace BradaRa.Client.DataModels
             _hourDatas.Sort();
 
             _sunset = new DateTime(_date.Date.Year, _date.Date.Month, _date.Date.Day, 19, 0, 0);
-            _sunrise = _sunset.AddHours(10);
+            _sunrise = _sunset.AddHours(-14);
 
-            foreach (var day in source.Daily.Days)
+            foreach (var day in source.Daily?.Days ?? [])
             {
                 if (day.Sunrise.IsSameDate(_date))
                 {

@@ -522,11 +522,11 @@ public sealed class HomeViewModel : BaseViewModel
             Weather.TimeStamp = DateTime.Now;
 
             // Popup météo de la prévision ?
-            WeatherPopup = MainViewModel.Instance.Settings.WeatherNightOnHome;
+            WeatherPopup = MainViewModel.Instance.Settings.WeatherOnHome;
 
             // Détection de nuit astronomique favorable
             AstroNights = Weather.GoodNights.Count > 0 ? Weather.GoodNights : null;
-            NightPopup = MainViewModel.Instance.Settings.WeatherOnHome;
+            NightPopup = MainViewModel.Instance.Settings.WeatherNightOnHome;
         }
         catch (Exception ex)
         {

@@ -333,6 +333,9 @@ namespace BradaRa.Client.ViewModels
 			else
 			{
 				Position = null;
+
+				MainViewModel.Instance.Settings.PositionLatitude = null;
+				MainViewModel.Instance.Settings.PositionLongitude = null;
 			}
 		}
 

@@ -216,6 +216,7 @@ public sealed class WeatherViewModel : BaseViewModel
 	private async Task<WeatherDataModel?> CallWeatherService(double latitude, double longitude)
 	{
 		// Appel le service
+		var site = _current;
 		RESTResult<WeatherDTO>? response = null;
 		try
 		{
@@ -238,6 +239,12 @@ public sealed class WeatherViewModel : BaseViewModel
 			{
 				OnBackCommandExecute(null);
 			}
+			return null;
+		}
+
+		// Abandonne la réponse si le site a changé pendant l'appel
+		if (site != _current)
+		{
 			return null;
 		}
 
@@ -278,8 +285,14 @@ public sealed class WeatherViewModel : BaseViewModel
 				return;
 			}
 
-			// Charge la météo
-			Weather = await CallWeatherService(_current.Latitude, _current.Longitude);
+			// Charge la météo (abandonnée si le site a changé pendant l'appel)
+			var site = _current;
+			var weather = await CallWeatherService(_current.Latitude, _current.Longitude);
+			if (site != _current)
+			{
+				return;
+			}
+			Weather = weather;
 
 			// Sélectionne le premier jour
 			if (_weather != null && _weather.Prevision != null && _weather.Prevision.Days.Count > 0)

@@ -62,6 +62,16 @@ namespace BradaRa.Client.Models.DataStructures
 
         public void Save(string filename) => DataContractFile.Save(this, filename);
 
+        // La lecture d'un DataContract n'exécute pas les initialiseurs : valeurs par défaut d'un membre absent du fichier
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            PageCollection = 20;
+            PageGallery = 20;
+            PageNight = 20;
+            WeatherCloudPrediction = 30;
+        }
+
         #endregion
     }
 

@@ -68,7 +68,7 @@ namespace BradaRa.Client.ViewModels.Popups
         {
             _toRelease = false;
             _zoom = 12;
-            _center = new Location(45.2719444, 5.85888888);
+            _center = new Location(data.Latitude, data.Longitude);
             _data = data;
             _data.Edit();
         }

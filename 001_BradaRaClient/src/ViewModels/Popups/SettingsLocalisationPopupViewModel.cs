@@ -123,6 +123,8 @@ namespace BradaRa.Client.ViewModels.Popups
                 // Depart sur une position par defaut --> Latitude = 45,2719444, Longitude = 5,85888888
                 _center = new Location(45.2719444, 5.85888888);
             }
+
+            RefreshCoordinates();
         }
 
         /// <summary>
@@ -148,6 +150,8 @@ namespace BradaRa.Client.ViewModels.Popups
                 // Depart sur une position par defaut --> Latitude = 45,2719444, Longitude = 5,85888888
                 _center = new Location(45.2719444, 5.85888888);
             }
+
+            RefreshCoordinates();
         }
 
         #endregion
