@@ -1,9 +1,13 @@
 using System.Data.SQLite;
 using System.Globalization;
+using System.Reflection;
 using BradaRa.Client.DataModels;
+using BradaRa.Client.DataModels.FileManager;
+using BradaRa.Client.DataModels.Sources;
 using BradaRa.Client.Models;
 using BradaRa.Client.Models.ReferentialManager;
 using BradaRa.Client.Models.SourceManager;
+using BradaRa.Client.ViewModels;
 using BradaRa.Common;
 using BradaRa.Common.SourceData;
 using Xunit;
@@ -13,6 +17,7 @@ namespace BradaRa.Tests;
 /// <summary>
 /// Nights, targets and files of the source database, on a database created from the program's own scripts.
 /// </summary>
+[Collection("MainViewModel")]
 public class DatabaseNightTests : IDisposable
 {
     private readonly string _dir = Directory.CreateTempSubdirectory("bradara").FullName;
@@ -32,10 +37,13 @@ public class DatabaseNightTests : IDisposable
             "INSERT INTO FILTER (FIL_CODE, FIL_NAME) VALUES ('LP', 'Light pollution');" +
             "INSERT INTO SITE (SIT_NAME, SIT_LAT, SIT_LON) VALUES ('Jardin', 45.5, 5.9);" +
             "INSERT INTO EQUIPMENT (EQU_NAME) VALUES ('Lunette');");
+        // The source the screens' models read and write through
+        typeof(MainViewModel).GetField("_source", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MainViewModel.Instance, _source);
     }
 
     public void Dispose()
     {
+        typeof(MainViewModel).GetField("_source", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(MainViewModel.Instance, null);
         _source.Dispose();
         _engine.Dispose();
         Directory.Delete(_dir, true);
@@ -73,6 +81,7 @@ public class DatabaseNightTests : IDisposable
         DataFileMosaic mosaic = _commands.FileMosaicListByTarget(target.ID).Single();
         Assert.Equal((1L, 2L, 800L), (mosaic.PosX, mosaic.PosY, mosaic.ISO));
         Assert.Equal(90000, _commands.FileVideoListAllByNight(night.ID).Single().Time);
+        Assert.Equal(_commands.FileVideoListAllByNight(night.ID).Single().ID, new FileManagerFileDataModel("moon.mp4", FileCategories.Light, night.ID, target.ID, null).ID);
         Assert.Equal(target.ID, _commands.TargetDetailAllByNightName(night.ID, "m31").ID);
         Assert.Equal(@"Light\Messier\M31", _commands.GetSystemDirectory("M31", TargetDirectories.Light));
 
@@ -86,6 +95,42 @@ public class DatabaseNightTests : IDisposable
         Assert.Equal((60000L, 2L, 1L), (lights.Time, lights.CountLight, lights.CountDark));
         Assert.Equal((30000L, 1L), (summary.Poses.Single(p => p.CountMosaic > 0).Time, summary.Poses.Single(p => p.CountMosaic > 0).CountMosaic));
         Assert.Equal(90000, summary.Poses.Single(p => p.IsVideo).Time);
+    }
+
+    [Fact]
+    public void EditedFilesKeepTheirNightTargetAndFilterOnceApplied()
+    {
+        DataNight first = _commands.NightAdd(null, null, new DateTime(2024, 8, 12), null, null);
+        DataNight second = _commands.NightAdd(null, null, new DateTime(2024, 8, 13), null, null);
+        DataTarget m31 = _commands.TargetAdd(second.ID, "M31");
+        DataTarget ngc7000 = _commands.TargetAdd(second.ID, "NGC7000");
+        _commands.FileLightAdd(m31.ID, null, "light_1.fit", 60000, null, null, null, null, false, null, false);
+
+        // A target read without its night still names it
+        Assert.Equal(second.ID, new SourceTargetDataModel(_commands.TargetDetail(m31.ID)).GetData().NightID);
+
+        // Another target and a filter chosen on the edit copy of a light stay on the light once applied, and at its next save
+        SourceFileLightDataModel light = new SourceFileLightDataModel(_commands.FileLightDetailAllByFile("light_1.fit", null, null));
+        light.Edit();
+        light.Modify.Target = new SourceTargetDataModel(_commands.TargetDetailAll(ngc7000.ID));
+        light.Modify.Filter = new SourceFilterDataModel(_commands.FilterList().Single());
+        light.Apply();
+        Assert.Equal(("NGC7000", "LP"), (light.Target.Name, light.Filter.Code));
+        _commands.FileLightUpdate(light.GetData());
+        Assert.Equal((ngc7000.ID, "LP"), (_commands.FileLightDetailByFile("light_1.fit").TargetID, _commands.FileLightDetailByFile("light_1.fit").FilterID));
+
+        // A new dark keeps the night chosen on its edit copy
+        SourceFileDarkDataModel dark = new SourceFileDarkDataModel("dark_1.fit");
+        dark.Modify.Night = new SourceNightDataModel(_commands.NightDetailAll(first.ID));
+        dark.Apply();
+        _commands.FileDarkUpdate(dark.GetData());
+        Assert.Equal((first.ID, first.ID), (dark.Night.ID, _commands.FileDarkDetailByFile("dark_1.fit").NightID));
+
+        // A new global bias, of the equipment chosen on its edit copy
+        SourceGlobalBiasDataModel bias = new SourceGlobalBiasDataModel("bias_1.fit");
+        bias.Modify.Equipment = new SourceEquipmentDataModel(_commands.EquipmentList().Single());
+        bias.Apply();
+        Assert.Equal((1L, (long?)1L), (bias.Equipment.ID, _commands.GlobalBiasDetailByFile("bias_1.fit").EquipmentID));
     }
 
     [Fact]

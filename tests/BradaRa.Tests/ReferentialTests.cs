@@ -83,6 +83,7 @@ public class ReferentialTests : IDisposable
         Assert.Equal("LDN1235", Commands.GetSystemName("LDN 1235"));
 
         Assert.Equal("Light\\Messier\\M31", Commands.GetSystemDirectory("M31", TargetDirectories.Light));
+        Assert.Equal("Light\\Sharpless\\Sh2155", Commands.GetSystemDirectory("Sh2-155", TargetDirectories.Light));
         Assert.Equal("Result\\Sharpless\\Sh2155", Commands.GetSystemDirectory(Commands.TargetDetail("Sh2155"), TargetDirectories.Result));
         Assert.Null(Commands.GetSystemDirectory("Nowhere", TargetDirectories.Light));
     }

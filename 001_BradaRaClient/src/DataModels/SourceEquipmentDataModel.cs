@@ -262,6 +262,7 @@ namespace BradaRa.Client.DataModels
 
         public void Discard()
         {
+            Modify?.Dispose();
             Modify = null;
         }
 

@@ -68,7 +68,7 @@ namespace BradaRa.Client.DataModels
             }
             else
             {
-                _night = new SourceNightDataModel(new DataNight() { ID = data.ID }, false);
+                _night = new SourceNightDataModel(new DataNight() { ID = data.NightID }, false);
             }
         }
 

@@ -169,6 +169,11 @@ public sealed class FileManagerFileDataModel : BaseDataModel<string>
                 return _globalDark.ID;
             }
 
+            if (_video != null)
+            {
+                return _video.ID;
+            }
+
             if (_result != null)
             {
                 return _result.ID;

@@ -170,6 +170,8 @@ public sealed class SourceFileDarkDataModel : BaseDataModel<DataFileDark>, IWork
 			_data = _modify.GetData();
 		} // else
 
+		_night = new SourceNightDataModel(_data.Night ?? new DataNight() { ID = _data.NightID }, false);
+
 		Creation = false;
 		Modify?.Dispose();
 		Modify = null;
@@ -181,6 +183,7 @@ public sealed class SourceFileDarkDataModel : BaseDataModel<DataFileDark>, IWork
 
 	public void Discard()
 	{
+		Modify?.Dispose();
 		Modify = null;
 	} // Discard
 

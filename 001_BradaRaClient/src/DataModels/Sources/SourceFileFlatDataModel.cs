@@ -196,6 +196,10 @@ public sealed class SourceFileFlatDataModel : BaseDataModel<DataFileFlat>, IWork
 			_data = _modify.GetData();
 		} // else
 
+		_night  = new SourceNightDataModel(_data.Night ?? new DataNight() { ID = _data.NightID }, false);
+		_filter = _data.Filter != null ? new SourceFilterDataModel(_data.Filter)
+		        : !String.IsNullOrWhiteSpace(_data.FilterID) ? new SourceFilterDataModel(new DataFilter() { Code = _data.FilterID }) : null;
+
 		Creation = false;
 		Modify?.Dispose();
 		Modify = null;
@@ -207,6 +211,7 @@ public sealed class SourceFileFlatDataModel : BaseDataModel<DataFileFlat>, IWork
 
 	public void Discard()
 	{
+		Modify?.Dispose();
 		Modify = null;
 	} // Discard
 
@@ -222,6 +227,7 @@ public sealed class SourceFileFlatDataModel : BaseDataModel<DataFileFlat>, IWork
 	{
 		_data.Night  = null;
 		_data.Filter = null;
+		_data.FilterID = null;
 
 		if (_filter != null)
 		{

@@ -305,6 +305,10 @@ namespace BradaRa.Client.DataModels.Sources
                 _data = _modify.GetData();
             }
 
+            _target = new SourceTargetDataModel(_data.Target ?? new DataTarget() { ID = _data.TargetID });
+            _filter = _data.Filter != null ? new SourceFilterDataModel(_data.Filter)
+                    : !string.IsNullOrWhiteSpace(_data.FilterID) ? new SourceFilterDataModel(new DataFilter() { Code = _data.FilterID }) : null;
+
             Creation = false;
 
             Modify?.Dispose();
@@ -312,6 +316,7 @@ namespace BradaRa.Client.DataModels.Sources
 
             OnPropertyChanged(nameof(Binning));
             OnPropertyChanged(nameof(File));
+            OnPropertyChanged(nameof(Filter));
             OnPropertyChanged(nameof(Gain));
             OnPropertyChanged(nameof(Ignore));
             OnPropertyChanged(nameof(ISO));
@@ -324,6 +329,7 @@ namespace BradaRa.Client.DataModels.Sources
 
         public void Discard()
         {
+            Modify?.Dispose();
             Modify = null;
         }
 

@@ -220,6 +220,8 @@ namespace BradaRa.Client.DataModels.Sources
                 _data = _modify.GetData();
             }
 
+            _target = new SourceTargetDataModel(_data.Target ?? new DataTarget() { ID = _data.TargetID });
+
             Creation = false;
 
             Modify?.Dispose();
@@ -227,11 +229,13 @@ namespace BradaRa.Client.DataModels.Sources
 
             OnPropertyChanged(nameof(File));
             OnPropertyChanged(nameof(Ignore));
+            OnPropertyChanged(nameof(Target));
             OnPropertyChanged(nameof(Time));
         }
 
         public void Discard()
         {
+            Modify?.Dispose();
             Modify = null;
         }
 

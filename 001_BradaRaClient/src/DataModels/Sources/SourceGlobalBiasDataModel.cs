@@ -125,7 +125,7 @@ namespace BradaRa.Client.DataModels.Sources
 
             if (_data.Equipment != null)
                 _equipment = new SourceEquipmentDataModel(_data.Equipment);
-            else
+            else if (_data.EquipmentID != null)
                 _equipment = new SourceEquipmentDataModel(new DataEquipment() { ID = _data.EquipmentID.Value });
 
             Edit();
@@ -142,7 +142,7 @@ namespace BradaRa.Client.DataModels.Sources
 
             if (_data.Equipment != null)
                 _equipment = new SourceEquipmentDataModel(_data.Equipment);
-            else
+            else if (_data.EquipmentID != null)
                 _equipment = new SourceEquipmentDataModel(new DataEquipment() { ID = _data.EquipmentID.Value });
         }
 
@@ -164,6 +164,9 @@ namespace BradaRa.Client.DataModels.Sources
                 _data = _modify.GetData();
             }
 
+            _equipment = _data.Equipment != null ? new SourceEquipmentDataModel(_data.Equipment)
+                       : _data.EquipmentID != null ? new SourceEquipmentDataModel(new DataEquipment() { ID = _data.EquipmentID.Value }) : null;
+
             Creation = false;
 
             Modify?.Dispose();
@@ -175,6 +178,7 @@ namespace BradaRa.Client.DataModels.Sources
 
         public void Discard()
         {
+            Modify?.Dispose();
             Modify = null;
         }
 

@@ -193,6 +193,8 @@ namespace BradaRa.Client.DataModels.Sources {
 				MainViewModel.Instance.Source.Commands.GlobalDarkUpdate(_modify.GetData());
 				_data = _modify.GetData();
 			}
+			_equipment = _data.Equipment != null ? new SourceEquipmentDataModel(_data.Equipment)
+				: _data.EquipmentID is not null ? new SourceEquipmentDataModel(new DataEquipment() { ID = (long)_data.EquipmentID }) : null;
 			Creation = false;
 			Modify?.Dispose();
 			Modify = null;
@@ -206,6 +208,7 @@ namespace BradaRa.Client.DataModels.Sources {
 		/// Discard Editing mode
 		/// </summary>
 		public void Discard() {
+			Modify?.Dispose();
 			Modify = null;
 		}
 

@@ -477,6 +477,7 @@ namespace BradaRa.Client.DataModels.Sources {
 			OnPropertyChanged(nameof(Title));
 			OnPropertyChanged(nameof(Description));
 			OnPropertyChanged(nameof(TotalBias));
+			OnPropertyChanged(nameof(TotalDark));
 			OnPropertyChanged(nameof(TotalFlat));
 			OnPropertyChanged(nameof(Detail));
 		}
@@ -488,13 +489,14 @@ namespace BradaRa.Client.DataModels.Sources {
 		/// <param name="other">Other instance to compare</param>
 		/// <returns>1 when greater than, 0 when equals, -1 when lower than</returns>
 		public int CompareTo(SourceNightDataModel other) {
-			return _data.Date.CompareTo(other.Date);
+			return Date.CompareTo(other.Date);
 		}
 
 		/// <summary>
 		/// Discard Editing mode
 		/// </summary>
 		public void Discard() {
+			Modify?.Dispose();
 			Modify = null;
 		}
 

@@ -179,6 +179,7 @@ namespace BradaRa.Client.DataModels.Sources
 
         public void Discard()
         {
+            Modify?.Dispose();
             Modify = null;
         }
 

@@ -156,7 +156,7 @@ public sealed class ReferentialCommands : IDisposable
             return null;
         }
 
-        string directory = target.Catalog.Directory + "\\" + targetName;
+        string directory = target.Catalog.Directory + "\\" + target.ID;
 
         if (type == TargetDirectories.Result)
         {
