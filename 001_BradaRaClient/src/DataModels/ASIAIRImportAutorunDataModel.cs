@@ -226,9 +226,9 @@ namespace BradaRa.Client.DataModels
         public void SetSelection(SelectionModes state)
         {
             IsSelected = state.ComputeMode(_isSelected);
-            IsBiasesSelected = state.ComputeMode(_isBiasesSelected);
-            IsDarksSelected = state.ComputeMode(_isDarksSelected);
-            IsFlatsSelected = state.ComputeMode(_isFlatsSelected);
+            IsBiasesSelected = _biases != null && state.ComputeMode(_isBiasesSelected);
+            IsDarksSelected = _darks != null && state.ComputeMode(_isDarksSelected);
+            IsFlatsSelected = _flats != null && state.ComputeMode(_isFlatsSelected);
             IsLightsSelected = state.ComputeMode(_isLightsSelected);
             if (_lights is not null)
             {
