@@ -73,6 +73,7 @@ public class AstroFileTests : IDisposable
 
         Assert.Equal(SourceTypes.Light, file.SourceType);
         Assert.Null(file.Pose);
+        Assert.Null((await Parse("Light_mosaic_M31.fit")).Pose);
     }
 
     [Fact]

@@ -559,6 +559,12 @@ namespace BradaRa.Client.Models
                 correction++;
             }
 
+            if (split.Length < 3 + correction)
+            {
+                await ParseUnknow();
+                return;
+            }
+
             Target = split[1 + correction];
             bool isInUS = false;
             bool isInMS = false;
