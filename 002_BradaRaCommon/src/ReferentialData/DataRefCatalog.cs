@@ -23,9 +23,7 @@ namespace BradaRa.Common.ReferentialData
         /// <returns></returns>
         public DataRefCatalog Clone()
         {
-            var result=(DataRefCatalog)MemberwiseClone();
-
-            return result;
+            return (DataRefCatalog)MemberwiseClone();
         }
         public void Initialize(SQLiteDataReader reader)
         {

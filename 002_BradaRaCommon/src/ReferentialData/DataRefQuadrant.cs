@@ -18,9 +18,7 @@ namespace BradaRa.Common.ReferentialData
         /// <returns></returns>
         public DataRefQuadrant Clone()
         {
-            var result=(DataRefQuadrant)MemberwiseClone();
-
-            return result;
+            return (DataRefQuadrant)MemberwiseClone();
         }
         public void Initialize(SQLiteDataReader reader)
         {

@@ -19,9 +19,7 @@ namespace BradaRa.Common.ReferentialData
         /// <returns></returns>
         public DataRefSeason Clone()
         {
-            var result=(DataRefSeason)MemberwiseClone();
-
-            return result;
+            return (DataRefSeason)MemberwiseClone();
         }
         public void Initialize(SQLiteDataReader reader)
         {

@@ -18,9 +18,7 @@ namespace BradaRa.Common.ReferentialData
         /// <returns></returns>
         public DataRefType Clone()
         {
-            var result=(DataRefType)MemberwiseClone();
-
-            return result;
+            return (DataRefType)MemberwiseClone();
         }
         public void Initialize(SQLiteDataReader reader)
         {

@@ -19,9 +19,7 @@ namespace BradaRa.Common.ReferentialData
         /// <returns></returns>
         public DataRefZone Clone()
         {
-            var result=(DataRefZone)MemberwiseClone();
-
-            return result;
+            return (DataRefZone)MemberwiseClone();
         }
         public void Initialize(SQLiteDataReader reader)
         {

@@ -102,7 +102,7 @@ namespace BradaRa.Common.SourceData
             this.Temperature = reader["MOS_TEMP"].FromDbLongNullable();
             this.Time = reader["MOS_TIME"].FromDbLongNullable();
             this.PosX = reader["MOS_POSX"].FromDbLong();
-            this.PosY = reader["MOS_pOSY"].FromDbLong();
+            this.PosY = reader["MOS_POSY"].FromDbLong();
             this.TargetID = reader["TAR_ID"].FromDbLong();
             this.FilterID = reader["FIL_CODE"].FromDbString();
 
