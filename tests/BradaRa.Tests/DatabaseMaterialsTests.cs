@@ -7,7 +7,7 @@ using Xunit;
 namespace BradaRa.Tests;
 
 /// <summary>
-/// DatabaseCommands part 2 (equipment, filters, sites, results, parameters, referential copy, diagnostics) on a new source database.
+/// DatabaseCommands on equipment, filters, sites, results, parameters, referential copy, diagnostics, on a new source database.
 /// Nights, targets and files are inserted with plain SQL (the part-1 commands are not used here).
 /// </summary>
 public class DatabaseMaterialsTests : IDisposable

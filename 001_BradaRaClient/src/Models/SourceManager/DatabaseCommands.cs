@@ -482,8 +482,6 @@ public sealed class DatabaseCommands : IDisposable
 
     #endregion
 
-    // ----- Part 2 -----
-
     #region Equipments
 
     public DataEquipment EquipmentAdd(string name, string tube, string camera, string guide, string guideCamera, string mount, string system, bool isDefault, bool isDefaultSeestar)
@@ -890,7 +888,7 @@ public sealed class DatabaseCommands : IDisposable
 
     #endregion
 
-    #region Private methods of the part 2
+    #region Private methods (queries)
 
     private void ExecuteTransaction(IEnumerable<string> scripts)
     {
