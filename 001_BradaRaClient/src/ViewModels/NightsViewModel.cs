@@ -1,6 +1,5 @@
 using BradaRa.Client.DataModels;
 using BradaRa.Client.DataModels.Sources;
-using BradaRa.Client.DataModels.Utilities;
 using BradaRa.Client.Models;
 using ReferentialManager = BradaRa.Client.Models.ReferentialManager;
 using BradaRa.Client.ViewModels.ControlModels;

@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using BradaRa.Client.ViewModels;
 using BradaRa.Client.ViewModels.Core;
 using BradaRa.Common.ReferentialData;
-using BradaRa.Common.Resources;
 
 namespace BradaRa.Client.DataModels.FileManager;
 

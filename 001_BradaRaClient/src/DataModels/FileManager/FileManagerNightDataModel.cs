@@ -3,7 +3,6 @@ using System.IO;
 using BradaRa.Client.ViewModels;
 using BradaRa.Client.ViewModels.Core;
 using BradaRa.Common.ReferentialData;
-using BradaRa.Common.Resources;
 using BradaRa.Common.SourceData;
 
 namespace BradaRa.Client.DataModels.FileManager;

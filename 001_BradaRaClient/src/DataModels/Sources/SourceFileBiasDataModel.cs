@@ -4,7 +4,6 @@ using BradaRa.Common.SourceData;
 using BradaRa.Client.DataModels.WorkExport;
 using BradaRa.Client.ViewModels;
 using BradaRa.Client.ViewModels.Core;
-using BradaRa.Client.ViewModels.DataModels.Core;
 
 namespace BradaRa.Client.DataModels.Sources;
 

@@ -6,7 +6,6 @@ using BradaRa.Client.DataModels.WorkExport;
 using BradaRa.Client.ViewModels;
 using BradaRa.Client.ViewModels.Core;
 using BradaRa.Client.ViewModels.DataModels;
-using BradaRa.Client.ViewModels.DataModels.Core;
 
 namespace BradaRa.Client.DataModels.Sources;
 

@@ -1,5 +1,4 @@
 using BradaRa.Client.Models.SourceManager;
-using BradaRa.Client.Properties;
 using BradaRa.Client.ViewModels;
 using BradaRa.Client.ViewModels.Core;
 using BradaRa.Client.ViewModels.DataModels;

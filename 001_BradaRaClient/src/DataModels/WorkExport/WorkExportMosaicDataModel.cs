@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using BradaRa.Client.ViewModels.Core;
-using BradaRa.Client.ViewModels.DataModels.Core;
 
 namespace BradaRa.Client.DataModels.WorkExport;
 
