@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 namespace BradaRa.Client.DataModels.Imports
 {
     /// <summary>
-    /// Data model pour radio liste des catÃ©gories
+    /// Data model pour radio liste des catégories
     /// </summary>
     public sealed class ImportCategoryDataModel : BaseDataModel, IImport
     {
@@ -29,7 +29,7 @@ namespace BradaRa.Client.DataModels.Imports
         #region Accessors
 
         /// <summary>
-        /// Retourne ou dÃ©fini la catÃ©gorie
+        /// Retourne ou défini la catégorie
         /// </summary>
         public FileCategories Category
         {
@@ -37,7 +37,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini la liste des Ã©lÃ©ments
+        /// Retourne ou défini la liste des éléments
         /// </summary>
         public ObservableCollection<ImportFileDataModel> Files
         {
@@ -53,7 +53,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne un boolÃ©en indiquant si l'on doit utiliser le tri par pose
+        /// Retourne un booléen indiquant si l'on doit utiliser le tri par pose
         /// </summary>
         public bool IsContentPose
         {
@@ -61,7 +61,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini la liste des Ã©lÃ©ments
+        /// Retourne ou défini la liste des éléments
         /// </summary>
         public ObservableCollection<IImport> Items
         {
@@ -98,7 +98,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini le nombre de fichiers total
+        /// Retourne ou défini le nombre de fichiers total
         /// </summary>
         public int TotalFiles
         {
@@ -128,8 +128,8 @@ namespace BradaRa.Client.DataModels.Imports
         /// <summary>
         /// Test l'existance d'un fichier
         /// </summary>
-        /// <param name="filename">Fichier Ã  tester</param>
-        /// <returns>Retourne un boolÃ©en</returns>
+        /// <param name="filename">Fichier à tester</param>
+        /// <returns>Retourne un booléen</returns>
         public bool ExistFile(string filename)
         {
             bool exist = false;
@@ -186,7 +186,7 @@ namespace BradaRa.Client.DataModels.Imports
                 }
             }
 
-            // Mise Ã  jour des poses
+            // Mise à jour des poses
             for (int childIndex = 0; childIndex < _items.Count; childIndex++)
             {
                 _items[childIndex].Refresh();
@@ -200,7 +200,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// LibÃ©ration des ressources
+        /// Libération des ressources
         /// </summary>
         protected override void OnDispose()
         {
@@ -242,7 +242,7 @@ namespace BradaRa.Client.DataModels.Imports
         #region Accessors
 
         /// <summary>
-        /// Retourne ou dÃ©fini le binning
+        /// Retourne ou défini le binning
         /// </summary>
         public string Binning
         {
@@ -258,7 +258,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini la date
+        /// Retourne ou défini la date
         /// </summary>
         public DateTime? Date
         {
@@ -274,7 +274,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini la durÃ©e
+        /// Retourne ou défini la durée
         /// </summary>
         public TimeSpan? Duration
         {
@@ -303,7 +303,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini le filter
+        /// Retourne ou défini le filter
         /// </summary>
         public string Filter
         {
@@ -319,7 +319,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini le gain
+        /// Retourne ou défini le gain
         /// </summary>
         public long? Gain
         {
@@ -335,7 +335,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini la sensibilitÃ©
+        /// Retourne ou défini la sensibilité
         /// </summary>
         public long? ISO
         {
@@ -351,7 +351,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne vrai si format vidÃ©o
+        /// Retourne vrai si format vidéo
         /// </summary>
         public bool IsDuration
         {
@@ -359,7 +359,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini si l'élément est sélectionné
+        /// Retourne ou défini si l'élément est sélectionné
         /// </summary>
         public bool IsSelected
         {
@@ -375,7 +375,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne vrai si l'image est stackÃ©
+        /// Retourne vrai si l'image est stacké
         /// </summary>
         public bool IsStacked
         {
@@ -415,7 +415,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini le pose
+        /// Retourne ou défini le pose
         /// </summary>
         public long? Pose
         {
@@ -431,7 +431,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini le type source de l'image
+        /// Retourne ou défini le type source de l'image
         /// </summary>
         public SourceTypes SourceType
         {
@@ -447,7 +447,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini l'Ã©tirage'
+        /// Retourne ou défini l'étirage'
         /// </summary>
         public long? Stack
         {
@@ -463,7 +463,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini La cible
+        /// Retourne ou défini La cible
         /// </summary>
         public string Target
         {
@@ -479,7 +479,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini la tempÃ©rature
+        /// Retourne ou défini la température
         /// </summary>
         public long? Temperature
         {
@@ -495,7 +495,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini le nombre de fichiers total
+        /// Retourne ou défini le nombre de fichiers total
         /// </summary>
         public int TotalFiles
         {
@@ -509,7 +509,7 @@ namespace BradaRa.Client.DataModels.Imports
         /// <summary>
         /// Constructeur
         /// </summary>
-        /// <param name="data">DonnÃ©es</param>
+        /// <param name="data">Données</param>
         public ImportFileDataModel(AstroFile data) : base(data)
         {
             _isSelected = false;
@@ -523,8 +523,8 @@ namespace BradaRa.Client.DataModels.Imports
         /// <summary>
         /// Test l'existance d'un fichier
         /// </summary>
-        /// <param name="filename">Fichier Ã  tester</param>
-        /// <returns>Retourne un boolÃ©en</returns>
+        /// <param name="filename">Fichier à tester</param>
+        /// <returns>Retourne un booléen</returns>
         public bool ExistFile(string filename)
         {
             return _data.Filename.ToLower() == filename.ToLower();
@@ -565,7 +565,7 @@ namespace BradaRa.Client.DataModels.Imports
         #region Accessors
 
         /// <summary>
-        /// Retourne ou dÃ©fini la liste des Ã©lÃ©ments
+        /// Retourne ou défini la liste des éléments
         /// </summary>
         public ObservableCollection<ImportPoseDataModel> Poses
         {
@@ -581,7 +581,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini la position X
+        /// Retourne ou défini la position X
         /// </summary>
         public long MosaicX
         {
@@ -597,7 +597,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini la position Y
+        /// Retourne ou défini la position Y
         /// </summary>
         public long MosaicY
         {
@@ -613,7 +613,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini le nombre de fichiers total
+        /// Retourne ou défini le nombre de fichiers total
         /// </summary>
         public int TotalFiles
         {
@@ -641,8 +641,8 @@ namespace BradaRa.Client.DataModels.Imports
         /// <summary>
         /// Test l'existance d'un fichier
         /// </summary>
-        /// <param name="filename">Fichier Ã  tester</param>
-        /// <returns>Retourne un boolÃ©en</returns>
+        /// <param name="filename">Fichier à tester</param>
+        /// <returns>Retourne un booléen</returns>
         public bool ExistFile(string filename)
         {
             bool exist = false;
@@ -689,7 +689,7 @@ namespace BradaRa.Client.DataModels.Imports
                 }
             }
 
-            // Mise Ã  jour des poses
+            // Mise à jour des poses
             for (int i = 0; i < _poses.Count; i++)
             {
                 if (_poses[i].Files.Count < 1)
@@ -701,7 +701,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// LibÃ©ration des ressources
+        /// Libération des ressources
         /// </summary>
         protected override void OnDispose()
         {
@@ -736,7 +736,7 @@ namespace BradaRa.Client.DataModels.Imports
         #region Accessors
 
         /// <summary>
-        /// Retourne ou dÃ©fini la liste des Ã©lÃ©ments
+        /// Retourne ou défini la liste des éléments
         /// </summary>
         public ObservableCollection<ImportFileDataModel> Files
         {
@@ -752,7 +752,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne un boolÃ©en indiquant s'il s'agit d'une pose dark
+        /// Retourne un booléen indiquant s'il s'agit d'une pose dark
         /// </summary>
         public bool IsDark
         {
@@ -760,7 +760,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne un boolÃ©en indiquant s'il s'agit d'une pose globale
+        /// Retourne un booléen indiquant s'il s'agit d'une pose globale
         /// </summary>
         public bool IsGlobal
         {
@@ -768,7 +768,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini la pose
+        /// Retourne ou défini la pose
         /// </summary>
         public long? Pose
         {
@@ -784,7 +784,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini le nombre de fichiers total
+        /// Retourne ou défini le nombre de fichiers total
         /// </summary>
         public int TotalFiles
         {
@@ -813,8 +813,8 @@ namespace BradaRa.Client.DataModels.Imports
         /// <summary>
         /// Test l'existance d'un fichier
         /// </summary>
-        /// <param name="filename">Fichier Ã  tester</param>
-        /// <returns>Retourne un boolÃ©en</returns>
+        /// <param name="filename">Fichier à tester</param>
+        /// <returns>Retourne un booléen</returns>
         public bool ExistFile(string filename)
         {
             bool exist = false;
@@ -846,7 +846,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// LibÃ©ration des ressources
+        /// Libération des ressources
         /// </summary>
         protected override void OnDispose()
         {
@@ -883,7 +883,7 @@ namespace BradaRa.Client.DataModels.Imports
         #region Accessors
 
         /// <summary>
-        /// Retourne ou dÃ©fini la liste des catÃ©gories
+        /// Retourne ou défini la liste des catégories
         /// </summary>
         public ObservableCollection<ImportCategoryDataModel> Categories
         {
@@ -899,7 +899,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini l'Ã©quipement associÃ©
+        /// Retourne ou défini l'équipement associé
         /// </summary>
         public SourceEquipmentDataModel Equipment
         {
@@ -938,7 +938,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini si l'Ã©lÃ©ment est sÃ©lectionnÃ©
+        /// Retourne ou défini si l'élément est sélectionné
         /// </summary>
         public bool IsSelected
         {
@@ -971,7 +971,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini la nuit
+        /// Retourne ou défini la nuit
         /// </summary>
         public Sources.SourceNightDataModel Night
         {
@@ -996,7 +996,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini le nombre de fichiers total
+        /// Retourne ou défini le nombre de fichiers total
         /// </summary>
         public int TotalFiles
         {
@@ -1004,7 +1004,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne ou dÃ©fini le type de source
+        /// Retourne ou défini le type de source
         /// </summary>
         public ImportSourceTypes Type
         {
@@ -1063,7 +1063,7 @@ namespace BradaRa.Client.DataModels.Imports
         /// <summary>
         /// Comparaison
         /// </summary>
-        /// <param name="obj">Etat Ã  comparer</param>
+        /// <param name="obj">Etat à comparer</param>
         /// <returns>Résultat de la comparaison</returns>
         public int CompareTo(ImportSourceDataModel obj)
         {
@@ -1211,8 +1211,8 @@ namespace BradaRa.Client.DataModels.Imports
         /// <summary>
         /// Test l'existance d'un fichier
         /// </summary>
-        /// <param name="filename">Fichier Ã  tester</param>
-        /// <returns>Retourne un boolÃ©en</returns>
+        /// <param name="filename">Fichier à tester</param>
+        /// <returns>Retourne un booléen</returns>
         public bool ExistFile(string filename)
         {
             bool exist = false;
@@ -1224,10 +1224,10 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne la catÃ©gorie associÃ©e
+        /// Retourne la catégorie associée
         /// </summary>
-        /// <param name="category">CatÃ©gorie</param>
-        /// <returns>Retourne la catÃ©gorie associÃ©e</returns>
+        /// <param name="category">Catégorie</param>
+        /// <returns>Retourne la catégorie associée</returns>
         public ImportCategoryDataModel GetCategory(FileCategories category)
         {
             return _categories.Where(p => p.Category == category).FirstOrDefault();
@@ -1258,7 +1258,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// LibÃ©ration des ressources
+        /// Libération des ressources
         /// </summary>
         protected override void OnDispose()
         {
@@ -1321,7 +1321,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// Retourne un boolÃ©en indiquant s'il s'agit d'une pose dark
+        /// Retourne un booléen indiquant s'il s'agit d'une pose dark
         /// </summary>
         public bool IsContentPose
         {
@@ -1416,8 +1416,8 @@ namespace BradaRa.Client.DataModels.Imports
         /// <summary>
         /// Test l'existance d'un fichier
         /// </summary>
-        /// <param name="filename">Fichier Ã  tester</param>
-        /// <returns>Retourne un boolÃ©en</returns>
+        /// <param name="filename">Fichier à tester</param>
+        /// <returns>Retourne un booléen</returns>
         public bool ExistFile(string filename)
         {
             bool exist = false;
@@ -1474,7 +1474,7 @@ namespace BradaRa.Client.DataModels.Imports
                 }
             }
 
-            // Mise Ã  jour des poses
+            // Mise à jour des poses
             for (int childIndex = 0; childIndex < _items.Count; childIndex++)
             {
                 _items[childIndex].Refresh();
@@ -1488,7 +1488,7 @@ namespace BradaRa.Client.DataModels.Imports
         }
 
         /// <summary>
-        /// LibÃ©ration des ressources
+        /// Libération des ressources
         /// </summary>
         protected override void OnDispose()
         {
