@@ -175,7 +175,7 @@ namespace BradaRa.Client.ViewModels.Popups {
                 }
 
                 if(_selection is ImportCategoryDataModel) {
-                    if(((ImportCategoryDataModel)_selection).Category == 0 || ((ImportCategoryDataModel)_selection).Category == FileCategories.GlobalBias) {
+                    if(((ImportCategoryDataModel)_selection).Category == FileCategories.Bias || ((ImportCategoryDataModel)_selection).Category == FileCategories.GlobalBias) {
                         return false;
                     }
                 }
