@@ -39,10 +39,10 @@ public sealed class WeatherCodeToImageConverter : IValueConverter
     {
         if (value is Int32?)
         {
-            Int32? countrycode = (Int32?) value;
-            if (countrycode == null) { return value; }
+            Int32? weatherCode = (Int32?) value;
+            if (weatherCode == null) { return value; }
 
-            return countrycode.Value switch
+            return weatherCode.Value switch
             {
                 0  => ICON_STATE01,
                 1  => ICON_STATE02,

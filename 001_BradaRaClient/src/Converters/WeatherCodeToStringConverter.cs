@@ -10,10 +10,10 @@ public sealed class WeatherCodeToStringConverter : IValueConverter
     {
         if (value is Int32?)
         {
-            Int32? countrycode = (Int32?) value;
-            if (countrycode == null) { return value; }
+            Int32? weatherCode = (Int32?) value;
+            if (weatherCode == null) { return value; }
 
-            return countrycode.Value switch
+            return weatherCode.Value switch
             {
                 0  => "Ciel clair",
                 1  => "Plutôt dégagé",
