@@ -34,7 +34,7 @@ public sealed class WeatherDailyDTO
 
     //Correctly parse returned Dates since it's not in this 'standard' format (yyyy-MM-dd) but in the 'custom' one (yyyy-MM-ddTHH:mm)
     [OnDeserialized]
-    private void OnDeserializing(StreamingContext context)
+    private void OnDeserialized(StreamingContext context)
     {
         {
             Time = null;

@@ -46,7 +46,7 @@ public sealed class WeatherHourlyDTO
 
     //Correctly parse returned Dates since it's not in this 'standard' format (yyyy-MM-dd) but in the 'custom' one (yyyy-MM-ddTHH:mm)
     [OnDeserialized]
-    private void OnDeserializing(StreamingContext context)
+    private void OnDeserialized(StreamingContext context)
     {
         Times = null;
         if (TimesString != null && TimesString.Count > 0)
