@@ -95,9 +95,9 @@ public sealed class ReferentialCommands : IDisposable
         {
             while (reader.Read() == true)
             {
-                DataRefConstellation catalog = new DataRefConstellation();
-                catalog.Initialize(reader, true, true, true);
-                list.Add(catalog);
+                DataRefConstellation constellation = new DataRefConstellation();
+                constellation.Initialize(reader, true, true, true);
+                list.Add(constellation);
             }
         }
 
@@ -113,9 +113,9 @@ public sealed class ReferentialCommands : IDisposable
         {
             if (reader.Read() == true)
             {
-                DataRefConstellation target = new DataRefConstellation();
-                target.Initialize(reader, true, true, true);
-                return target;
+                DataRefConstellation constellation = new DataRefConstellation();
+                constellation.Initialize(reader, true, true, true);
+                return constellation;
             }
         }
 
@@ -235,9 +235,9 @@ public sealed class ReferentialCommands : IDisposable
         {
             while (reader.Read() == true)
             {
-                DataRefQuadrant catalog = new DataRefQuadrant();
-                catalog.Initialize(reader);
-                list.Add(catalog);
+                DataRefQuadrant quadrant = new DataRefQuadrant();
+                quadrant.Initialize(reader);
+                list.Add(quadrant);
             }
         }
 
@@ -272,9 +272,9 @@ public sealed class ReferentialCommands : IDisposable
         {
             while (reader.Read() == true)
             {
-                DataRefSeason catalog = new DataRefSeason();
-                catalog.Initialize(reader);
-                list.Add(catalog);
+                DataRefSeason season = new DataRefSeason();
+                season.Initialize(reader);
+                list.Add(season);
             }
         }
 
@@ -327,9 +327,9 @@ public sealed class ReferentialCommands : IDisposable
         {
             while (reader.Read() == true)
             {
-                DataRefTarget catalog = new DataRefTarget();
-                catalog.Initialize(reader, false, false, false, false, false, false);
-                list.Add(catalog);
+                DataRefTarget target = new DataRefTarget();
+                target.Initialize(reader, false, false, false, false, false, false);
+                list.Add(target);
             }
         }
 
@@ -353,9 +353,9 @@ public sealed class ReferentialCommands : IDisposable
         {
             while (reader.Read() == true)
             {
-                DataRefTarget catalog = new DataRefTarget();
-                catalog.Initialize(reader, true, false, true, false, false, false);
-                list.Add(catalog);
+                DataRefTarget target = new DataRefTarget();
+                target.Initialize(reader, true, false, true, false, false, false);
+                list.Add(target);
             }
         }
 
@@ -408,9 +408,9 @@ public sealed class ReferentialCommands : IDisposable
         {
             while (reader.Read() == true)
             {
-                DataRefType catalog = new DataRefType();
-                catalog.Initialize(reader);
-                list.Add(catalog);
+                DataRefType targetType = new DataRefType();
+                targetType.Initialize(reader);
+                list.Add(targetType);
             }
         }
 
@@ -444,9 +444,9 @@ public sealed class ReferentialCommands : IDisposable
         {
             while (reader.Read() == true)
             {
-                DataRefZone catalog = new DataRefZone();
-                catalog.Initialize(reader);
-                list.Add(catalog);
+                DataRefZone zone = new DataRefZone();
+                zone.Initialize(reader);
+                list.Add(zone);
             }
         }
 
