@@ -20,14 +20,14 @@ namespace BradaRa.Client.Converters
             if (value is bool)
             {
                 double opacity = 0.5;
-                bool invertedValue = (bool)value;
+                bool isOpaque = (bool)value;
                 if (parameter is string && !string.IsNullOrWhiteSpace((string)parameter))
                 {
                     if (!double.TryParse((string)parameter, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out opacity))
                         opacity = 0.5;
                 }
 
-                if (!invertedValue)
+                if (!isOpaque)
                     return opacity;
             }
             return 1;

@@ -21,10 +21,10 @@ namespace BradaRa.Client.Converters
             if (value != null)
             {
                 if (parameter != null
-                    && parameter is string paramHack
-                    && !string.IsNullOrWhiteSpace(paramHack)
+                    && parameter is string format
+                    && !string.IsNullOrWhiteSpace(format)
                 )
-                    return ((decimal)value).ToString(paramHack, language);
+                    return ((decimal)value).ToString(format, language);
                 else
                     return ((decimal)value).ToString(language);
             }

@@ -19,9 +19,9 @@ public sealed class FloatToStringConverter : IValueConverter
 
     public Object ConvertBack(Object value, Type targetType, Object parameter, CultureInfo language)
     {
-        if (value != null && Single.TryParse(s: value.ToString(), style: NumberStyles.Any, provider: language, result: out Single entier))
+        if (value != null && Single.TryParse(s: value.ToString(), style: NumberStyles.Any, provider: language, result: out Single parsed))
         {
-            return entier;
+            return parsed;
         }
         else { return null; }
     }

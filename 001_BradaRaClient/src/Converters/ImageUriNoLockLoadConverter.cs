@@ -25,14 +25,14 @@ public sealed class ImageUriNoLockLoadConverter : IValueConverter
     {
         try
         {
-            BitmapImage logo = new BitmapImage();
+            BitmapImage image = new BitmapImage();
 
-            logo.BeginInit();
-            logo.UriSource = source;
-            logo.CacheOption = BitmapCacheOption.OnLoad;
-            logo.EndInit();
+            image.BeginInit();
+            image.UriSource = source;
+            image.CacheOption = BitmapCacheOption.OnLoad;
+            image.EndInit();
 
-            return logo;
+            return image;
         }
         catch (Exception ex)
         {

@@ -10,12 +10,12 @@ public sealed class LongitudeToRightAscensionConverter : IValueConverter
     {
         if (value is Double d)
         {
-            Double tempValue = d / 15.0;
+            Double totalHours = d / 15.0;
 
-            Int32 heures = (Int32) tempValue;
+            Int32 heures = (Int32) totalHours;
 
-            Int32 minutes = (Int32) ((tempValue - heures) * 60);
-            Int32 seconds = (Int32) (((tempValue - heures) * 60 - minutes) * 60);
+            Int32 minutes = (Int32) ((totalHours - heures) * 60);
+            Int32 seconds = (Int32) (((totalHours - heures) * 60 - minutes) * 60);
 
             return $"{heures:00}h{minutes:00}m{seconds:00}s";
         }
