@@ -312,21 +312,21 @@ namespace BradaRa.Client.Models
             Target = split[1];
             bool isInUS = false;
             bool isInMS = false;
-            string temp = SourceType == SourceTypes.Light ? split[3].ToLower() : split[2].ToLower();
+            string poseText = SourceType == SourceTypes.Light ? split[3].ToLower() : split[2].ToLower();
 
-            if (temp.IndexOf("us") > 0)
+            if (poseText.IndexOf("us") > 0)
             {
                 isInUS = true;
-                temp = temp.Replace("us", "");
+                poseText = poseText.Replace("us", "");
             }
-            else if (temp.IndexOf("ms") > 0)
+            else if (poseText.IndexOf("ms") > 0)
             {
                 isInMS = true;
-                temp = temp.Replace("ms", "");
+                poseText = poseText.Replace("ms", "");
             }
             else
             {
-                temp = temp.Replace("s", "");
+                poseText = poseText.Replace("s", "");
             }
 
             string filter = null;
@@ -335,7 +335,7 @@ namespace BradaRa.Client.Models
                 filter = GetFilterFromFile(split);
             }
 
-            if (!double.TryParse(temp, CultureInfo.InvariantCulture, out double delay))
+            if (!double.TryParse(poseText, CultureInfo.InvariantCulture, out double delay))
             {
                 return;
             }
@@ -395,21 +395,21 @@ namespace BradaRa.Client.Models
             Target = split[1];
             bool isInUS = false;
             bool isInMS = false;
-            string temp = SourceType == SourceTypes.Light ? split[2].ToLower() : split[1].ToLower();
+            string poseText = SourceType == SourceTypes.Light ? split[2].ToLower() : split[1].ToLower();
 
-            if (temp.IndexOf("us") > 0)
+            if (poseText.IndexOf("us") > 0)
             {
                 isInUS = true;
-                temp = temp.Replace("us", "");
+                poseText = poseText.Replace("us", "");
             }
-            else if (temp.IndexOf("ms") > 0)
+            else if (poseText.IndexOf("ms") > 0)
             {
                 isInMS = true;
-                temp = temp.Replace("ms", "");
+                poseText = poseText.Replace("ms", "");
             }
             else
             {
-                temp = temp.Replace("s", "");
+                poseText = poseText.Replace("s", "");
             }
 
             string filter = null;
@@ -418,7 +418,7 @@ namespace BradaRa.Client.Models
                 filter = GetFilterFromFile(split);
             }
 
-            if (!double.TryParse(temp, CultureInfo.InvariantCulture, out double delay))
+            if (!double.TryParse(poseText, CultureInfo.InvariantCulture, out double delay))
             {
                 return;
             }
@@ -568,21 +568,21 @@ namespace BradaRa.Client.Models
             Target = split[1 + correction];
             bool isInUS = false;
             bool isInMS = false;
-            string temp = split[2 + correction].ToLower();
+            string poseText = split[2 + correction].ToLower();
 
-            if (temp.IndexOf("us") > 0)
+            if (poseText.IndexOf("us") > 0)
             {
                 isInUS = true;
-                temp = temp.Replace("us", "");
+                poseText = poseText.Replace("us", "");
             }
-            else if (temp.IndexOf("ms") > 0)
+            else if (poseText.IndexOf("ms") > 0)
             {
                 isInMS = true;
-                temp = temp.Replace("ms", "");
+                poseText = poseText.Replace("ms", "");
             }
             else
             {
-                temp = temp.Replace("s", "");
+                poseText = poseText.Replace("s", "");
             }
 
             string filter = null;
@@ -591,7 +591,7 @@ namespace BradaRa.Client.Models
                 filter = GetFilterFromFile(split);
             }
 
-            if (!double.TryParse(temp, CultureInfo.InvariantCulture, out double delay))
+            if (!double.TryParse(poseText, CultureInfo.InvariantCulture, out double delay))
             {
                 return;
             }
