@@ -507,8 +507,7 @@ namespace BradaRa.Client.Models
 
             if (Pose == null && extension == ".mp4")
             {
-                long length = await Extensions.GetVideoLengthMilliseconds(_filename);
-                Pose = length;
+                Pose = await Extensions.GetVideoLengthMilliseconds(_filename);
             }
 
             await ParseUnknow();
@@ -629,8 +628,7 @@ namespace BradaRa.Client.Models
 
                 Target = split[4].GetTarget().Name;
                 SourceType = SourceTypes.Video;
-                long length = await Extensions.GetVideoLengthMilliseconds(Filename);
-                Pose = length;
+                Pose = await Extensions.GetVideoLengthMilliseconds(Filename);
             }
             else
             {
@@ -660,8 +658,7 @@ namespace BradaRa.Client.Models
             }
             else if (Path.GetExtension(_filename.ToLower()) == ".mp4" || Path.GetExtension(_filename.ToLower()) == ".avi")
             {
-                long length = await Extensions.GetVideoLengthMilliseconds(_filename);
-                Pose = length;
+                Pose = await Extensions.GetVideoLengthMilliseconds(_filename);
                 SourceType = SourceTypes.Video;
             }
 
