@@ -223,14 +223,13 @@ namespace BradaRa.Client.Models.Convertions
                             await file.Initialize();
 
                             long nightKey = file.Date.Value.GetNightDate().ToDbDate();
-                            DataTarget detailedTarget = null;
                             if (!_mapNights.ContainsKey(nightKey))
                             {
                                 var newNight = _commands.NightAdd(null, null, nightKey.FromDbDate(), null, null);
                                 _mapNights.Add(newNight.Date.ToDbDate(), newNight.ID);
                             }
 
-                            detailedTarget = _commands.TargetDetailByNightName(_mapNights[nightKey], targetName);
+                            DataTarget detailedTarget = _commands.TargetDetailByNightName(_mapNights[nightKey], targetName);
                             if (detailedTarget == null)
                             {
                                 detailedTarget = _commands.TargetAdd(_mapNights[nightKey], targetName);
@@ -275,14 +274,13 @@ namespace BradaRa.Client.Models.Convertions
                                         await file.Initialize();
 
                                         long nightKey = file.Date.Value.GetNightDate().ToDbDate();
-                                        DataTarget detailedTarget = null;
                                         if (!_mapNights.ContainsKey(nightKey))
                                         {
                                             var newNight = _commands.NightAdd(null, null, nightKey.FromDbDate(), null, null);
                                             _mapNights.Add(newNight.Date.ToDbDate(), newNight.ID);
                                         }
 
-                                        detailedTarget = _commands.TargetDetailByNightName(_mapNights[nightKey], targetName);
+                                        DataTarget detailedTarget = _commands.TargetDetailByNightName(_mapNights[nightKey], targetName);
                                         if (detailedTarget == null)
                                         {
                                             detailedTarget = _commands.TargetAdd(_mapNights[nightKey], targetName);
