@@ -42,15 +42,13 @@ public sealed class ReferentialEngine : IDisposable
 
     private void OpenEngine()
     {
-        string databaseFile = _filename;
-
-        if (File.Exists(databaseFile) == false)
+        if (File.Exists(_filename) == false)
         {
             return;
         }
 
         _engine = new DatabaseEngine();
-        _engine.Open(databaseFile, TransactionStrategies.ActiveReadSharedWrite, false);
+        _engine.Open(_filename, TransactionStrategies.ActiveReadSharedWrite, false);
         _commands = new ReferentialCommands(_engine);
     }
 }
