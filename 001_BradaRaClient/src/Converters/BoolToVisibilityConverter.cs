@@ -23,7 +23,7 @@ namespace BradaRa.Client.Converters
                 bool isVisible = (bool)value;
                 if (parameter is string && !string.IsNullOrWhiteSpace((string)parameter))
                 {
-                    if (((string)parameter).ToString().ToLower() == "invert")
+                    if (((string)parameter).ToLower() == "invert")
                     {
                         isVisible = !isVisible;
                     }
@@ -53,7 +53,7 @@ namespace BradaRa.Client.Converters
 
                 if (parameter is string && !string.IsNullOrWhiteSpace((string)parameter))
                 {
-                    if (((string)parameter).ToString().ToLower() == "invert")
+                    if (((string)parameter).ToLower() == "invert")
                     {
                         isVisible = !isVisible;
                     }

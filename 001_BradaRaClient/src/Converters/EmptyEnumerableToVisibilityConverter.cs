@@ -27,7 +27,7 @@ namespace BradaRa.Client.Converters
 
             if (parameter is string && !string.IsNullOrWhiteSpace((string)parameter))
             {
-                if (((string)parameter).ToString().ToLower() == "invert")
+                if (((string)parameter).ToLower() == "invert")
                 {
                     hasItems = !hasItems;
                 }
