@@ -16,14 +16,14 @@ public sealed class FileManagerDirectorySourceDataModel : BaseDataModel<string>,
     private Uri? _icon;
     private bool _isExpanded;
     private bool _expandLoaded;
-    private readonly FileCategories _categories;
+    private readonly FileCategories _category;
     private ObservableCollection<IFileManagerDirectory>? _childs;
 
     #endregion
 
     #region Properties
 
-    public FileCategories Category => _categories;
+    public FileCategories Category => _category;
 
     public ObservableCollection<IFileManagerDirectory>? Childs
     {
@@ -60,7 +60,7 @@ public sealed class FileManagerDirectorySourceDataModel : BaseDataModel<string>,
 
     public bool IsExpandedLoaded => _expandLoaded;
 
-    public string Name => _categories.ToString();
+    public string Name => _category.ToString();
 
     public IFileManagerDirectory? Parent => null;
 
@@ -70,9 +70,9 @@ public sealed class FileManagerDirectorySourceDataModel : BaseDataModel<string>,
 
     #region Ctor
 
-    public FileManagerDirectorySourceDataModel(string data, FileCategories categories) : base(data)
+    public FileManagerDirectorySourceDataModel(string data, FileCategories category) : base(data)
     {
-        _categories = categories;
+        _category = category;
         _isExpanded = false;
 
         _childs = new ObservableCollection<IFileManagerDirectory> { null! };
@@ -97,29 +97,29 @@ public sealed class FileManagerDirectorySourceDataModel : BaseDataModel<string>,
                 return;
             }
 
-            var girectories = Directory.GetDirectories(_data);
+            var directoryPaths = Directory.GetDirectories(_data);
             var datas = new List<IFileManagerDirectory>();
 
-            foreach (var gi in girectories)
+            foreach (var directoryPath in directoryPaths)
             {
-                var name = gi[(gi.LastIndexOf('\\') + 1)..];
+                var name = directoryPath[(directoryPath.LastIndexOf('\\') + 1)..];
 
-                if (_categories == FileCategories.Bias || _categories == FileCategories.Dark ||
-                    _categories == FileCategories.Flat)
+                if (_category == FileCategories.Bias || _category == FileCategories.Dark ||
+                    _category == FileCategories.Flat)
                 {
                     var year = long.Parse(name);
-                    datas.Add(new FileManagerYearDataModel(year, gi, this));
+                    datas.Add(new FileManagerYearDataModel(year, directoryPath, this));
                 }
-                else if (_categories == FileCategories.GlobalBias || _categories == FileCategories.GlobalDark)
+                else if (_category == FileCategories.GlobalBias || _category == FileCategories.GlobalDark)
                 {
                     var id = long.Parse(name);
                     var result = MainViewModel.Instance.Source!.Commands!.EquipmentDetail(id);
-                    datas.Add(new FileManagerEquipmentDataModel(result, gi, this));
+                    datas.Add(new FileManagerEquipmentDataModel(result, directoryPath, this));
                 }
                 else
                 {
                     var result = MainViewModel.Instance.Source!.Commands!.ReferentialCatalogByCode(name);
-                    datas.Add(new FileManagerCatalogDataModel(result, gi, this));
+                    datas.Add(new FileManagerCatalogDataModel(result, directoryPath, this));
                 }
             }
 

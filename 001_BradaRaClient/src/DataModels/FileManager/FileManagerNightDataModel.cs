@@ -63,13 +63,13 @@ public sealed class FileManagerNightDataModel : BaseDataModel<DataNight>, IFileM
     { 
         get 
         {
-            var tmp = string.Empty;
+            var equipmentSuffix = string.Empty;
             if (_data!.Equipment != null)
             {
-                tmp = " ~ " + _data.Equipment.Name;
+                equipmentSuffix = " ~ " + _data.Equipment.Name;
             }
             
-            return _data!.Date.ToString("ddd dd MMMM") + tmp;
+            return _data!.Date.ToString("ddd dd MMMM") + equipmentSuffix;
         }
     }
     
@@ -138,16 +138,16 @@ public sealed class FileManagerNightDataModel : BaseDataModel<DataNight>, IFileM
                 return;
             }
 
-            var girectories = Directory.GetDirectories(_path);
+            var directoryPaths = Directory.GetDirectories(_path);
             var datas = new List<IFileManagerDirectory>();
 
-            foreach (var gi in girectories)
+            foreach (var directoryPath in directoryPaths)
             {
-                var tmp = gi[(gi.LastIndexOf('\\') + 1)..].Split('-');
-                var x = long.Parse(tmp[0].Trim());
-                var y = long.Parse(tmp[1].Trim());
+                var positions = directoryPath[(directoryPath.LastIndexOf('\\') + 1)..].Split('-');
+                var x = long.Parse(positions[0].Trim());
+                var y = long.Parse(positions[1].Trim());
 
-                datas.Add(new FileManagerMosaicDataModel(x, y, gi, this));
+                datas.Add(new FileManagerMosaicDataModel(x, y, directoryPath, this));
             }
 
             Childs = new ObservableCollection<IFileManagerDirectory>(datas);

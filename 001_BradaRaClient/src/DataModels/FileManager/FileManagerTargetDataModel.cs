@@ -95,18 +95,18 @@ public sealed class FileManagerTargetDataModel : BaseDataModel<DataRefTarget>, I
 
     public List<FileManagerFileDataModel>? GetFiles()
     {
-        var pp = FileManagerDirectorySourceDataModel.GetParentCategory(this);
-        if (!pp.HasValue)
+        var category = FileManagerDirectorySourceDataModel.GetParentCategory(this);
+        if (!category.HasValue)
         {
             return null;
         }
 
-        var files = pp!.Value == FileCategories.Result ? _path!.GetResultFiles() : _path!.GetAstroFiles();
+        var files = category!.Value == FileCategories.Result ? _path!.GetResultFiles() : _path!.GetAstroFiles();
         var result = new List<FileManagerFileDataModel>();
 
         foreach (var file in files)
         {
-            result.Add(new FileManagerFileDataModel(file, pp!.Value, null, null, null));
+            result.Add(new FileManagerFileDataModel(file, category!.Value, null, null, null));
         }
 
         return result;
@@ -121,13 +121,13 @@ public sealed class FileManagerTargetDataModel : BaseDataModel<DataRefTarget>, I
                 return;
             }
 
-            var girectories = Directory.GetDirectories(_path);
+            var directoryPaths = Directory.GetDirectories(_path);
             var datas = new List<IFileManagerDirectory>();
 
-            foreach (var gi in girectories)
+            foreach (var directoryPath in directoryPaths)
             {
-                var year = long.Parse(gi[(gi.LastIndexOf('\\') + 1)..]);
-                datas.Add(new FileManagerYearDataModel(year, gi, this));
+                var year = long.Parse(directoryPath[(directoryPath.LastIndexOf('\\') + 1)..]);
+                datas.Add(new FileManagerYearDataModel(year, directoryPath, this));
             }
 
             Childs = new ObservableCollection<IFileManagerDirectory>(datas);

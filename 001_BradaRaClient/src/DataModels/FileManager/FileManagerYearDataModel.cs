@@ -70,14 +70,14 @@ public sealed class FileManagerYearDataModel : BaseDataModel<long>, IFileManager
 			var directoryPaths = Directory.GetDirectories(_path);
 			var nights = new List<IFileManagerDirectory>();
 
-			foreach (var data in directoryPaths)
+			foreach (var datePath in directoryPaths)
 			{
-				var nightPaths = Directory.GetDirectories(data);
+				var nightPaths = Directory.GetDirectories(datePath);
 				foreach (var nightPath in nightPaths)
 				{
-					var key = long.Parse(nightPath.Substring(nightPath.LastIndexOf('\\') + 1)!);
-					var source = MainViewModel.Instance.Source.Commands.NightDetailAll(key)!;
-					nights.Add(new FileManagerNightDataModel(source, nightPath, this));
+					var nightID = long.Parse(nightPath.Substring(nightPath.LastIndexOf('\\') + 1)!);
+					var night = MainViewModel.Instance.Source.Commands.NightDetailAll(nightID)!;
+					nights.Add(new FileManagerNightDataModel(night, nightPath, this));
 				}
 			}
 
