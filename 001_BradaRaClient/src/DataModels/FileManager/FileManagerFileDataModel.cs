@@ -402,16 +402,6 @@ public sealed class FileManagerFileDataModel : BaseDataModel<string>
     {
         _category = category;
 
-        _bias = null;
-        _dark = null;
-        _flat = null;
-        _light = null;
-        _mosaic = null;
-        _video = null;
-        _globalBias = null;
-        _globalDark = null;
-        _result = null;
-
         var file = Path.GetFileName(data);
         _mediaType = file.GetMediaType();
 
