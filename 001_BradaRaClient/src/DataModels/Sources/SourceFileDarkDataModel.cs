@@ -158,9 +158,7 @@ public sealed class SourceFileDarkDataModel : BaseDataModel<DataFileDark>, IWork
 
 		if (_creation)
 		{
-			var data = MainViewModel.Instance.Source.Commands.FileDarkAdd(_modify.Night.ID, _modify.File, _modify.Time);
-
-			_data = data;
+			_data = MainViewModel.Instance.Source.Commands.FileDarkAdd(_modify.Night.ID, _modify.File, _modify.Time);
 		} // if
 		else
 		{

@@ -183,10 +183,8 @@ public sealed class SourceFileFlatDataModel : BaseDataModel<DataFileFlat>, IWork
 
 		if (_creation)
 		{
-			var data = MainViewModel.Instance.Source.Commands.FileFlatAdd(_modify.Night.ID, _modify.File, _modify.Filter?.Code,
+			_data = MainViewModel.Instance.Source.Commands.FileFlatAdd(_modify.Night.ID, _modify.File, _modify.Filter?.Code,
 			                                                                              _modify.Binning);
-
-			_data = data;
 		} // if
 		else
 		{

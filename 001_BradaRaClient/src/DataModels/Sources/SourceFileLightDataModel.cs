@@ -294,9 +294,7 @@ namespace BradaRa.Client.DataModels.Sources
 
             if (_creation)
             {
-                DataFileLight getResult = MainViewModel.Instance.Source.Commands.FileLightAdd(_modify.Target.ID, _modify.Filter?.Code, _modify.File, _modify.Time, _modify.Binning, _modify.Temperature, _modify.ISO, _modify.Gain, _modify.Ignore, _modify.Stack, _modify.Stacked);
-
-                _data = getResult;
+                _data = MainViewModel.Instance.Source.Commands.FileLightAdd(_modify.Target.ID, _modify.Filter?.Code, _modify.File, _modify.Time, _modify.Binning, _modify.Temperature, _modify.ISO, _modify.Gain, _modify.Ignore, _modify.Stack, _modify.Stacked);
             }
             else
             {

@@ -294,9 +294,7 @@ namespace BradaRa.Client.DataModels.Sources
 
             if (_creation)
             {
-                DataFileMosaic getResult = MainViewModel.Instance.Source.Commands.FileMosaicAdd(_modify.Target.ID, _modify.Filter?.Code, _modify.File, _modify.PosX, _modify.PosY, _modify.Time, _modify.Binning, _modify.Temperature, _modify.ISO, _modify.Gain, _modify.Ignore);
-
-                _data = getResult;
+                _data = MainViewModel.Instance.Source.Commands.FileMosaicAdd(_modify.Target.ID, _modify.Filter?.Code, _modify.File, _modify.PosX, _modify.PosY, _modify.Time, _modify.Binning, _modify.Temperature, _modify.ISO, _modify.Gain, _modify.Ignore);
             }
             else
             {

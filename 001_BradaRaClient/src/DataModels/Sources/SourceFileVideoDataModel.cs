@@ -209,9 +209,7 @@ namespace BradaRa.Client.DataModels.Sources
 
             if (_creation)
             {
-                DataFileVideo getResult = MainViewModel.Instance.Source.Commands.FileVideoAdd(_modify.Target.ID, _modify.File, _modify.Time, false);
-
-                _data = getResult;
+                _data = MainViewModel.Instance.Source.Commands.FileVideoAdd(_modify.Target.ID, _modify.File, _modify.Time, false);
             }
             else
             {

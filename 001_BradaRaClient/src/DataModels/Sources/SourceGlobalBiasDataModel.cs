@@ -153,9 +153,7 @@ namespace BradaRa.Client.DataModels.Sources
 
             if (_creation)
             {
-                DataGlobalBias getResult = MainViewModel.Instance.Source.Commands.GlobalBiasAdd(_modify.Equipment.ID, _modify.File);
-
-                _data = getResult;
+                _data = MainViewModel.Instance.Source.Commands.GlobalBiasAdd(_modify.Equipment.ID, _modify.File);
             }
             else
             {

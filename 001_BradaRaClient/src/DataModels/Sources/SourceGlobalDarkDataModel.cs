@@ -186,9 +186,8 @@ namespace BradaRa.Client.DataModels.Sources {
 			}
 
 			if(_creation) {
-				var data = MainViewModel.Instance.Source.Commands.GlobalDarkAdd(
+				_data = MainViewModel.Instance.Source.Commands.GlobalDarkAdd(
 					_modify.Equipment.ID, _modify.File, _modify.Time);
-				_data = data;
 			} else {
 				MainViewModel.Instance.Source.Commands.GlobalDarkUpdate(_modify.GetData());
 				_data = _modify.GetData();
