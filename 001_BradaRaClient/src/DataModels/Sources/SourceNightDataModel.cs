@@ -536,9 +536,8 @@ namespace BradaRa.Client.DataModels.Sources {
 		/// Load night results and load it into Results collection
 		/// </summary>
 		public void LoadResults() {
-			List<DataResult> dataResults = [];
 			List<SourceResultDataModel> results = [];
-			dataResults = MainViewModel.Instance.Source.Commands.ResultListByNight(ID);
+			List<DataResult> dataResults = MainViewModel.Instance.Source.Commands.ResultListByNight(ID);
 			foreach(var item in dataResults) {
 				results.Add(new SourceResultDataModel(item));
 			}
@@ -549,9 +548,8 @@ namespace BradaRa.Client.DataModels.Sources {
 		/// Load night's target summary for generate targets angular cluster
 		/// </summary>
 		public void LoadSummaryTargets() {
-			List<DataNightTargetSummary> dataNightTargetSummaries = [];
 			List<SourceNightTargetSummaryDataModel> targets = [];
-			dataNightTargetSummaries = MainViewModel.Instance.Source.Commands.NightTargetListSummary(ID);
+			List<DataNightTargetSummary> dataNightTargetSummaries = MainViewModel.Instance.Source.Commands.NightTargetListSummary(ID);
 			foreach(var item in dataNightTargetSummaries) {
 				targets.Add(new SourceNightTargetSummaryDataModel(item));
 			}

@@ -298,7 +298,7 @@ namespace BradaRa.Client.DataModels.Sources
         {
             try
             {
-                if (!((IImageViewer)this).IsPrintable) { return; }
+                if (!IsPrintable) { return; }
                 MainViewModel.Instance.Print(_imageUrl, Target.Name);
             }
             catch (Exception ex)
