@@ -16,10 +16,10 @@ namespace BradaRa.Client.ViewModels.Core {
             set {
                 _keysTemp = value;
                 if (_keysTemp != null && _keys != null) {
-                    foreach (KeyState i in _keysTemp) {
-                        KeyState j = _keys.Where(p => p.Key == i.Key).FirstOrDefault();
-                        if (j != null) {
-                            i.IsPressed = j.IsPressed;
+                    foreach (KeyState key in _keysTemp) {
+                        KeyState previous = _keys.Where(p => p.Key == key.Key).FirstOrDefault();
+                        if (previous != null) {
+                            key.IsPressed = previous.IsPressed;
                         }
                     }
                 }
@@ -58,14 +58,14 @@ namespace BradaRa.Client.ViewModels.Core {
                         return;
                     }
 
-                    foreach (KeyState i in _keys) {
-                        if (Keyboard.IsKeyDown(i.Key) && !i.IsPressed) {
-                            i.IsPressed = true;
-                            KeyboardDownEvent?.Invoke(null, new KeyEventArgs(Keyboard.PrimaryDevice, PresentationSource.FromDependencyObject(System.Windows.Application.Current.Windows[0]), 0, i.Key));
-                            i.Command?.Execute(i.CommandParameter);
+                    foreach (KeyState key in _keys) {
+                        if (Keyboard.IsKeyDown(key.Key) && !key.IsPressed) {
+                            key.IsPressed = true;
+                            KeyboardDownEvent?.Invoke(null, new KeyEventArgs(Keyboard.PrimaryDevice, PresentationSource.FromDependencyObject(System.Windows.Application.Current.Windows[0]), 0, key.Key));
+                            key.Command?.Execute(key.CommandParameter);
                         }
-                        if (Keyboard.IsKeyUp(i.Key)) {
-                            i.IsPressed = false;
+                        if (Keyboard.IsKeyUp(key.Key)) {
+                            key.IsPressed = false;
                         }
                     }
                 });
