@@ -262,10 +262,10 @@ public sealed class AssistanceViewModel : BaseViewModel {
 
 			// Update UI
 			await CoreMVVM.SafeUIDispatchAsync(() => {
-				ObservableCollection<DiagnosticItemDataModel> temp = Repport;
+				ObservableCollection<DiagnosticItemDataModel> report = Repport;
 				Repport = null;
 				IsCorrection = false;
-				temp.Clear();
+				report.Clear();
 			});
 
 			// Notification
@@ -528,8 +528,8 @@ public sealed class AssistanceViewModel : BaseViewModel {
 				String filename = Path.GetFileName(file);
 
 				// Verif si Mosaic
-				String[] dirtemp = Path.GetDirectoryName(file).Split(Path.DirectorySeparatorChar);
-				if (dirtemp[^1].IndexOf("-") > 0) {
+				String[] directoryNames = Path.GetDirectoryName(file).Split(Path.DirectorySeparatorChar);
+				if (directoryNames[^1].IndexOf("-") > 0) {
 
 					// Verif
 					if (MainViewModel.Instance.Source.Commands.FileMosaicDetailByFile(filename) == null) {

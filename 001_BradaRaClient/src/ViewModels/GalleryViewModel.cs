@@ -401,18 +401,18 @@ public sealed class GalleryViewModel : BaseViewModel
 
     private void RefreshTotals()
     {
-        List<Tuple<String, Int64>> catalogs = MainViewModel.Instance.Source.Commands.ResultCountByCatalog();
+        List<Tuple<String, Int64>> totals = MainViewModel.Instance.Source.Commands.ResultCountByCatalog();
 
         Int64 total = 0;
-        foreach(Tuple<String, Int64>tuple in catalogs)
+        foreach(Tuple<String, Int64>tuple in totals)
         {
             total += tuple.Item2;
         }
 
-        catalogs.Insert(0, new Tuple<String, Int64>("Cliché(s)", total));
+        totals.Insert(0, new Tuple<String, Int64>("Cliché(s)", total));
         
-        catalogs.Insert(1, new Tuple<String, Int64>("Cible unique", MainViewModel.Instance.Source.Commands.ResultCountUnique()));
+        totals.Insert(1, new Tuple<String, Int64>("Cible unique", MainViewModel.Instance.Source.Commands.ResultCountUnique()));
 
-        Totals = catalogs;
+        Totals = totals;
     }
 }

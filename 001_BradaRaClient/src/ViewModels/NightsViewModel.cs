@@ -398,50 +398,50 @@ namespace BradaRa.Client.ViewModels
 				MainViewModel.Instance.LoadingStart();
 
 				//Delete des calibrations
-				string cDate = parameter.Date.Year.ToString() + "\\" + parameter.Date.ToString("yyyy-MM-dd") + "\\" + parameter.ID.ToString();
+				string nightPath = parameter.Date.Year.ToString() + "\\" + parameter.Date.ToString("yyyy-MM-dd") + "\\" + parameter.ID.ToString();
 
 				//Bias
-				string cSource = System.IO.Path.Combine(MainViewModel.Instance.Settings.PathAstro, "Bias", cDate);
-				if (System.IO.Directory.Exists(cSource))
+				string directory = System.IO.Path.Combine(MainViewModel.Instance.Settings.PathAstro, "Bias", nightPath);
+				if (System.IO.Directory.Exists(directory))
 				{
-					System.IO.Directory.Delete(cSource, true);
+					System.IO.Directory.Delete(directory, true);
 				}
 				if (MainViewModel.Instance.Settings.AutoSavePossible())
 				{
-					cSource = System.IO.Path.Combine(MainViewModel.Instance.Settings.PathSave, "Bias", cDate);
-					if (System.IO.Directory.Exists(cSource))
+					directory = System.IO.Path.Combine(MainViewModel.Instance.Settings.PathSave, "Bias", nightPath);
+					if (System.IO.Directory.Exists(directory))
 					{
-						System.IO.Directory.Delete(cSource, true);
+						System.IO.Directory.Delete(directory, true);
 					}
 				}
 
 				//Dark
-				cSource = System.IO.Path.Combine(MainViewModel.Instance.Settings.PathAstro, "Dark", cDate);
-				if (System.IO.Directory.Exists(cSource))
+				directory = System.IO.Path.Combine(MainViewModel.Instance.Settings.PathAstro, "Dark", nightPath);
+				if (System.IO.Directory.Exists(directory))
 				{
-					System.IO.Directory.Delete(cSource, true);
+					System.IO.Directory.Delete(directory, true);
 				}
 				if (MainViewModel.Instance.Settings.AutoSavePossible())
 				{
-					cSource = System.IO.Path.Combine(MainViewModel.Instance.Settings.PathSave, "Dark", cDate);
-					if (System.IO.Directory.Exists(cSource))
+					directory = System.IO.Path.Combine(MainViewModel.Instance.Settings.PathSave, "Dark", nightPath);
+					if (System.IO.Directory.Exists(directory))
 					{
-						System.IO.Directory.Delete(cSource, true);
+						System.IO.Directory.Delete(directory, true);
 					}
 				}
 
 				//Flat
-				cSource = System.IO.Path.Combine(MainViewModel.Instance.Settings.PathAstro, "Flat", cDate);
-				if (System.IO.Directory.Exists(cSource))
+				directory = System.IO.Path.Combine(MainViewModel.Instance.Settings.PathAstro, "Flat", nightPath);
+				if (System.IO.Directory.Exists(directory))
 				{
-					System.IO.Directory.Delete(cSource, true);
+					System.IO.Directory.Delete(directory, true);
 				}
 				if (MainViewModel.Instance.Settings.AutoSavePossible())
 				{
-					cSource = System.IO.Path.Combine(MainViewModel.Instance.Settings.PathSave, "Flat", cDate);
-					if (System.IO.Directory.Exists(cSource))
+					directory = System.IO.Path.Combine(MainViewModel.Instance.Settings.PathSave, "Flat", nightPath);
+					if (System.IO.Directory.Exists(directory))
 					{
-						System.IO.Directory.Delete(cSource, true);
+						System.IO.Directory.Delete(directory, true);
 					}
 				}
 
@@ -449,18 +449,18 @@ namespace BradaRa.Client.ViewModels
 				List<DataTarget> listTargets = MainViewModel.Instance.Source.Commands.TargetListByNight(parameter.ID);
 				foreach (DataTarget target in listTargets)
 				{
-					string cSubNameSource = MainViewModel.Instance.Source.Commands.GetSystemDirectory(target.Name, ReferentialManager.TargetDirectories.Light);
-					cSource = System.IO.Path.Combine(MainViewModel.Instance.Settings.PathAstro, cSubNameSource, cDate);
-					if (System.IO.Directory.Exists(cSource))
+					string targetDirectory = MainViewModel.Instance.Source.Commands.GetSystemDirectory(target.Name, ReferentialManager.TargetDirectories.Light);
+					directory = System.IO.Path.Combine(MainViewModel.Instance.Settings.PathAstro, targetDirectory, nightPath);
+					if (System.IO.Directory.Exists(directory))
 					{
-						System.IO.Directory.Delete(cSource, true);
+						System.IO.Directory.Delete(directory, true);
 					}
 					if (MainViewModel.Instance.Settings.AutoSavePossible())
 					{
-						cSource = System.IO.Path.Combine(MainViewModel.Instance.Settings.PathSave, cSubNameSource, cDate);
-						if (System.IO.Directory.Exists(cSource))
+						directory = System.IO.Path.Combine(MainViewModel.Instance.Settings.PathSave, targetDirectory, nightPath);
+						if (System.IO.Directory.Exists(directory))
 						{
-							System.IO.Directory.Delete(cSource, true);
+							System.IO.Directory.Delete(directory, true);
 						}
 					}
 				}

@@ -292,13 +292,13 @@ namespace BradaRa.Client.ViewModels
 		/// </summary>
 		private void RefreshCoordinates()
 		{
-			string cError = null;
+			string error = null;
 
 			if (_latitude != null)
 			{
 				if (_latitude < -90 || _latitude > 90)
 				{
-					cError = "La valeur de latitude n'est pas correcte.\r\n";
+					error = "La valeur de latitude n'est pas correcte.\r\n";
 				}
 			}
 
@@ -306,18 +306,18 @@ namespace BradaRa.Client.ViewModels
 			{
 				if (_longitude < -180 || _longitude > 180)
 				{
-					cError += "La valeur de longitude n'est pas correcte.\r\n";
+					error += "La valeur de longitude n'est pas correcte.\r\n";
 				}
 			}
 
 			if ((_latitude == null && _longitude != null) || (_latitude != null && _longitude == null))
 			{
-				cError += "Les valeurs de latitude et longitude doivent être renseignées ensemble et être correcte.";
+				error += "Les valeurs de latitude et longitude doivent être renseignées ensemble et être correcte.";
 			}
 
-			LocalisationError = cError;
+			LocalisationError = error;
 
-			if (!string.IsNullOrWhiteSpace(cError))
+			if (!string.IsNullOrWhiteSpace(error))
 			{
 				Position = null;
 				return;

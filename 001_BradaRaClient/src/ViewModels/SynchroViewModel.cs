@@ -178,8 +178,8 @@ namespace BradaRa.Client.ViewModels
         {
             try
             {
-                List<SyncData> _ienumdata = _engine!.Estimate(_pathOrigin!, _pathDestination!, !_modeAdditive);
-                if ( _ienumdata.Count == 0 )
+                List<SyncData> estimate = _engine!.Estimate(_pathOrigin!, _pathDestination!, !_modeAdditive);
+                if ( estimate.Count == 0 )
                 {
                     MainViewModel.Instance.Notification("Estimation Synchronisation", "L'estimation n'a trouvé aucun fichier à synchroniser.");
                     Files = null;
@@ -187,7 +187,7 @@ namespace BradaRa.Client.ViewModels
                     return;
                 }
                 List<SyncDataModel> files = new List<SyncDataModel>();
-                foreach ( SyncData data in _ienumdata )
+                foreach ( SyncData data in estimate )
                 {
                     files.Add(new SyncDataModel(data));
                 }

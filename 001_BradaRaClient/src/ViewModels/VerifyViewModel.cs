@@ -124,15 +124,15 @@ public sealed class VerifyViewModel : BaseViewModel
 
 		if (_cache != null)
 		{
-			foreach (var c in _cache)
+			foreach (var entry in _cache)
 			{
-				if (c.Value != null)
+				if (entry.Value != null)
 				{
-					foreach (var l in c.Value)
+					foreach (var file in entry.Value)
 					{
-						l.Dispose();
+						file.Dispose();
 					}
-					c.Value.Clear();
+					entry.Value.Clear();
 				}
 			}
 			_cache.Clear();
@@ -254,15 +254,15 @@ public sealed class VerifyViewModel : BaseViewModel
 			List = null;
 			if (_cache != null)
 			{
-				foreach (var c in _cache)
+				foreach (var entry in _cache)
 				{
-					if (c.Value != null)
+					if (entry.Value != null)
 					{
-						foreach (var l in c.Value)
+						foreach (var file in entry.Value)
 						{
-							l.Dispose();
+							file.Dispose();
 						}
-						c.Value.Clear();
+						entry.Value.Clear();
 					}
 				}
 				_cache.Clear();
@@ -325,16 +325,16 @@ public sealed class VerifyViewModel : BaseViewModel
 			}
 
 			// Mosaics
-			foreach (var i in mosaics)
+			foreach (var mosaic in mosaics)
 			{
-				var key = $"Mosaic {i.PosX}-{i.PosY}";
+				var key = $"Mosaic {mosaic.PosX}-{mosaic.PosY}";
 				if (_cache.ContainsKey(key))
 				{
-					_cache[key].Add(i);
+					_cache[key].Add(mosaic);
 				}
 				else
 				{
-					_cache.Add(key, new List<IVerifyFile>() { i });
+					_cache.Add(key, new List<IVerifyFile>() { mosaic });
 				}
 			}
 
@@ -635,8 +635,8 @@ public sealed class VerifyViewModel : BaseViewModel
 			else if (_current != null &&
 				_current is SourceFileMosaicDataModel)
 			{
-				var p = (SourceFileMosaicDataModel)_current;
-				return $"[ MOSAIC {p.PosX}-{p.PosY} ] {p.File}";
+				var mosaic = (SourceFileMosaicDataModel)_current;
+				return $"[ MOSAIC {mosaic.PosX}-{mosaic.PosY} ] {mosaic.File}";
 			}
 			return null;
 		}

@@ -22,7 +22,7 @@ public sealed class WeatherViewModel : BaseViewModel
 	/// <summary>
 	/// Lien depuis le calendrier
 	/// </summary>
-	private DateTime? _link;
+	private DateTime? _linkedDay;
 
 	#region Models
 
@@ -75,7 +75,7 @@ public sealed class WeatherViewModel : BaseViewModel
 		_weather = null;
 		_sites = new List<SourceSiteDataModel>();
 		_astroNights = null;
-		_link = null;
+		_linkedDay = null;
 	}
 
 	/// <summary>
@@ -83,7 +83,7 @@ public sealed class WeatherViewModel : BaseViewModel
 	/// </summary>
 	public WeatherViewModel(DateTime day) : this()
 	{
-		_link = day;
+		_linkedDay = day;
 	}
 
 	#endregion
@@ -185,9 +185,9 @@ public sealed class WeatherViewModel : BaseViewModel
 			}
 
 			// Affiche le jour sélectionné initialement
-			if (_current != null && _weather != null && _link.HasValue)
+			if (_current != null && _weather != null && _linkedDay.HasValue)
 			{
-				Day = _weather.Prevision.Days.Where(p => p.Date.IsSameDate(_link.Value)).FirstOrDefault();
+				Day = _weather.Prevision.Days.Where(p => p.Date.IsSameDate(_linkedDay.Value)).FirstOrDefault();
 			}
 
 			#endregion
