@@ -244,30 +244,30 @@ namespace BradaRa.Client.ViewModels
         {
             try
             {
-                CoreMVVM.SafeUIDispatch(new Action( () => { Message = "Suppression des répertoires vide..."; } ));
+                CoreMVVM.SafeUIDispatch(() => { Message = "Suppression des répertoires vide..."; });
                 if ( _emptyOrigin ) _engine!.DeleteEmptyDir(_pathOrigin!, true);
                 if ( _emptyTarget ) _engine!.DeleteEmptyDir(_pathDestination!, true);
                 if ( _cancelEnable ) MainViewModel.Instance.Notification("Synchronisation", "La synchronisation s'est terminée avec succès.");
             }
             catch ( Exception ex ) { CoreMVVM.ShowError(ex); }
-            CoreMVVM.SafeUIDispatch(new Action(() => { Stop(); }));
+            CoreMVVM.SafeUIDispatch(() => { Stop(); });
         }
         private void OnSyncError(object? sender, ErrorEventArgs e)
         {
-            CoreMVVM.SafeUIDispatch(new Action(() =>
+            CoreMVVM.SafeUIDispatch(() =>
             {
                 CoreMVVM.ShowError(e.GetException());
                 Stop();
-            }));
+            });
 
         }
         private void OnSyncProgress(object? sender, SyncProgressEventArgs e)
         {
-            CoreMVVM.SafeUIDispatch(new Action(() => { Value = e.Current; }));
+            CoreMVVM.SafeUIDispatch(() => { Value = e.Current; });
         }
         private void OnSyncStart(object? sender, SyncProgressEventArgs e)
         {
-            CoreMVVM.SafeUIDispatch(new Action(() =>
+            CoreMVVM.SafeUIDispatch(() =>
             {
                 Max = e.Total;
                 Value = 0;
@@ -275,7 +275,7 @@ namespace BradaRa.Client.ViewModels
                 StartEnable = false;
                 EstimateEnable = false;
                 CancelEnable = true;
-            }));
+            });
             MainViewModel.Instance.Notification("Synchronisation", "La synchronisation à démarrée.");
         }
         private void Stop()

@@ -43,7 +43,7 @@ namespace BradaRa.Client.ViewModels.Core {
         }
 
         public void FloatingClose(FloatingViewModel instance) {
-            CoreMVVM.SafeUIDispatch(new Action(() => {
+            CoreMVVM.SafeUIDispatch(() => {
                 try {
                     for (int i = 0; i < _floatings.Count; i++) {
                         if (_floatings[i] == instance) {
@@ -57,7 +57,7 @@ namespace BradaRa.Client.ViewModels.Core {
                 catch (Exception e) {
                     CoreMVVM.ShowError(e, false);
                 }
-            }));
+            });
         }
         public T FloatingOpen<T>(Action<FloatingViewModel> closeCallback, params object[] args) where T : FloatingViewModel {
             try {
@@ -79,23 +79,19 @@ namespace BradaRa.Client.ViewModels.Core {
             }
         }
         public void Notification(string title, string message) {
-            NotificationDataModel data = new NotificationDataModel(title, message);
-
-            Notification(data);
+            Notification(new NotificationDataModel(title, message));
         }
         public void Notification(string title, string message, string commandTitle, ICommand command, object commandParameter = null) {
-            NotificationDataModel data = new NotificationDataModel(title, message, commandTitle, command, commandParameter);
-
-            Notification(data);
+            Notification(new NotificationDataModel(title, message, commandTitle, command, commandParameter));
         }
         public void Notification(NotificationDataModel data) {
-            CoreMVVM.SafeUIDispatch(new Action(() => {
+            CoreMVVM.SafeUIDispatch(() => {
                 Notifications.Add(data);
-            }));
+            });
         }
 
         public void PopupClose(Guid id) {
-            CoreMVVM.SafeUIDispatch(new Action(() => {
+            CoreMVVM.SafeUIDispatch(() => {
                 try {
                     for (int i = 0; i < _popups.Count; i++) {
                         if (_popups[i].PopupId == id) {
@@ -113,10 +109,10 @@ namespace BradaRa.Client.ViewModels.Core {
                 catch (Exception e) {
                     CoreMVVM.ShowError(e, false);
                 }
-            }));
+            });
         }
         public void PopupClose(PopupViewModel instance) {
-            CoreMVVM.SafeUIDispatch(new Action(() => {
+            CoreMVVM.SafeUIDispatch(() => {
                 try {
                     for (int i = 0; i < _popups.Count; i++) {
                         if (_popups[i] == instance) {
@@ -134,10 +130,10 @@ namespace BradaRa.Client.ViewModels.Core {
                 catch (Exception e) {
                     CoreMVVM.ShowError(e, false);
                 }
-            }));
+            });
         }
         public void PopupCloseAll() {
-            CoreMVVM.SafeUIDispatch(new Action(() => {
+            CoreMVVM.SafeUIDispatch(() => {
                 for (int i = 0; i < _popups.Count; i--, i++) {
                     _popups[i].OnNavigationLeave();
                     _popups[i].Dispose();
@@ -147,7 +143,7 @@ namespace BradaRa.Client.ViewModels.Core {
                 RefreshKeyStates();
 
                 OnPropertyChanged(nameof(HavePopups));
-            }));
+            });
         }
         public Guid? PopupOpen<T>(Action<PopupViewModel> callback, params object[] args) where T : PopupViewModel {
             try {
