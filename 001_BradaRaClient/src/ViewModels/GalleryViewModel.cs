@@ -186,8 +186,7 @@ public sealed class GalleryViewModel : BaseViewModel
         {
             if(id == "PageChanged")
             {
-                Int64 page = (Int64)message!;
-                LoadGalleryPage(page);
+                LoadGalleryPage((Int64)message!);
             }
             else if (id == "FilterChanged" || 
                      id == "ResultDeleted")

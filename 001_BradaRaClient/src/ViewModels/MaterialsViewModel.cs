@@ -346,11 +346,8 @@ namespace BradaRa.Client.ViewModels
         {
             try
             {
-                SourceFilterDataModel filterCutIR = null;
-                SourceFilterDataModel filterLP = null;
-
-                filterCutIR = _filters.Where(p => p.Code == "IRCUT").FirstOrDefault();
-                filterLP = _filters.Where(p => p.Code == "LP").FirstOrDefault();
+                SourceFilterDataModel filterCutIR = _filters.Where(p => p.Code == "IRCUT").FirstOrDefault();
+                SourceFilterDataModel filterLP = _filters.Where(p => p.Code == "LP").FirstOrDefault();
 
                 if (filterCutIR == null)
                 {
@@ -453,8 +450,7 @@ namespace BradaRa.Client.ViewModels
                     return;
                 }
 
-                long attached;
-                attached = MainViewModel.Instance.Source.Commands.EquipmentAttached(parameter.ID);
+                long attached = MainViewModel.Instance.Source.Commands.EquipmentAttached(parameter.ID);
                 if (attached > 0)
                 {
                     result = await CoreMVVM.ShowQuestionAsync("L'équipement '" + parameter.Name + "' est rattaché à " + attached.ToString() + " élément(s) (Nuit, Global Bias, Global Dark).\r\n\r\nATTENTION : Si il est rattaché à une Global Bias ou Glboal Dark, TOUS LES FICHIERS SERONT SUPPRIMES !!!!\r\n\r\nVoulez-vous vraiment le supprimer ?", false);
@@ -522,8 +518,7 @@ namespace BradaRa.Client.ViewModels
                     return;
                 }
 
-                long attached;
-                attached = MainViewModel.Instance.Source.Commands.FilterAttached(parameter.Code);
+                long attached = MainViewModel.Instance.Source.Commands.FilterAttached(parameter.Code);
                 if (attached > 0)
                 {
                     result = await CoreMVVM.ShowQuestionAsync("Le filtre '" + parameter.Name + "' est rattaché à " + attached.ToString() + " élément(s) (Light, Mosaic).\r\nVoulez-vous vraiment le supprimer ?", false);

@@ -165,7 +165,7 @@ namespace BradaRa.Client.ViewModels
                         continue;
                     }
 
-                    WorkExportMosaicDataModel panel = GetTarget(mosaic.Items, data.Target.Name, false).Items.GetItem((WorkExportMosaicDataModel p) => p.MosaicX == data.PosX && p.MosaicY == data.PosY, () => new WorkExportMosaicDataModel(data.PosX, data.PosY));
+                    WorkExportMosaicDataModel panel = GetTarget(mosaic.Items, data.Target.Name, false).Items.GetItem(p => p.MosaicX == data.PosX && p.MosaicY == data.PosY, () => new WorkExportMosaicDataModel(data.PosX, data.PosY));
                     WorkExportFilterDataModel filter = GetFilter(panel.Items, data.Filter, FileCategories.Mosaic);
                     filter.Items.GetItem(p => p.Pose == data.Time, () => new WorkExportPoseDataModel(data.Time, false)).Files.Add(new SourceFileMosaicDataModel(data) { IsSelected = !data.Ignore });
                 }

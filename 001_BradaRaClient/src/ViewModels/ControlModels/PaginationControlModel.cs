@@ -133,7 +133,7 @@ namespace BradaRa.Client.ViewModels.ControlModels
         {
             try
             {
-                MaxPage = (long)Math.Ceiling((double)total / (double)size);
+                MaxPage = (long)Math.Ceiling((double)total / size);
 
                 _page = 1;
                 _lastSend = 0;
