@@ -22,16 +22,16 @@ namespace BradaRa.Client.DataModels
 
             if (!Directory.Exists(path)) return files;
 
-            var txtFiles = Directory.GetFiles(path, "*.fit");
-            var txtFiles2 = Directory.GetFiles(path, "*.fits");
-            var vidFiles = Directory.GetFiles(path, "*.mp4");
-            var vidFiles2 = Directory.GetFiles(path, "*.avi");
+            var fitFiles = Directory.GetFiles(path, "*.fit");
+            var fitsFiles = Directory.GetFiles(path, "*.fits");
+            var mp4Files = Directory.GetFiles(path, "*.mp4");
+            var aviFiles = Directory.GetFiles(path, "*.avi");
             var xisfFiles = Directory.GetFiles(path, "*.xisf");
 
-            files.AddRange(txtFiles);
-            files.AddRange(txtFiles2);
-            files.AddRange(vidFiles);
-            files.AddRange(vidFiles2);
+            files.AddRange(fitFiles);
+            files.AddRange(fitsFiles);
+            files.AddRange(mp4Files);
+            files.AddRange(aviFiles);
             files.AddRange(xisfFiles);
 
             // Sous Windows, *.fit prend aussi les .fits
@@ -72,21 +72,21 @@ namespace BradaRa.Client.DataModels
 
             if (!Directory.Exists(path)) return files;
 
-            var txtFiles1 = Directory.GetFiles(path, "*.jpg");
-            var txtFiles2 = Directory.GetFiles(path, "*.jpeg");
-            var txtFiles3 = Directory.GetFiles(path, "*.bmp");
-            var txtFiles4 = Directory.GetFiles(path, "*.png");
-            var txtFiles5 = Directory.GetFiles(path, "*.tif");
-            var txtFiles6 = Directory.GetFiles(path, "*.tiff");
-            var txtFiles7 = Directory.GetFiles(path, "*.gif");
+            var jpgFiles = Directory.GetFiles(path, "*.jpg");
+            var jpegFiles = Directory.GetFiles(path, "*.jpeg");
+            var bmpFiles = Directory.GetFiles(path, "*.bmp");
+            var pngFiles = Directory.GetFiles(path, "*.png");
+            var tifFiles = Directory.GetFiles(path, "*.tif");
+            var tiffFiles = Directory.GetFiles(path, "*.tiff");
+            var gifFiles = Directory.GetFiles(path, "*.gif");
 
-            files.AddRange(txtFiles1);
-            files.AddRange(txtFiles3);
-            files.AddRange(txtFiles2);
-            files.AddRange(txtFiles4);
-            files.AddRange(txtFiles5);
-            files.AddRange(txtFiles6);
-            files.AddRange(txtFiles7);
+            files.AddRange(jpgFiles);
+            files.AddRange(bmpFiles);
+            files.AddRange(jpegFiles);
+            files.AddRange(pngFiles);
+            files.AddRange(tifFiles);
+            files.AddRange(tiffFiles);
+            files.AddRange(gifFiles);
 
             // Sous Windows, *.tif prend aussi les .tiff
             return files.Distinct().ToList();
