@@ -24,10 +24,10 @@ namespace BradaRa.Client.DataModels
         private bool _restart;
         private bool _refresh;
 
-        private bool _mediaCaldwell;
-        private bool _mediaIC;
-        private bool _mediaNGC;
-        private bool _mediaSH2;
+        private bool _oldMediaCaldwell;
+        private bool _oldMediaIC;
+        private bool _oldMediaNGC;
+        private bool _oldMediaSH2;
 
         private string _oldSource;
         private string _oldResult;
@@ -667,10 +667,10 @@ namespace BradaRa.Client.DataModels
         public void PrepareForDiff()
         {
             // Changement des médias
-            _mediaCaldwell = _data.MediaCaldwell;
-            _mediaIC = _data.MediaIC;
-            _mediaNGC = _data.MediaNGC;
-            _mediaSH2 = _data.MediaSH2;
+            _oldMediaCaldwell = _data.MediaCaldwell;
+            _oldMediaIC = _data.MediaIC;
+            _oldMediaNGC = _data.MediaNGC;
+            _oldMediaSH2 = _data.MediaSH2;
 
             // Changement des répertoires
             _oldSource = _data.PathAstro;
@@ -709,10 +709,10 @@ namespace BradaRa.Client.DataModels
                 Refresh = true;
 
             // Changement des médias
-            if ((_data.MediaCaldwell && (_mediaCaldwell != _data.MediaCaldwell)) ||
-                (_data.MediaIC && (_mediaIC != _data.MediaIC)) ||
-                (_data.MediaNGC && (_mediaNGC != _data.MediaNGC)) ||
-                (_data.MediaSH2 && (_mediaSH2 != _data.MediaSH2)))
+            if ((_data.MediaCaldwell && (_oldMediaCaldwell != _data.MediaCaldwell)) ||
+                (_data.MediaIC && (_oldMediaIC != _data.MediaIC)) ||
+                (_data.MediaNGC && (_oldMediaNGC != _data.MediaNGC)) ||
+                (_data.MediaSH2 && (_oldMediaSH2 != _data.MediaSH2)))
                 Restart = true;
         }
 
