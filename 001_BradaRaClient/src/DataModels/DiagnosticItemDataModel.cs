@@ -143,44 +143,44 @@ namespace BradaRa.Client.DataModels
             switch (_type)
             {
                 case ReportType.FileMisssingBias:
-                    var rfb = _data as DataFileBias;
-                    if (rfb != null)
-                        MainViewModel.Instance.Source.Commands.FileBiasDelete(rfb.ID);
+                    var fileBias = _data as DataFileBias;
+                    if (fileBias != null)
+                        MainViewModel.Instance.Source.Commands.FileBiasDelete(fileBias.ID);
                 break;
                 case ReportType.FileMisssingDark:
-                    var rfd = _data as DataFileDark;
-                    if (rfd != null)
-                        MainViewModel.Instance.Source.Commands.FileDarkDelete(rfd.ID);
+                    var fileDark = _data as DataFileDark;
+                    if (fileDark != null)
+                        MainViewModel.Instance.Source.Commands.FileDarkDelete(fileDark.ID);
                 break;
                 case ReportType.FileMisssingFlat:
-                    var rff = _data as DataFileFlat;
-                    if (rff != null)
-                        MainViewModel.Instance.Source.Commands.FileFlatDelete(rff.ID);
+                    var fileFlat = _data as DataFileFlat;
+                    if (fileFlat != null)
+                        MainViewModel.Instance.Source.Commands.FileFlatDelete(fileFlat.ID);
                 break;
                 case ReportType.FileMisssingLight:
-                    var rfl = _data as DataFileLight;
-                    if (rfl != null)
-                        MainViewModel.Instance.Source.Commands.FileLightDelete(rfl.ID);
+                    var fileLight = _data as DataFileLight;
+                    if (fileLight != null)
+                        MainViewModel.Instance.Source.Commands.FileLightDelete(fileLight.ID);
                 break;
                 case ReportType.FileMisssingMosaic:
-                    var rfm = _data as DataFileMosaic;
-                    if (rfm != null)
-                        MainViewModel.Instance.Source.Commands.FileMosaicDelete(rfm.ID);
+                    var fileMosaic = _data as DataFileMosaic;
+                    if (fileMosaic != null)
+                        MainViewModel.Instance.Source.Commands.FileMosaicDelete(fileMosaic.ID);
                 break;
                 case ReportType.FileMisssingGlobalBias:
-                    var rgb = _data as DataGlobalBias;
-                    if (rgb != null)
-                        MainViewModel.Instance.Source.Commands.GlobalBiasDelete(rgb.ID);
+                    var globalBias = _data as DataGlobalBias;
+                    if (globalBias != null)
+                        MainViewModel.Instance.Source.Commands.GlobalBiasDelete(globalBias.ID);
                 break;
                 case ReportType.FileMisssingGlobalDark:
-                    var rgd = _data as DataGlobalDark;
-                    if (rgd != null)
-                        MainViewModel.Instance.Source.Commands.GlobalDarkDelete(rgd.ID);
+                    var globalDark = _data as DataGlobalDark;
+                    if (globalDark != null)
+                        MainViewModel.Instance.Source.Commands.GlobalDarkDelete(globalDark.ID);
                 break;
                 case ReportType.FileMisssingResult:
-                    var rr = _data as DataResult;
-                    if (rr != null)
-                        MainViewModel.Instance.Source.Commands.ResultDelete(rr.ID);
+                    var result = _data as DataResult;
+                    if (result != null)
+                        MainViewModel.Instance.Source.Commands.ResultDelete(result.ID);
                 break;
             }
         }
