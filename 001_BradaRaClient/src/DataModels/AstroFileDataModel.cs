@@ -167,11 +167,11 @@ namespace BradaRa.Client.DataModels
         {
             foreach (var ps in split)
             {
-                var filter = ps.ToLower().Trim();
-                var fil = MainViewModel.Instance.Source.Settings.Filters.Where(p => p.Code.ToLower() == filter).FirstOrDefault();
-                if (fil != null)
+                var code = ps.ToLower().Trim();
+                var filter = MainViewModel.Instance.Source.Settings.Filters.Where(p => p.Code.ToLower() == code).FirstOrDefault();
+                if (filter != null)
                 {
-                    return fil;
+                    return filter;
                 }
             }
             return null;
@@ -322,25 +322,25 @@ namespace BradaRa.Client.DataModels
             String date;
             String type;
 
-            var splitter = _data.Split('\\');
+            var pathParts = _data.Split('\\');
             if (_data.ToLower().IndexOf("light") > 0)
             {
-                var split = splitter[splitter.Length - 2].Split('-');
+                var split = pathParts[pathParts.Length - 2].Split('-');
                 if (split.Length == 3)
                 {
-                    date = splitter[splitter.Length - 2];
-                    type = splitter.ElementAtOrDefault(splitter.Length - 4)?.ToLower();
+                    date = pathParts[pathParts.Length - 2];
+                    type = pathParts.ElementAtOrDefault(pathParts.Length - 4)?.ToLower();
                 }
                 else
                 {
-                    date = splitter.ElementAtOrDefault(splitter.Length - 3);
-                    type = splitter.ElementAtOrDefault(splitter.Length - 5)?.ToLower();
+                    date = pathParts.ElementAtOrDefault(pathParts.Length - 3);
+                    type = pathParts.ElementAtOrDefault(pathParts.Length - 5)?.ToLower();
                 }
             }
             else
             {
-                date = splitter[splitter.Length - 2];
-                type = splitter.ElementAtOrDefault(splitter.Length - 3)?.ToLower();
+                date = pathParts[pathParts.Length - 2];
+                type = pathParts.ElementAtOrDefault(pathParts.Length - 3)?.ToLower();
             }
 
             switch (type)
