@@ -67,7 +67,7 @@ namespace BradaRa.Client.DataModels
             get => _temperature;
             set
             {
-                if (_temperature.GetValueOrDefault() != value.GetValueOrDefault() || (_temperature.HasValue && !value.HasValue) || (!_temperature.HasValue && value.HasValue))
+                if (_temperature != value)
                 {
                     _temperature = value;
                     OnPropertyChanged("Temperature");
