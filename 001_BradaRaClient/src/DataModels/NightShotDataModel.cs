@@ -651,16 +651,16 @@ namespace BradaRa.Client.DataModels
             // Génération du texte de description
             _temperaturesString=string.Empty;
 
-            foreach (float? pose in _temperatures)
+            foreach (float? temperature in _temperatures)
             {
-                if(pose.HasValue)
+                if(temperature.HasValue)
                 {
                     if(_temperaturesString!=string.Empty)
                     {
                         _temperaturesString+=", ";
                     }
 
-                    _temperaturesString+=pose.ToString()+"°C";
+                    _temperaturesString+=temperature.ToString()+"°C";
                 }
             }
 
