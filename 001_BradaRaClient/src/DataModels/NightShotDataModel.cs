@@ -294,9 +294,7 @@ namespace BradaRa.Client.DataModels
 
             foreach (AstroFileDataModel file in _files)
             {
-                bool result = file.Filter==f;
-
-                if(result)
+                if(file.Filter==f)
                 {
                     ret++;
                 }
