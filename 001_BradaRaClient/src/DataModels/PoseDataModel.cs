@@ -9,7 +9,7 @@ namespace BradaRa.Client.DataModels {
             get { return _label; }
         }
 
-        public bool IsMicroSeconds {
+        public bool IsMilliseconds {
             get { return _data.TotalSeconds < 1; }
         }
 
