@@ -57,10 +57,10 @@ namespace BradaRa.Client.DataModels
             _current = data[0];
             if (current != null) 
             {
-                var temp = data.IndexOf(current);
-                if (temp > -1) 
+                var currentIndex = data.IndexOf(current);
+                if (currentIndex > -1) 
                 {
-                    _index = temp;
+                    _index = currentIndex;
                     _current = current;
                 }
             }
