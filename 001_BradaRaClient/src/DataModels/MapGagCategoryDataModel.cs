@@ -76,12 +76,12 @@ namespace BradaRa.Client.DataModels
 
         public int CompareTo(MapGagCategoryDataModel other)
         {
-            int i, j;
-            if (!int.TryParse(_data.Substring(_data.LastIndexOf('\\') + 1), out i))
-                return int.TryParse(other.GetData().Substring(other.GetData().LastIndexOf('\\') + 1), out j) ? 1 : 0;
-            if (!int.TryParse(other.GetData().Substring(other.GetData().LastIndexOf('\\') + 1), out j))
+            int magnitude, otherMagnitude;
+            if (!int.TryParse(_data.Substring(_data.LastIndexOf('\\') + 1), out magnitude))
+                return int.TryParse(other.GetData().Substring(other.GetData().LastIndexOf('\\') + 1), out otherMagnitude) ? 1 : 0;
+            if (!int.TryParse(other.GetData().Substring(other.GetData().LastIndexOf('\\') + 1), out otherMagnitude))
                 return -1;
-            return i.CompareTo(j);
+            return magnitude.CompareTo(otherMagnitude);
         }
 
         #endregion
