@@ -154,7 +154,7 @@ namespace BradaRa.Client.DataModels
             _temperatureMin = int.MaxValue;
             _temperatureMax = int.MinValue;
 
-            Dictionary<int, int> weatherCode = new();
+            Dictionary<int, int> weatherCodeCounts = new();
 
             foreach (var data in _hourDatas)
             {
@@ -170,9 +170,9 @@ namespace BradaRa.Client.DataModels
                     if (data.Temperature > _temperatureMax) _temperatureMax = (double)data.Temperature!;
                 }
 
-                if (weatherCode.ContainsKey((int)data.WeatherCode!))
-                    weatherCode[(int)data.WeatherCode!]++;
-                else weatherCode.Add((int)data.WeatherCode!, 1);
+                if (weatherCodeCounts.ContainsKey((int)data.WeatherCode!))
+                    weatherCodeCounts[(int)data.WeatherCode!]++;
+                else weatherCodeCounts.Add((int)data.WeatherCode!, 1);
             }
 
             _cloudCover /= _hourDatas.Count;
@@ -184,7 +184,7 @@ namespace BradaRa.Client.DataModels
 
 
             int max = 0;
-            foreach (var code in weatherCode)
+            foreach (var code in weatherCodeCounts)
                 if (code.Value > max)
                 {
                     max = code.Value;
