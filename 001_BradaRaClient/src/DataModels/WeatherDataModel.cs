@@ -244,7 +244,7 @@ namespace BradaRa.Client.DataModels
                                        from q in p.HourDatas
                                        where q.Date >= sunset && q.Date <= sunrise
                                        select q).ToList();
-                WeatherAstroNightDataModel night = new WeatherAstroNightDataModel(sunset, sunrise, nightPrevisions.ToList());
+                WeatherAstroNightDataModel night = new WeatherAstroNightDataModel(sunset, sunrise, nightPrevisions);
                 night.ComputeDatas();
 
                 if (night.IsClearNight == true)

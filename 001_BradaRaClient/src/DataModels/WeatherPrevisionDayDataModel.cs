@@ -110,10 +110,7 @@ namespace BradaRa.Client.DataModels
             {
                 WeatherPrevisionHourDataModel model = new(date[i], temperature[i], precipitation[i],
                     precipitationProbability[i], weatherCode[i], cloudCover[i],
-                    cloudCoverLow[i], cloudCoverMid[i], cloudCoverHigh[i])
-                {
-                    
-                };
+                    cloudCoverLow[i], cloudCoverMid[i], cloudCoverHigh[i]);
 
                 _hourDatas.Add(model);
             }
