@@ -216,16 +216,15 @@ namespace BradaRa.Client.DataModels
 
             if (_creation == true)
             {
-                DataEquipment modified = MainViewModel.Instance.Source.Commands.EquipmentAdd(_modify.Name,
-                                                                                             _modify.Tube,
-                                                                                             _modify.Camera,
-                                                                                             _modify.Guide,
-                                                                                             _modify.GuideCamera,
-                                                                                             _modify.Mount,
-                                                                                             _modify.System,
-                                                                                             _modify.Default,
-                                                                                             _modify.DefaultSeestar);
-                _data = modified;
+                _data = MainViewModel.Instance.Source.Commands.EquipmentAdd(_modify.Name,
+                                                                            _modify.Tube,
+                                                                            _modify.Camera,
+                                                                            _modify.Guide,
+                                                                            _modify.GuideCamera,
+                                                                            _modify.Mount,
+                                                                            _modify.System,
+                                                                            _modify.Default,
+                                                                            _modify.DefaultSeestar);
             }
             else
             {

@@ -109,9 +109,8 @@ namespace BradaRa.Client.DataModels
 
             if (_creation == true)
             {
-                DataFilter modified = MainViewModel.Instance.Source.Commands.FilterAdd(_modify.Code,
-                                                                                       _modify.Name);
-                _data = modified;
+                _data = MainViewModel.Instance.Source.Commands.FilterAdd(_modify.Code,
+                                                                         _modify.Name);
             }
             else
             {
