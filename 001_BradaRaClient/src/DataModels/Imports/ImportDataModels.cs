@@ -1063,15 +1063,15 @@ namespace BradaRa.Client.DataModels.Imports
         /// <summary>
         /// Comparaison
         /// </summary>
-        /// <param name="obj">Etat à comparer</param>
+        /// <param name="other">Etat à comparer</param>
         /// <returns>Résultat de la comparaison</returns>
-        public int CompareTo(ImportSourceDataModel obj)
+        public int CompareTo(ImportSourceDataModel other)
         {
             if (_night == null)
                 return -1;
-            if (obj.Night == null)
+            if (other.Night == null)
                 return 1;
-            return Night.Date.CompareTo(obj.Night.Date);
+            return Night.Date.CompareTo(other.Night.Date);
         }
 
         /// <summary>
