@@ -198,7 +198,7 @@ namespace BradaRa.Client.ViewModels.Popups {
 		/// </summary>
 		protected override void OnInitializeCommand() {
 			_addSiteCommand = new RelayCommand(OnAddSiteCommandExecute);
-			_directoryCommand = new RelayCommand(OnPathAstroCommandExecute);
+			_directoryCommand = new RelayCommand(OnDirectoryCommandExecute);
 			_selectAllCommand = new RelayCommand(OnSelectAllCommandExecute);
 			_unselectAllCommand = new RelayCommand(OnUnselectAllCommandExecute);
 			_selectInvertCommand = new RelayCommand(OnSelectInvertCommandExecute);
@@ -377,7 +377,7 @@ namespace BradaRa.Client.ViewModels.Popups {
 		/// <summary>
 		/// Méthode appelée lors de l'execution de la commande de sélection d'un répertoire.
 		/// </summary>
-		private void OnPathAstroCommandExecute(object? parameter) {
+		private void OnDirectoryCommandExecute(object? parameter) {
 			try {
 				var dlg = new System.Windows.Forms.FolderBrowserDialog();
 				dlg.SelectedPath = _path;
