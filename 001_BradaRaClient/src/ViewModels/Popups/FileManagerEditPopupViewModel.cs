@@ -301,8 +301,8 @@ namespace BradaRa.Client.ViewModels.Popups
             }
             if (_filters != null)
             {
-                foreach (SourceFilterDataModel dat in _filters)
-                    dat.Dispose();
+                foreach (SourceFilterDataModel filter in _filters)
+                    filter.Dispose();
                 _filters.Clear();
                 _filters = null;
             }
@@ -383,7 +383,7 @@ namespace BradaRa.Client.ViewModels.Popups
 
         private void AutoDetectValues()
         {
-            List<long?> ss = new List<long?>();
+            List<long?> stacks = new List<long?>();
             foreach(FileManagerFileDataModel file in _files)
             {
                 if(!string.IsNullOrWhiteSpace(file.Binning) && string.IsNullOrWhiteSpace(_currentBinning))
@@ -448,9 +448,9 @@ namespace BradaRa.Client.ViewModels.Popups
                     _invalid = true;
                 }
 
-                if (!ss.Contains(file.Stack))
+                if (!stacks.Contains(file.Stack))
                 {
-                    ss.Add(file.Stack);
+                    stacks.Add(file.Stack);
                 }
 
                 if (file.Stack != null && _currentStack == null)
@@ -458,7 +458,7 @@ namespace BradaRa.Client.ViewModels.Popups
                     Stack = file.Stack;
                 }
 
-                if (_currentStack != file.Stack || ss.Count > 1)
+                if (_currentStack != file.Stack || stacks.Count > 1)
                 {
                     _invalid = true;
                 }
@@ -480,16 +480,16 @@ namespace BradaRa.Client.ViewModels.Popups
         {
             if (_filters != null)
             {
-                foreach (SourceFilterDataModel dat in _filters)
-                    dat.Dispose();
+                foreach (SourceFilterDataModel filter in _filters)
+                    filter.Dispose();
             }
-            List<SourceFilterDataModel> ls = new List<SourceFilterDataModel>();
-            ls.Add(new SourceFilterDataModel());
+            List<SourceFilterDataModel> filters = new List<SourceFilterDataModel>();
+            filters.Add(new SourceFilterDataModel());
             foreach(DataFilter f in MainViewModel.Instance.Source.Commands.FilterList())
             {
-                ls.Add(new SourceFilterDataModel(f));
+                filters.Add(new SourceFilterDataModel(f));
             }
-            Filters = ls;            
+            Filters = filters;            
         }
 
         private void OnFilterAddCommandExecute(object parameter)

@@ -381,8 +381,8 @@ namespace BradaRa.Client.ViewModels.Popups
                 FitsHeaderDataUnit? primaryHdu = null;
                 using (var stream = File.OpenRead(file.Filename))
                     {
-                    var imageDataUnit = new FitsReader(stream);
-                    primaryHdu = await imageDataUnit.ReadPrimaryHeaderDataUnit().ConfigureAwait(true);
+                    var reader = new FitsReader(stream);
+                    primaryHdu = await reader.ReadPrimaryHeaderDataUnit().ConfigureAwait(true);
                     }
                 CoreMVVM.SafeUIDispatch(() =>
                 {

@@ -232,14 +232,14 @@ namespace BradaRa.Client.ViewModels.Popups
                         }
                         else
                         {
-                            var temp = new List<SourceNightDataModel>
+                            var conflicts = new List<SourceNightDataModel>
                             {
                                 new SourceNightDataModel(DateTime.Now)
                             };
                             foreach (var item in list)
-                                temp.Add(new SourceNightDataModel(item, false));
-                            Conflicts = temp;
-                            CurrentConflict = temp[0];
+                                conflicts.Add(new SourceNightDataModel(item, false));
+                            Conflicts = conflicts;
+                            CurrentConflict = conflicts[0];
                         }
                     }
                     else

@@ -529,8 +529,8 @@ namespace BradaRa.Client.ViewModels.Popups
                             }
 
                             // Référencement Fichier
-                            DataFileMosaic mixt = MainViewModel.Instance.Source.Commands.FileMosaicDetailByFile(file.Name, night.ID, sourceTarget.ID);
-                            if (mixt == null)
+                            DataFileMosaic mosaicFile = MainViewModel.Instance.Source.Commands.FileMosaicDetailByFile(file.Name, night.ID, sourceTarget.ID);
+                            if (mosaicFile == null)
                             {
                                 MainViewModel.Instance.Source.Commands.FileMosaicAdd(sourceTarget.ID, file.Filter, file.Name, mosaic.MosaicX, mosaic.MosaicY, pose.Pose, file.Binning, file.Temperature, file.ISO, file.Gain, false);
                             }

@@ -223,7 +223,7 @@ namespace BradaRa.Client.ViewModels.Popups
                 string folderSource = Path.Combine(MainViewModel.Instance.Settings.PathAstro, "Bias", _source.Date.Year.ToString(), _source.Date.ToString("yyyy-MM-dd"), _source.ID.ToString());
                 string folderDestination = Path.Combine(MainViewModel.Instance.Settings.PathAstro, "Bias", _destination.Date.Year.ToString(), _destination.Date.ToString("yyyy-MM-dd"), _destination.ID.ToString());
 
-                string fileTemp = Path.Combine(folderSource, item.File);
+                string fileSource = Path.Combine(folderSource, item.File);
                 string file = Path.Combine(folderDestination, item.File);
                 if (System.IO.File.Exists(file))
                     file = Path.Combine(folderDestination, Path.GetFileNameWithoutExtension(item.File) + "-mergefrom" + _source.ID.ToString() + Path.GetExtension(item.File));
@@ -231,7 +231,7 @@ namespace BradaRa.Client.ViewModels.Popups
                 if (!Directory.Exists(folderDestination))
                     Directory.CreateDirectory(folderDestination);
 
-                System.IO.File.Move(fileTemp, file, true);
+                System.IO.File.Move(fileSource, file, true);
 
                 MainViewModel.Instance.Source.Commands.FileBiasAdd(_destination.ID, Path.GetFileName(file));
 
@@ -250,7 +250,7 @@ namespace BradaRa.Client.ViewModels.Popups
                 string folderSource = Path.Combine(MainViewModel.Instance.Settings.PathAstro, "Dark", _source.Date.Year.ToString(), _source.Date.ToString("yyyy-MM-dd"), _source.ID.ToString());
                 string folderDestination = Path.Combine(MainViewModel.Instance.Settings.PathAstro, "Dark", _destination.Date.Year.ToString(), _destination.Date.ToString("yyyy-MM-dd"), _destination.ID.ToString());
 
-                string fileTemp = Path.Combine(folderSource, item.File);
+                string fileSource = Path.Combine(folderSource, item.File);
                 string file = Path.Combine(folderDestination, item.File);
                 if (System.IO.File.Exists(file))
                     file = Path.Combine(folderDestination, Path.GetFileNameWithoutExtension(item.File) + "-mergefrom" + _source.ID.ToString() + Path.GetExtension(item.File));
@@ -258,7 +258,7 @@ namespace BradaRa.Client.ViewModels.Popups
                 if (!Directory.Exists(folderDestination))
                     Directory.CreateDirectory(folderDestination);
 
-                System.IO.File.Move(fileTemp, file, true);
+                System.IO.File.Move(fileSource, file, true);
 
                 MainViewModel.Instance.Source.Commands.FileDarkAdd(_destination.ID, Path.GetFileName(file), item.Time);
 
@@ -277,7 +277,7 @@ namespace BradaRa.Client.ViewModels.Popups
                 string folderSource = Path.Combine(MainViewModel.Instance.Settings.PathAstro, "Flat", _source.Date.Year.ToString(), _source.Date.ToString("yyyy-MM-dd"), _source.ID.ToString());
                 string folderDestination = Path.Combine(MainViewModel.Instance.Settings.PathAstro, "Flat", _destination.Date.Year.ToString(), _destination.Date.ToString("yyyy-MM-dd"), _destination.ID.ToString());
 
-                string fileTemp = Path.Combine(folderSource, item.File);
+                string fileSource = Path.Combine(folderSource, item.File);
                 string file = Path.Combine(folderDestination, item.File);
                 if (System.IO.File.Exists(file))
                     file = Path.Combine(folderDestination, Path.GetFileNameWithoutExtension(item.File) + "-mergefrom" + _source.ID.ToString() + Path.GetExtension(item.File));
@@ -285,7 +285,7 @@ namespace BradaRa.Client.ViewModels.Popups
                 if (!Directory.Exists(folderDestination))
                     Directory.CreateDirectory(folderDestination);
 
-                System.IO.File.Move(fileTemp, file, true);
+                System.IO.File.Move(fileSource, file, true);
 
                 MainViewModel.Instance.Source.Commands.FileFlatAdd(_destination.ID, Path.GetFileName(file), item.FilterID, item.Binning);
 
@@ -310,7 +310,7 @@ namespace BradaRa.Client.ViewModels.Popups
                 string folderSource = Path.Combine(MainViewModel.Instance.Settings.PathAstro, folderType, _source.Date.Year.ToString(), _source.Date.ToString("yyyy-MM-dd"), _source.ID.ToString());
                 string folderDestination = Path.Combine(MainViewModel.Instance.Settings.PathAstro, folderType, _destination.Date.Year.ToString(), _destination.Date.ToString("yyyy-MM-dd"), _destination.ID.ToString());
 
-                string fileTemp = Path.Combine(folderSource, item.File);
+                string fileSource = Path.Combine(folderSource, item.File);
                 string file = Path.Combine(folderDestination, item.File);
                 if (System.IO.File.Exists(file))
                     file = Path.Combine(folderDestination, Path.GetFileNameWithoutExtension(item.File) + "-mergefrom" + _source.ID.ToString() + Path.GetExtension(item.File));
@@ -318,7 +318,7 @@ namespace BradaRa.Client.ViewModels.Popups
                 if (!Directory.Exists(folderDestination))
                     Directory.CreateDirectory(folderDestination);
 
-                System.IO.File.Move(fileTemp, file, true);
+                System.IO.File.Move(fileSource, file, true);
 
                 MainViewModel.Instance.Source.Commands.FileLightAdd(targetDestination.ID, item.FilterID, Path.GetFileName(file), item.Time, item.Binning, item.Temperature, item.ISO, item.Gain, item.Ignore, item.Stack, item.Stacked);
 
@@ -343,7 +343,7 @@ namespace BradaRa.Client.ViewModels.Popups
                 string folderSource = Path.Combine(MainViewModel.Instance.Settings.PathAstro, folderType, _source.Date.Year.ToString(), _source.Date.ToString("yyyy-MM-dd"), _source.ID.ToString(), item.PosX.ToString() + "-" + item.PosY.ToString());
                 string folderDestination = Path.Combine(MainViewModel.Instance.Settings.PathAstro, folderType, _destination.Date.Year.ToString(), _destination.Date.ToString("yyyy-MM-dd"), _destination.ID.ToString(), item.PosX.ToString() + "-" + item.PosY.ToString());
 
-                string fileTemp = Path.Combine(folderSource, item.File);
+                string fileSource = Path.Combine(folderSource, item.File);
                 string file = Path.Combine(folderDestination, item.File);
                 if (System.IO.File.Exists(file))
                     file = Path.Combine(folderDestination, Path.GetFileNameWithoutExtension(item.File) + "-mergefrom" + _source.ID.ToString() + Path.GetExtension(item.File));
@@ -351,7 +351,7 @@ namespace BradaRa.Client.ViewModels.Popups
                 if (!Directory.Exists(folderDestination))
                     Directory.CreateDirectory(folderDestination);
 
-                System.IO.File.Move(fileTemp, file, true);
+                System.IO.File.Move(fileSource, file, true);
 
                 MainViewModel.Instance.Source.Commands.FileMosaicAdd(targetDestination.ID, item.FilterID, Path.GetFileName(file), item.PosX, item.PosY, item.Time, item.Binning, item.Temperature, item.ISO, item.Gain, item.Ignore);
 
@@ -376,7 +376,7 @@ namespace BradaRa.Client.ViewModels.Popups
                 string folderSource = Path.Combine(MainViewModel.Instance.Settings.PathAstro, folderType, _source.Date.Year.ToString(), _source.Date.ToString("yyyy-MM-dd"), _source.ID.ToString());
                 string folderDestination = Path.Combine(MainViewModel.Instance.Settings.PathAstro, folderType, _destination.Date.Year.ToString(), _destination.Date.ToString("yyyy-MM-dd"), _destination.ID.ToString());
 
-                string fileTemp = Path.Combine(folderSource, item.File);
+                string fileSource = Path.Combine(folderSource, item.File);
                 string file = Path.Combine(folderDestination, item.File);
                 if (System.IO.File.Exists(file))
                     file = Path.Combine(folderDestination, Path.GetFileNameWithoutExtension(item.File) + "-mergefrom" + _source.ID.ToString() + Path.GetExtension(item.File));
@@ -384,7 +384,7 @@ namespace BradaRa.Client.ViewModels.Popups
                 if (!Directory.Exists(folderDestination))
                     Directory.CreateDirectory(folderDestination);
 
-                System.IO.File.Move(fileTemp, file, true);
+                System.IO.File.Move(fileSource, file, true);
 
                 MainViewModel.Instance.Source.Commands.FileVideoAdd(targetDestination.ID, Path.GetFileName(file), item.Time, item.Ignore);
 

@@ -34,13 +34,13 @@ namespace BradaRa.Client.ViewModels.Popups
             #endregion
         }
 
-        public QuickFilterPopupViewModel(string data)
+        public QuickFilterPopupViewModel(string code)
         {
             #region Initialize properties
 
             LoadFilters();
 
-            _data = _filters.Where(p => p.Code == data).FirstOrDefault();
+            _data = _filters.Where(p => p.Code == code).FirstOrDefault();
             if (_data is null)
             {
                 _data = new SourceFilterDataModel();
