@@ -213,7 +213,7 @@ namespace BradaRa.Client.ViewModels.Popups
           return;
         }
 
-        if (_files.Count(c => true) < 1)
+        if (_files.Count < 1)
         {
           CoreMVVM.ShowInformation("Veuillez choisir au moins un fichier image.");
           return;
@@ -278,7 +278,7 @@ namespace BradaRa.Client.ViewModels.Popups
         _files.Remove(_current);
         
         // Changement du selectedItem
-        Current = _files.Count(c => true) > 0 ? _files.Last() : null;
+        Current = _files.Count > 0 ? _files.Last() : null;
       }
       catch (Exception ex)
       {
@@ -313,7 +313,7 @@ namespace BradaRa.Client.ViewModels.Popups
           }
           
           // Changement du selectedItem
-          Current = _files.Count(c => true) > 0 ? _files.Last() : null;
+          Current = _files.Count > 0 ? _files.Last() : null;
         }
       }
       catch (Exception ex)

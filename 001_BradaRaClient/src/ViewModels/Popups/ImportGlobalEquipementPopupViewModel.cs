@@ -138,8 +138,7 @@ namespace BradaRa.Client.ViewModels.Popups {
                 LoadEquipements();
 
                 if(_current != null) {
-                    SourceEquipmentDataModel equipment = _equipements.Where(p => p.ID == _current.ID).FirstOrDefault();
-                    Current = equipment;
+                    Current = _equipements.Where(p => p.ID == _current.ID).FirstOrDefault();
                 }
                 else {
                     Current = _equipements.Count > 0 ? _equipements[0] : null;

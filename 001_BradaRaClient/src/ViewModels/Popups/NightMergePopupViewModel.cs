@@ -39,7 +39,7 @@ namespace BradaRa.Client.ViewModels.Popups
             get { return _destination; }
             set
             {
-                if ((object)_destination != (object)value)
+                if (_destination != value)
                 {
                     _destination = value;
                     OnPropertyChanged(nameof(Destination));

@@ -154,15 +154,13 @@ namespace BradaRa.Client.ViewModels.Popups
                 LoadSites();
                 if (_data.Modify.Site != null)
                 {
-                    SourceSiteDataModel value = _sites.Where(p => p.ID == _data.Modify.Site.ID).FirstOrDefault();
-                    _data.Modify.Site = value;
+                    _data.Modify.Site = _sites.Where(p => p.ID == _data.Modify.Site.ID).FirstOrDefault();
                 }
 
                 LoadEquipements();
                 if (_data.Modify.Equipment != null)
                 {
-                    SourceEquipmentDataModel value = _equipements.Where(p => p.ID == _data.Modify.Equipment.ID).FirstOrDefault();
-                    _data.Modify.Equipment = value;
+                    _data.Modify.Equipment = _equipements.Where(p => p.ID == _data.Modify.Equipment.ID).FirstOrDefault();
                 }
             }
             catch (Exception ex)
