@@ -526,12 +526,12 @@ namespace BradaRa.Client.ViewModels.Popups
         /// <summary>
         /// Sets the message to display
         /// </summary>
-        /// <param name="name">The name</param>
-        private void SetMessage(string name)
+        /// <param name="message">The message</param>
+        private void SetMessage(string message)
         {
             CoreMVVM.SafeUIDispatch(() =>
             {
-                Message = name;
+                Message = message;
             });
         }
 
@@ -565,28 +565,28 @@ namespace BradaRa.Client.ViewModels.Popups
                 {
                     Max = operations.Count;
                 });
-                foreach (SyncFile syncId in operations)
+                foreach (SyncFile operation in operations)
                 {
                     if (_cancel)
                     {
                         break;
                     }
-                    if (syncId.ToDelete)
+                    if (operation.ToDelete)
                     {
-                        SetMessage("Suppression de " + Path.GetFileName(syncId.Source));
-                        File.Delete(syncId.Source);
+                        SetMessage("Suppression de " + Path.GetFileName(operation.Source));
+                        File.Delete(operation.Source);
                     }
                     else
                     {
-                        SetMessage("Copie de " + Path.GetFileName(syncId.Source));
-                        if (!Directory.Exists(Path.GetDirectoryName(syncId.Target)))
+                        SetMessage("Copie de " + Path.GetFileName(operation.Source));
+                        if (!Directory.Exists(Path.GetDirectoryName(operation.Target)))
                         {
-                            CreateDirectoryWithFlags(Path.GetDirectoryName(syncId.Target), syncId.IsHidden);
+                            CreateDirectoryWithFlags(Path.GetDirectoryName(operation.Target), operation.IsHidden);
                         }
-                        File.Copy(syncId.Source, syncId.Target, true);
-                        if (syncId.IsHidden)
+                        File.Copy(operation.Source, operation.Target, true);
+                        if (operation.IsHidden)
                         {
-                            File.SetAttributes(syncId.Target, File.GetAttributes(syncId.Target) | FileAttributes.Hidden);
+                            File.SetAttributes(operation.Target, File.GetAttributes(operation.Target) | FileAttributes.Hidden);
                         }
                     }
                     Increment();
