@@ -426,7 +426,7 @@ namespace BradaRa.Client.ViewModels.Popups
                     DirectoryInfo info = Directory.CreateDirectory(path);
                     if (isHidden)
                     {
-                        info.Attributes = info.Attributes = FileAttributes.Hidden | FileAttributes.Directory;
+                        info.Attributes = FileAttributes.Hidden | FileAttributes.Directory;
                     }
                 }
             }
@@ -460,10 +460,7 @@ namespace BradaRa.Client.ViewModels.Popups
         /// <returns>The equivalent</returns>
         private string GetEquivalent(string file, string source, string target)
         {
-            string value = file.Replace(source, "");
-            value = target + value;
-
-            return value;
+            return target + file.Replace(source, "");
         }
 
         /// <summary>
