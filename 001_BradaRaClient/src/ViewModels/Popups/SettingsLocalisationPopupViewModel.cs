@@ -236,24 +236,24 @@ namespace BradaRa.Client.ViewModels.Popups
         /// </summary>
         private void RefreshCoordinates()
         {
-            bool _valid = false;
+            bool invalid = false;
 
             if (_latitude != null && ((double)_latitude < -90 || (double)_latitude > 90))
             {
-                _valid = true;
+                invalid = true;
             }
 
             if (_longitude != null && ((double)_longitude < -180 || (double)_longitude > 180))
             {
-                _valid = true;
+                invalid = true;
             }
 
             if (_latitude == null && _longitude != null || _latitude != null && _longitude == null)
             {
-                _valid = true;
+                invalid = true;
             }
 
-            if (_valid)
+            if (invalid)
             {
                 Position = null;
             }
