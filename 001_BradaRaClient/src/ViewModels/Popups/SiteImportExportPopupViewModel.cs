@@ -270,11 +270,11 @@ namespace BradaRa.Client.ViewModels.Popups
                         }
                     }
 
-                    DataContractJsonSerializer _effectJsonDataSerializer = new DataContractJsonSerializer(typeof(List<DataSite>));
+                    DataContractJsonSerializer _serializer = new DataContractJsonSerializer(typeof(List<DataSite>));
 
                     using (MemoryStream stream = new MemoryStream())
                     {
-                        _effectJsonDataSerializer.WriteObject(stream, _datas);
+                        _serializer.WriteObject(stream, _datas);
                         stream.Seek(0, SeekOrigin.Begin);
 
                         using (StreamReader _reader = new StreamReader(stream))
@@ -384,17 +384,16 @@ namespace BradaRa.Client.ViewModels.Popups
         /// </summary>
         private void SetupImport()
         {
-            List<DataSite> _sites = [];
+            List<DataSite> _datas;
 
             using (FileStream _stream = File.OpenRead(_fileImport))
             {
                 DataContractJsonSerializer _deserializer = new DataContractJsonSerializer(typeof(List<DataSite>));
 
-                object result = _deserializer.ReadObject(_stream);
-                _sites = (List<DataSite>)result;
+                _datas = (List<DataSite>)_deserializer.ReadObject(_stream);
             }
 
-            if (_sites == null || _sites.Count < 1)
+            if (_datas == null || _datas.Count < 1)
             {
                 CoreMVVM.ShowInformation("Il semblerais que ce fichier ne soit pas un fichier d'export valide, ou ne contient aucun site.");
 
@@ -405,11 +404,9 @@ namespace BradaRa.Client.ViewModels.Popups
 
             List<SourceSiteDataModel> _items = [];
 
-            foreach (DataSite _site in _sites)
+            foreach (DataSite _site in _datas)
             {
-                SourceSiteDataModel _item = new(_site);
-
-                _items.Add(_item);
+                _items.Add(new SourceSiteDataModel(_site));
             }
 
             Sites = new ObservableCollection<SourceSiteDataModel>(_items);
