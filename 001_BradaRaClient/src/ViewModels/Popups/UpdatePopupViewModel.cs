@@ -231,7 +231,7 @@ namespace BradaRa.Client.ViewModels.Popups
             UpdateMessage("Vérification des médias Caldwell.");
 
             //Chemin du répertoire du media Caldwell
-            string mediaDir = Path.Combine(MasterViewModel.RootPath, "Datas", "Caldwell");
+            string mediaDir = Path.Combine(MasterViewModel.RootPath, "Datas", Constants.MEDIAS_DIR_CALDWELL);
 
             //Si il est activé
             if (MainViewModel.Instance.Settings.MediaCaldwell)
@@ -344,7 +344,7 @@ namespace BradaRa.Client.ViewModels.Popups
             UpdateMessage("Vérification des médias IC.");
 
             //Chemin du répertoire du media IC
-            string mediaDir = Path.Combine(MasterViewModel.RootPath, "Datas", "IC");
+            string mediaDir = Path.Combine(MasterViewModel.RootPath, "Datas", Constants.MEDIAS_DIR_IC);
 
             //Si il est activé
             if (MainViewModel.Instance.Settings.MediaIC)
@@ -394,14 +394,14 @@ namespace BradaRa.Client.ViewModels.Popups
             ClearProgress();
             UpdateMessage("Vérification des médias NGC.");
             
-            string nameFolder = Path.Combine(MasterViewModel.RootPath, "Datas", "NGC");
+            string mediaDir = Path.Combine(MasterViewModel.RootPath, "Datas", Constants.MEDIAS_DIR_NGC);
 
             if (MainViewModel.Instance.Settings.MediaNGC)
             {
-                if (MainViewModel.Instance.Versions.MediaNGC != _definition.MediaNGC.Version || !Directory.Exists(nameFolder))
+                if (MainViewModel.Instance.Versions.MediaNGC != _definition.MediaNGC.Version || !Directory.Exists(mediaDir))
                 {
-                    if (Directory.Exists(nameFolder))
-                        Directory.Delete(nameFolder, true);
+                    if (Directory.Exists(mediaDir))
+                        Directory.Delete(mediaDir, true);
 
                     UpdateMessage("Téléchargement des médias NGC.");
 
@@ -444,7 +444,7 @@ namespace BradaRa.Client.ViewModels.Popups
             UpdateMessage("Vérification des médias SH2.");
 
             //Chemin du répertoire du media SH2
-            string mediaDir = Path.Combine(MasterViewModel.RootPath, "Datas", "SH2");
+            string mediaDir = Path.Combine(MasterViewModel.RootPath, "Datas", Constants.MEDIAS_DIR_SH2);
 
             //Si il est activé
             if (MainViewModel.Instance.Settings.MediaSH2)
