@@ -148,8 +148,8 @@ namespace BradaRa.Client.ViewModels.Popups
                     if (file.IsSelected)
                     {
                         SetMessageFile(file.File);
-                        string filename = Path.Combine(path, Path.GetFileName(file.File));
-                        File.Copy(file.FileName, filename, true);
+                        string destination = Path.Combine(path, Path.GetFileName(file.File));
+                        File.Copy(file.FileName, destination, true);
 
                         Increment();
                     }
@@ -178,13 +178,13 @@ namespace BradaRa.Client.ViewModels.Popups
                         {
                             SetMessageFile(file.File);
 
-                            string p = path;
+                            string directory = path;
                             if (_separate)
-                                p = Path.Combine(path, pose.Pose.ToString());
-                            if (!Directory.Exists(p))
-                                Directory.CreateDirectory(p);
+                                directory = Path.Combine(path, pose.Pose.ToString());
+                            if (!Directory.Exists(directory))
+                                Directory.CreateDirectory(directory);
 
-                            File.Copy(file.FileName, Path.Combine(p, file.File), true);
+                            File.Copy(file.FileName, Path.Combine(directory, file.File), true);
                             Increment();
                         }
                     }
@@ -213,13 +213,13 @@ namespace BradaRa.Client.ViewModels.Popups
                         {
                             SetMessageFile(file.File);
 
-                            string p = path;
+                            string directory = path;
                             if (_separate)
-                                p = Path.Combine(path, filter.Filter.Name);
-                            if (!Directory.Exists(p))
-                                Directory.CreateDirectory(p);
+                                directory = Path.Combine(path, filter.Filter.Name);
+                            if (!Directory.Exists(directory))
+                                Directory.CreateDirectory(directory);
 
-                            File.Copy(file.FileName, Path.Combine(p, file.File), true);
+                            File.Copy(file.FileName, Path.Combine(directory, file.File), true);
                             Increment();
                         }
                     }
@@ -252,13 +252,13 @@ namespace BradaRa.Client.ViewModels.Popups
                                 {
                                     SetMessageFile(file.File);
 
-                                    string p = path;
+                                    string directory = path;
                                     if (_separate)
-                                        p = Path.Combine(path, target.Target, pose.Pose.ToString(), filter.Filter.Name);
-                                    if (!Directory.Exists(p))
-                                        Directory.CreateDirectory(p);
+                                        directory = Path.Combine(path, target.Target, pose.Pose.ToString(), filter.Filter.Name);
+                                    if (!Directory.Exists(directory))
+                                        Directory.CreateDirectory(directory);
 
-                                    File.Copy(file.FileName, Path.Combine(p, file.File), true);
+                                    File.Copy(file.FileName, Path.Combine(directory, file.File), true);
                                     Increment();
                                 }
                             }
@@ -295,15 +295,15 @@ namespace BradaRa.Client.ViewModels.Popups
                                     {
                                         SetMessageFile(file.File);
 
-                                        string p = path;
+                                        string directory = path;
                                         if (_separate)
-                                            p = Path.Combine(path, target.Target, pose.Pose.ToString(), filter.Filter.Name);
-                                        p = Path.Combine(p, file.PosX.ToString() + "-" + file.PosY.ToString());
+                                            directory = Path.Combine(path, target.Target, pose.Pose.ToString(), filter.Filter.Name);
+                                        directory = Path.Combine(directory, file.PosX.ToString() + "-" + file.PosY.ToString());
 
-                                        if (!Directory.Exists(p))
-                                            Directory.CreateDirectory(p);
+                                        if (!Directory.Exists(directory))
+                                            Directory.CreateDirectory(directory);
 
-                                        File.Copy(file.FileName, Path.Combine(p, file.File), true);
+                                        File.Copy(file.FileName, Path.Combine(directory, file.File), true);
                                         Increment();
                                     }
                                 }
@@ -337,13 +337,13 @@ namespace BradaRa.Client.ViewModels.Popups
                             {
                                 SetMessageFile(file.File);
 
-                                string p = path;
+                                string directory = path;
                                 if (_separate)
-                                    p = Path.Combine(path, target.Target, "Stacked", filter.Filter.Name);
-                                if (!Directory.Exists(p))
-                                    Directory.CreateDirectory(p);
+                                    directory = Path.Combine(path, target.Target, "Stacked", filter.Filter.Name);
+                                if (!Directory.Exists(directory))
+                                    Directory.CreateDirectory(directory);
 
-                                File.Copy(file.FileName, Path.Combine(p, file.File), true);
+                                File.Copy(file.FileName, Path.Combine(directory, file.File), true);
                                 Increment();
                             }
                         }
@@ -373,13 +373,13 @@ namespace BradaRa.Client.ViewModels.Popups
                         {
                             SetMessageFile(file.File);
 
-                            string p = path;
+                            string directory = path;
                             if (_separate)
-                                p = Path.Combine(path, target.Target, "Video");
-                            if (!Directory.Exists(p))
-                                Directory.CreateDirectory(p);
+                                directory = Path.Combine(path, target.Target, "Video");
+                            if (!Directory.Exists(directory))
+                                Directory.CreateDirectory(directory);
 
-                            File.Copy(file.FileName, Path.Combine(p, file.File), true);
+                            File.Copy(file.FileName, Path.Combine(directory, file.File), true);
                             Increment();
                         }
                     }
