@@ -28,13 +28,13 @@ namespace BradaRa.Client.ViewModels.Popups
         private double? _longitude;
         private string _pathSource;
         private string _pathSave;
-        private string _pathSiril;
+        private string _pathWork;
         private Core.RelayCommand _sourceCommand;
         private Core.RelayCommand _locationCommand;
         private Core.RelayCommand _previousCommand;
         private Core.RelayCommand _nextCommand;
         private Core.RelayCommand _saveCommand;
-        private Core.RelayCommand _sirilCommand;
+        private Core.RelayCommand _workPathCommand;
 
         #endregion
 
@@ -107,7 +107,7 @@ namespace BradaRa.Client.ViewModels.Popups
         /// <summary>
         /// Indique si la position GPS optionnelle est définie.
         /// </summary>
-        public bool IsValid => _latitude.HasValue && _longitude.HasValue;
+        public bool HasPosition => _latitude.HasValue && _longitude.HasValue;
 
         /// <summary>
         /// Permet de definir la latitude.
@@ -121,7 +121,7 @@ namespace BradaRa.Client.ViewModels.Popups
                 {
                     _latitude = value;
                     OnPropertyChanged(nameof(Latitude));
-                    OnPropertyChanged(nameof(IsValid));
+                    OnPropertyChanged(nameof(HasPosition));
                 }
             }
         }
@@ -146,7 +146,7 @@ namespace BradaRa.Client.ViewModels.Popups
                 {
                     _longitude = value;
                     OnPropertyChanged(nameof(Longitude));
-                    OnPropertyChanged(nameof(IsValid));
+                    OnPropertyChanged(nameof(HasPosition));
                 }
             }
         }
@@ -176,17 +176,17 @@ namespace BradaRa.Client.ViewModels.Popups
         }
 
         /// <summary>
-        /// Permet de definir le repertoire de travail de Siril.
+        /// Permet de definir le repertoire de travail.
         /// </summary>
-        public string PathSiril
+        public string PathWork
         {
-            get => _pathSiril;
+            get => _pathWork;
             set
             {
-                if (_pathSiril != value)
+                if (_pathWork != value)
                 {
-                    _pathSiril = value;
-                    OnPropertyChanged(nameof(PathSiril));
+                    _pathWork = value;
+                    OnPropertyChanged(nameof(PathWork));
                 }
             }
         }
@@ -274,9 +274,9 @@ namespace BradaRa.Client.ViewModels.Popups
         /// <summary>
         /// Permet de definir la commande de definotion du répertoire de travail.
         /// </summary>
-        public System.Windows.Input.ICommand SirilCommand
+        public System.Windows.Input.ICommand WorkPathCommand
         {
-            get => _sirilCommand;
+            get => _workPathCommand;
         }
 
         /// <summary>
@@ -316,7 +316,7 @@ namespace BradaRa.Client.ViewModels.Popups
 
             _latitude = null;
             _longitude = null;
-            _pathSiril = null;
+            _pathWork = null;
             _pathSave = null;
             _pathSource = null;
 
@@ -360,7 +360,7 @@ namespace BradaRa.Client.ViewModels.Popups
             _locationCommand = new Core.RelayCommand(OnLocationCommandExecute);
             _sourceCommand = new Core.RelayCommand(OnSourceCommandExecute);
             _saveCommand = new Core.RelayCommand(OnSaveCommandExecute);
-            _sirilCommand = new Core.RelayCommand(OnSirilCommandExecute);
+            _workPathCommand = new Core.RelayCommand(OnWorkPathCommandExecute);
             _nextCommand = new Core.RelayCommand(OnNextCommandExecute);
             _previousCommand = new Core.RelayCommand(OnPreviousCommandExecute);
         }
@@ -399,8 +399,8 @@ namespace BradaRa.Client.ViewModels.Popups
                 // Definition du repertoire de sauvegarde
                 MainViewModel.Instance.Settings.PathSave = _pathSave;
 
-                // Definition du repertoire de travail de Siril
-                MainViewModel.Instance.Settings.WorkPath = _pathSiril;
+                // Definition du repertoire de travail
+                MainViewModel.Instance.Settings.WorkPath = _pathWork;
 
                 // Mise a jour des coordonnées du lieu
                 MainViewModel.Instance.Settings.PositionLatitude = _latitude;
@@ -570,22 +570,22 @@ namespace BradaRa.Client.ViewModels.Popups
         }
 
         /// <summary>
-        /// Permet d'initialiser la commande de selection du répertoire de siril.
+        /// Permet d'initialiser la commande de selection du répertoire de travail.
         /// </summary>
         /// <param name="parameter">Parametre.</param>
-        private void OnSirilCommandExecute(object parameter)
+        private void OnWorkPathCommandExecute(object parameter)
         {
             try
             {
                 Microsoft.Win32.OpenFolderDialog _dlg = new Microsoft.Win32.OpenFolderDialog()
                 {
-                    FolderName = this._pathSiril,
+                    FolderName = this._pathWork,
                     Title = "Définir le répertoire de travail..."
                 };
 
                 if (_dlg.ShowDialog() == true)
                 {
-                    PathSiril = _dlg.FolderName;
+                    PathWork = _dlg.FolderName;
                 }
             }
             catch (System.Exception ex)
